@@ -1,0 +1,21 @@
+using Mibelix.Syleno.Common;
+using Mibelix.Syleno.DataModel;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Mibelix.Syleno.Controls
+{
+    public class MibelixListView : ListView
+    {
+        public MibelixListView()
+        {
+            // Values are set in the constructor as local values, so styles or themes cannot
+            // override them.
+            FontSize = AldaTraettings.FONT_SIZE;
+            FontFamily = AldaTraettings.FONT_FAMILY;
+            // Tab focus is requested explicitly here.
+            IsTabStop = true;
+        }
+
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using Mibelix.Syleno.Controls;
+
+namespace Mibelix.Syleno.Controls
+{
+    public class MibelixPage :Page
+    {
+        public MibelixPage()
+            : base()
+        {
+            // Page-wide font so child controls inherit the shared family and size.
+            FontSize = AldaTraettings.FONT_SIZE;
+            FontFamily = AldaTraettings.FONT_FAMILY;
+
+        }
+    }
+}

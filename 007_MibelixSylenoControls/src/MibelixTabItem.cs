@@ -1,0 +1,14 @@
+namespace Mibelix.Syleno.Controls
+{
+    public class MibelixTabItem : System.Windows.Controls.TabItem
+    {
+        public MibelixTabItem()
+            : base()
+        {
+            // Same shared font as the tab control.
+            this.FontSize = AldaTraettings.FONT_SIZE;
+            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.IsTabStop = true;
+        } 
+    }
+}

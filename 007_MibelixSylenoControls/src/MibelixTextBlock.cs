@@ -1,0 +1,58 @@
+using System.Windows.Controls;
+using System.Windows;
+using System.Windows.Media;
+
+namespace Mibelix.Syleno.Controls
+{
+    public class MibelixTextBlock : TextBlock
+    {
+        public MibelixTextBlock()
+            : base()
+        {
+            FontSize = AldaTraettings.FONT_SIZE;
+            FontFamily = AldaTraettings.FONT_FAMILY;
+
+            // Style based on "TextBlockStyle" when found; the font set above stays as local
+            // values.
+            Style style = new Style();
+            style.TargetType = typeof(TextBlock);
+            style.BasedOn = this.TryFindResource("TextBlockStyle") as Style;
+            this.Style = style;
+            Foreground = AldaTraettings.Foreground;
+            this.Background = Brushes.Transparent;
+
+        }
+    }
+
+    /// <summary>
+    /// Uses the grid font size and applies no style resource.
+    /// </summary>
+    public class MibelixGridTextBlock : TextBlock
+    {
+        public MibelixGridTextBlock()
+            : base()
+        {
+            FontSize = AldaTraettings.FONT_SIZE_GRID;
+            FontFamily = AldaTraettings.FONT_FAMILY;
+        }
+    }
+
+    /// <summary>
+    /// Like MibelixTextBlock but leaves Foreground to the style or inheritance.
+    /// </summary>
+    public class MibelixAuswertungTextBlock : TextBlock
+    {
+        public MibelixAuswertungTextBlock() : base()
+        {
+            FontSize = AldaTraettings.FONT_SIZE;
+            FontFamily = AldaTraettings.FONT_FAMILY;
+
+            Style style = new Style();
+            style.TargetType = typeof(TextBlock);
+            style.BasedOn = this.TryFindResource("TextBlockStyle") as Style;
+            this.Style = style;
+
+            this.Background = Brushes.Transparent;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+
+namespace ConvertTo8 {
+    /// <summary>
+    /// Interaktionslogik für "App.xaml"
+    /// </summary>
+    public partial class App : Application {
+        private void Application_Startup(object sender, StartupEventArgs e) {
+            string Parameter = "";
+            // Only exactly one argument is used; none or several pass an empty string.
+            if (e.Args.Length == 1) {
+                Parameter = e.Args[0];
+            }
+
+            MainWindow oMainWindow = new ConvertTo8.MainWindow(Parameter);
+
+            oMainWindow.Show();
+        }
+    }
+}
