@@ -510,6 +510,26 @@ namespace Mibelix.Syleno
                         return MyEnums.EnumItemType.eSonstigerBetreuungsvertrag;
                     case "Sonstiger Firmenvertrag":
                         return MyEnums.EnumItemType.eSonstigerFirmenvertrag;
+                    case "Abmahnung":
+                        return MyEnums.EnumItemType.eAbmahnung;
+                    case "Beratervertrag":
+                        return MyEnums.EnumItemType.eBeratervertrag;
+                    case "Dienstvertrag":
+                        return MyEnums.EnumItemType.eDienstvertrag;
+                    case "Gewerbesteuer":
+                        return MyEnums.EnumItemType.eGewerbesteuer;
+                    case "Hausmeistervertrag":
+                        return MyEnums.EnumItemType.eHausmeistervertrag;
+                    case "Inhaltsversicherung":
+                        return MyEnums.EnumItemType.eInhaltsversicherung;
+                    case "Leasingvertrag":
+                        return MyEnums.EnumItemType.eLeasingvertrag;
+                    case "Praxisgemeinschaftsvertrag":
+                        return MyEnums.EnumItemType.ePraxisgemeinschaftsvertrag;
+                    case "Reinigungsvertrag":
+                        return MyEnums.EnumItemType.eReinigungsvertrag;
+                    case "Werkvertrag":
+                        return MyEnums.EnumItemType.eWerkvertrag;
 
                 }
                 // The catch-all result. Because eNone is excluded from the offered lists in both
