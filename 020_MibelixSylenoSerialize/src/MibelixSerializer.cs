@@ -66,12 +66,13 @@ namespace Mibelix.Syleno.Serialize
 
         /// <summary>
         /// Only the path for the chosen mode is set; the other file name stays empty, so Write in
-        /// CurUser mode then skips the shared options.
+        /// CurUser mode then skips the shared options. ReadFile reads another user's options file
+        /// the same way as CurUser.
         /// </summary>
         public MibelixSerializer(string sOptFile, eSerializeModus eMod)
         {
             Modus = eMod;
-            if (Modus == eSerializeModus.CurUser)
+            if (Modus != eSerializeModus.AllUsers)
             {
                 mCurUserFile = sOptFile;
                 mibelixCurUser = new CurrentUser();
@@ -797,6 +798,7 @@ namespace Mibelix.Syleno.Serialize
         }
         public bool TANGrossbuchstaben { get; set; }
         public bool RechAlsEchtzeitSenden { get; set; }
+        public bool SavePayPal { get; set; }
     }
 
 
