@@ -1,4 +1,5 @@
 using System.Windows;
+using Mibelix.Syleno.Option;
 
 namespace Mibelix.Syleno.Exe
 {
@@ -9,6 +10,7 @@ namespace Mibelix.Syleno.Exe
     {
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            MibelixOption.Oberflaeche = true;
             MainWindow oMainWindow = new MainWindow();
 
             oMainWindow.Show();

@@ -201,8 +201,8 @@ namespace Mibelix.Syleno.Serialize
             catch (Exception Ex)
             {
                 read.Close();
-                MessageBox.Show("Die Optionendatei '" + mCurUserFile + "' ist beschädigt!" +
-                    "\r\n\r\n" + Ex.ToString() + "\r\n\r\nDie Datei wird umbenannt. Dadurch gehen keine wichtigen Daten verloren.", "MIBELIX-SyleNo 9", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MibelixOption.Warnung("Die Optionendatei '" + mCurUserFile + "' ist beschädigt!" +
+                    "\r\n\r\n" + Ex.ToString() + "\r\n\r\nDie Datei wird umbenannt. Dadurch gehen keine wichtigen Daten verloren.", "MIBELIX-SyleNo 9");
                 // Deleting any older ".defekt" copy first is needed because File.Move throws if
                 // the target already exists.
                 File.Delete(mCurUserFile + ".defekt");
@@ -239,8 +239,8 @@ namespace Mibelix.Syleno.Serialize
             catch (Exception Ex)
             {
                 read.Close();
-                MessageBox.Show("Die Optionendatei '" + mAllUsersFile + "' ist beschädigt!" +
-                    "\r\n\r\n" + Ex.ToString() + "\r\n\r\nDie Datei wird umbenannt.", "MIBELIX-SyleNo 9", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MibelixOption.Warnung("Die Optionendatei '" + mAllUsersFile + "' ist beschädigt!" +
+                    "\r\n\r\n" + Ex.ToString() + "\r\n\r\nDie Datei wird umbenannt.", "MIBELIX-SyleNo 9");
                 File.Delete(mAllUsersFile + ".defekt");
                 File.Move(mAllUsersFile, mAllUsersFile + ".defekt");
                 File.Copy(mFixDataFile, mAllUsersFile);
@@ -277,7 +277,7 @@ namespace Mibelix.Syleno.Serialize
             }
             catch(Exception ex)
             {
-                MessageBox.Show("Das Layout '" + mibelixCurUser.Option.Setting.Layout + "' kann nicht geladen werden:\n" + ex.Message, "ReadColors", MessageBoxButton.OK, MessageBoxImage.Error);
+                MibelixOption.Warnung("Das Layout '" + mibelixCurUser.Option.Setting.Layout + "' kann nicht geladen werden:\n" + ex.Message, "ReadColors");
             }
         }
 
@@ -322,7 +322,7 @@ namespace Mibelix.Syleno.Serialize
             {
                 if (mibelixCurUser == null)
                 {
-                    MessageBox.Show("Ein Fehler ist aufgetreten", "Fehler beim Schreiben der Einstellungsdatei: Einstellungen sind leer", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MibelixOption.Warnung("Ein Fehler ist aufgetreten", "Fehler beim Schreiben der Einstellungsdatei: Einstellungen sind leer");
                     return;
                 }
                 serial.Serialize(textWriter, mibelixCurUser);

@@ -14,6 +14,26 @@ namespace Mibelix.Syleno.Option
             set { frmMeldung.Besitzer = value; }
         }
 
+        /// <summary>
+        /// Wird beim Start des Programms gesetzt. Ohne Oberfläche (z.B. in den Tests) gehen
+        /// Warnungen nur ins Protokoll.
+        /// </summary>
+        public static bool Oberflaeche;
+
+        /// <summary>
+        /// Eine Warnung, die den Ablauf nicht aufhält (z.B. eine ersetzte Optionendatei).
+        /// </summary>
+        public static void Warnung(string sText, string sTitel)
+        {
+            Mibelix.Syleno.Procs.Log.Add(sTitel + ": " + sText);
+            if (Oberflaeche) ZeigeWarnung(sText, sTitel);
+        }
+
+        private static void ZeigeWarnung(string sText, string sTitel)
+        {
+            MsgBox(sText, sTitel, MessageBoxButton.OK, MessageBoxImage.Warning);
+        }
+
         public static MessageBoxResult MsgBox(string sText)
         {
             return MsgBox(sText, PROGRAMMNAME, MessageBoxButton.OK, MessageBoxImage.Information);
