@@ -18,4 +18,4 @@ INSERT INTO BLZ (BLZ, Name, Ort, BIC) VALUES ('50010517', 'ING-DiBa', 'Frankfurt
 INSERT INTO BLZ (BLZ, Name, Ort, BIC) VALUES ('70020270', 'UniCredit Bank - HypoVereinsbank', 'München', 'HYVEDEMMXXX');
 -- The stand-in bank (stubs/Bank) on this machine: a bank code no real bank has.
 INSERT INTO BLZ (BLZ, Name, Ort, BIC, HbciUrl, HbciVersion, PinTanUrl, PinTanVersion)
-    VALUES ('99999999', 'Testbank (Stand-in)', 'Lokal', 'TESTDEXXXXX', '127.0.0.1', '300', 'http://127.0.0.1:3000/fints', '300');
+    VALUES ('99012345', 'Testbank (Stand-in)', 'Lokal', 'STNDDE90XXX', '127.0.0.1', '300', 'http://127.0.0.1:3000/fints', '300');
