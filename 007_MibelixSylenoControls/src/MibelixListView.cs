@@ -1,5 +1,3 @@
-using Mibelix.Syleno.Common;
-using Mibelix.Syleno.DataModel;
 using System.Windows.Controls;
 using System.Windows.Media;
 
