@@ -1,0 +1,24 @@
+using System;
+using System.Text;
+
+namespace Mibelix.Syleno.Parser
+{
+    /// <summary>
+    /// Sammelt, was die Leser der Bank- und Importdateien melden; die Sende-Protokolle hängen den
+    /// Text an, wenn ein Fehler dabei war oder das Parser-Protokoll eingeschaltet ist.
+    /// </summary>
+    public static class Logger
+    {
+        private static readonly StringBuilder mLog = new StringBuilder();
+
+        public static string Log { get { return mLog.ToString(); } }
+
+        public static bool HasError { get; private set; }
+
+        public static void WriteLog(string sText, bool bError)
+        {
+            mLog.AppendLine(sText);
+            if (bError) HasError = true;
+        }
+    }
+}
