@@ -285,6 +285,30 @@ namespace Mibelix.Syleno.Option
             return flag >= mibelixFlags.CheckCardInserted;
         }
 
+        /// <summary>
+        /// Ob die Funktion in der aktiven Version (im Test: der gewählten Test-Version) enthalten
+        /// ist. Mit bShow zeigt sonst der Freischaltungs-Assistent, ab welcher Version sie es
+        /// ist, und erlaubt die Wahl einer höheren Test-Version oder die Freischaltung.
+        /// mibelixCommAccount liest die Lizenz neu.
+        /// </summary>
+        public static bool IsAllowed(mibelixFunctions funct, bool bShow = true)
+        {
+            if (funct == mibelixFunctions.mibelixCommAccount)
+            {
+                Comm.Global.Lizenz = null;
+                return true;
+            }
+            if (Comm.Global.IsAllowed(funct)) return true;
+            if (!bShow) return false;
+            ZeigeFreischaltung(funct);
+            return Comm.Global.IsAllowed(funct);
+        }
+
+        private static void ZeigeFreischaltung(mibelixFunctions funct)
+        {
+            new Comm.Wizard(Comm.Global.Lizenz, funct).ShowDialog();
+        }
+
         public static string GetPageTitle(mibelixPages page)
         {
             switch (page)

@@ -9,6 +9,10 @@ namespace Mibelix.Lizenzserver
     {
         public bool Erfolg { get; set; }
         public string Meldung { get; set; } = "";
+        /// <summary>
+        /// Der Freischaltcode einer erfolgreichen Freischaltung.
+        /// </summary>
+        public string Code { get; set; } = "";
     }
 
     public static class Server
