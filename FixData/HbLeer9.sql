@@ -93,6 +93,7 @@ CREATE TABLE Konten (
     SaldoDatum              TEXT DEFAULT '',
     SaldoZeit               TEXT DEFAULT '',
     SaldoAbruf              TEXT DEFAULT '',
+    SaldoAbrufZeit          TEXT DEFAULT '',
     KontoMax                TEXT DEFAULT '',
     KontoMin                TEXT DEFAULT '',
     AuszugDatum             TEXT DEFAULT '',
