@@ -88,6 +88,12 @@ namespace Mibelix.Syleno.Procs
             return !string.IsNullOrEmpty(sGV) && GVs.Contains(sGV);
         }
 
+        /// <summary>Der Benutzer darf die Umsätze dieses Kontos sehen.</summary>
+        public bool HasRightUms
+        {
+            get { return Mibelix.Syleno.Option.MibelixOption.Rechte.HasRight(Mibelix.Syleno.Option.MibelixOption.mibelixRights.KONTOUMSATZ, KontoID); }
+        }
+
         /// <summary>Von diesem Konto kann per SEPA-Überweisung gezahlt werden.</summary>
         public bool IsZahlKonto
         {
