@@ -15,6 +15,10 @@ namespace Mibelix.Syleno.Hbci
         Error      = 4,
         Warning    = 5,
         Success    = 6,
+        /// <summary>
+        /// A dialog whose whole purpose was done (synchronisation, keys locked).
+        /// </summary>
+        Completed  = 7,
     }
 
     /// MibelixAuftragsTyp

@@ -10,7 +10,7 @@ namespace Mibelix.Syleno.Hbci
     public class MibelixDialogSendKeys : MibelixDialogBase
     {
 
-        public MibelixDialogSendKeys(MibelixZugang ZugangsDaten, Crypt.MibelixSecMed secMed) : base(MibelixDialogTyp.SendKeys, ZugangsDaten, secMed)
+        public MibelixDialogSendKeys(MibelixZugang ZugangsDaten, Syleno.Crypt.MibelixSecMed secMed) : base(MibelixDialogTyp.SendKeys, ZugangsDaten, secMed)
         {
 
         }
@@ -91,14 +91,14 @@ namespace Mibelix.Syleno.Hbci
         {
             // Only RDHNEW adds a key-exchange key and attaches the card certificate to the
             // signature segment.
-            bool RDH7 = Zugang.Modus == HbSecModus.RDHNEW;
+            bool RDH7 = Zugang.Modus == HbSecModus.RDH_7;
             Log.Add("AddHKSAK: Start");
             // Segment order is fixed: encryption key, then the optional key-exchange key, then the
             // signature key; a failure at any step returns false with the earlier segments already
             // added to the message.
             if (Add_HKSAK_Crypt(msg))
             {
-                if (Zugang.Modus == HbSecModus.RDHNEW)
+                if (Zugang.Modus == HbSecModus.RDH_7)
                 {
                     Log.Add("RDH-7 : KE und Zertifikat hinzufügen");
                     if (!Add_HKSAK_KE(msg))
@@ -241,7 +241,7 @@ namespace Mibelix.Syleno.Hbci
                     case "S":
                         // Signature keys in RDHNEW and RDH10 get "19"; other chip modes use "18",
                         // the same as the default branch.
-                        if (Zugang.Modus == HbSecModus.RDHNEW || Zugang.Modus == HbSecModus.RDH10)
+                        if (Zugang.Modus == HbSecModus.RDH_7 || Zugang.Modus == HbSecModus.RDH_10)
                         {
                             seg.SetValue(Elements._190, SubElements._156, "19");
                         }

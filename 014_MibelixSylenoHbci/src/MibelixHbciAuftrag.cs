@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Mibelix.Syleno.Parser;
+using Log = Mibelix.Syleno.Procs.Log;
 
 
 namespace Mibelix.Syleno.Hbci

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mibelix.Syleno.Parser;
+using Log = Mibelix.Syleno.Procs.Log;
 
 
 namespace Mibelix.Syleno.Hbci
@@ -228,11 +229,11 @@ namespace Mibelix.Syleno.Hbci
 
             if (StatusSeg.BezugsSegment > 0)
             {
-                // The reference segment number is used as an index into the sent segments; numbers
-                // outside that range are ignored.
-                if (StatusSeg.BezugsSegment < auftrag.AuftragsNachricht.Segmente.Count)
+                // The reference segment number (from 1) finds the sent segment (index from 0);
+                // numbers outside that range are ignored.
+                if (StatusSeg.BezugsSegment <= auftrag.AuftragsNachricht.Segmente.Count)
                 {
-                    string SegmentKennung = auftrag.AuftragsNachricht.Segmente[StatusSeg.BezugsSegment].Kennung;
+                    string SegmentKennung = auftrag.AuftragsNachricht.Segmente[StatusSeg.BezugsSegment - 1].Kennung;
 
 
                     foreach (MibelixStatusElement mibelixStatusElement in StatusSeg.StatusElemente)

@@ -221,7 +221,7 @@ namespace Mibelix.Syleno.Hbci
                     case HbMedium.HbciPinTAN:
                         return "HBCI/FinTS-PIN/TAN";
 
-                    case HbMedium.ChipKarte:
+                    case HbMedium.Chipkarte:
                         return "Chipkarte mit " + ModusName;
                 }
                 return "";

@@ -2,15 +2,11 @@ using System;
 
 using PublicEvents = Mibelix.Syleno.Hbci.PublicEvents;
 using Log    = Mibelix.Syleno.Procs.Log;
-using MibelixXml = Mibelix.Syleno.Procs.MibelixXml;
-using MibelixConv = Mibelix.Syleno.Procs.MibelixConv;
 
 using Mibelix.Syleno.Procs;
 
 using MibelixOption = Mibelix.Syleno.Option.MibelixOption;
 
-using MibelixEreignisManuell = Mibelix.Syleno.Procs.MibelixEreignisManuell;
-using CallEvents         = Mibelix.Syleno.Procs.MibelixCallback.PublicEvents;
 
 using Mibelix.Syleno.Parser;
 
@@ -45,31 +41,31 @@ namespace Mibelix.Syleno.Hbci
                 if (Daten.Kennung == "HKCCS")
                 {
                     Log.Add("  SEPA-Überweisung");
-                    Sepa = new MibelixSepa(mibelixGutLastKennung.Gutschrift);
+                    Sepa = new MibelixSepa(mibelixGutLastKennung.mibelixParserGutschrift);
                     Sepa.Add(Daten);
 
                     // HKCCS and HKCSE build the same XML here; both take the pain version from the
                     // BPD descriptor.
                     mibelixXMLVersion xmlVers = GetXMLVersionGutschrift(bpd);
-                    xml = Sepa.GenerateXML(mibelixXMLFormat.StringXML, xmlVers);
+                    xml = Sepa.GenerateXML(mibelixXMLFormat.standard, xmlVers);
                 }
                 else if (Daten.Kennung == "HKCSE")
                 {
                     Log.Add("  SEPA-Termin-Überweisung");
-                    Sepa = new MibelixSepa(mibelixGutLastKennung.Gutschrift);
+                    Sepa = new MibelixSepa(mibelixGutLastKennung.mibelixParserGutschrift);
                     Sepa.Add(Daten);
 
                     mibelixXMLVersion vers = GetXMLVersionGutschrift(bpd);
-                    xml = Sepa.GenerateXML(mibelixXMLFormat.StringXML, vers);
+                    xml = Sepa.GenerateXML(mibelixXMLFormat.standard, vers);
                 }
                 else
                 {
                     Log.Add("  Lastschrift - SetzeMandatsDaten");
-                    Sepa = new MibelixSepa(mibelixGutLastKennung.Lastschrift);
+                    Sepa = new MibelixSepa(mibelixGutLastKennung.mibelixParserLastschrift);
                     Sepa.Add(Daten);
 
                     mibelixXMLVersion vers = GetXMLVersionLastschrift(bpd);
-                    xml = Sepa.GenerateXML(mibelixXMLFormat.StringXML, vers);
+                    xml = Sepa.GenerateXML(mibelixXMLFormat.standard, vers);
                     // Only the direct-debit branch dumps the parser log when the generated XML is
                     // empty.
                     if (string.IsNullOrEmpty(xml)) 

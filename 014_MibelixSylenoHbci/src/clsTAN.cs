@@ -2,7 +2,6 @@ using System;
 using Mibelix.Syleno.Procs;
 
 using Log    = Mibelix.Syleno.Procs.Log;
-using MibelixConv    = Mibelix.Syleno.Procs.MibelixConv;
 
 namespace Mibelix.Syleno.Hbci
 {

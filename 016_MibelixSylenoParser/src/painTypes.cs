@@ -23,7 +23,14 @@ namespace Mibelix.Syleno.Parser
         anlage_3_2_9 = 9,
         anlage_3_3_0 = 10,
         anlage_3_3_1 = 11,
-        anlage_3_3_7 = 12
+        anlage_3_3_7 = 12,
+        // die pain-Versionen, die die FinTS-Dialoge aus dem SEPA-Descriptor der BPD wählen
+        PainDefault = 0,
+        Pain001001002 = 20,
+        Pain001001003 = 21,
+        Pain001002002 = 22,
+        Pain001002003 = 23,
+        Pain001003003 = 24
     };
 
     public enum mibelixXMLFormat

@@ -73,6 +73,7 @@ namespace Mibelix.Syleno.Hbci
         /// line.
         /// </summary>
         TextSchl = 140, VWZ = 150,
+        ChipkartenNummer = 6,
     }
 
     // These are the various kinds of sub-elements which HBCI segments can carry
@@ -142,6 +143,11 @@ namespace Mibelix.Syleno.Hbci
         /// These last members fall outside alphabetical order. Appending here rather than sorting
         /// keeps the numbers of all earlier members stable.
         /// </summary>
-        MaximaleAnzahlZeilenVWZ, MinimaleVorlaufzeit, MinimaleVorlaufzeitFirst, MaximaleVorlaufzeit
+        MaximaleAnzahlZeilenVWZ, MinimaleVorlaufzeit, MinimaleVorlaufzeitFirst, MaximaleVorlaufzeit,
+        // Teile der Datenelementgruppen, die die FinTS-Dialoge (014) setzen und lesen; wo sie in welcher
+        // Gruppe stehen, sagt HbciLayout.
+        Landeskennung, Bankleitzahl, CIban, CBic, CNumber, CSubaccount, CCountrycode, CBlz, KontonummerOderIBAN, Kreditkarte,
+        TANMediumKlasse, BezeichnungTANMedium, Mobiltelefonnummer, SE_KartenNrErf, SE_KartenFoNrErf,
+        _104, _110, _237, _156, _231, _143, _31, _71, _30, _223, _87
     }
 }

@@ -32,6 +32,8 @@ namespace Bank
             public int NachrNr;
             public bool Anonym;
             public Kunde Kunde;
+            /// <summary>The PIN the dialog was opened with: a new PIN (HKPAE) counts from the next dialog on.</summary>
+            public string Pin;
             public readonly Dictionary<string, Offen> Offen = new Dictionary<string, Offen>();
         }
 
@@ -109,7 +111,8 @@ namespace Bank
                     dialoge.Remove(d.Id);
                     return Fehler(kopf, hnvsk, "9110", "Signatur fehlt.", d.Id);
                 }
-                if (d.Kunde == null || sha.Get(3, 0) != d.Kunde.Pin)
+                string pin = d.Pin ?? d.Kunde?.Pin;
+                if (d.Kunde == null || sha.Get(3, 0) != pin)
                 {
                     dialoge.Remove(d.Id);
                     a.Meldung(0, "9942", "PIN falsch.");
@@ -118,6 +121,7 @@ namespace Bank
                     return Nachricht(d.Id, kopf, hnvsk, a);
                 }
                 tan = sha.Get(3, 1);
+                d.Pin = pin;
             }
             dialoge[d.Id] = d;
 

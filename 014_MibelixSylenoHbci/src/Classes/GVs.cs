@@ -2,10 +2,9 @@ namespace Mibelix.Syleno.Hbci.Classes
 {
     using System;
     using System.Runtime.CompilerServices;
-    using System.Windows;
+    using Mibelix.Syleno.Option;
     using Mibelix.Syleno.Parser;
-    using Mibelix.Syleno.Segment;
-    using Mibelix.Plugin.Option;
+    using Log = Mibelix.Syleno.Procs.Log;
 
     internal static class GVs
     {
@@ -28,10 +27,11 @@ namespace Mibelix.Syleno.Hbci.Classes
             Log.AddValue("Betrag", auftragsDaten.Betrag.Wert);
 
             // Binary data in the segment is prefixed with its length between @ signs, e.g.
-            // "@1234@" followed by the XML. The count is in UTF-16 chars, so it matches the byte
-            // count only while the XML is single-byte.
-            string laengenKopf = "@" + xml.Length.ToString() + "@";
-            string sepaSegment = laengenKopf + xml;
+            // "@1234@" followed by the XML's UTF-8 bytes; the count is in bytes, and the message
+            // carries one character per byte.
+            byte[] xmlBytes = System.Text.Encoding.UTF8.GetBytes(xml);
+            string laengenKopf = "@" + xmlBytes.Length.ToString() + "@";
+            string sepaSegment = laengenKopf + System.Text.Encoding.Latin1.GetString(xmlBytes);
 
             seg.SetValue(Elements.Cin, sepaSegment);
             // The pain descriptor from the bank parameters names the SEPA format the embedded XML
@@ -105,7 +105,7 @@ namespace Mibelix.Syleno.Hbci.Classes
                 }
                 else if (string.IsNullOrEmpty(auftragsDaten.Konto.IBAN))
                 {
-                    MessageBox.Show(@"IBAN leer");
+                    MibelixOption.Warnung(@"IBAN leer", seg.Kennung);
                 }
             }
         }

@@ -1,0 +1,162 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Bank;
+using Mibelix.Syleno.Hbci;
+using Mibelix.Syleno.Parser;
+using Mibelix.Syleno.Procs;
+using Xunit;
+
+namespace MibelixSyleno.Tests
+{
+    /// <summary>
+    /// Die FinTS-Dialoge (014) gegen die Stand-in-Bank (stubs/Bank), die jeder Test auf einem
+    /// freien Port mit einer Kopie ihrer Daten startet. Kundin anna1, PIN 12345, TAN-Generator
+    /// "chipTAN Karte".
+    /// </summary>
+    public class FinTSTests : IDisposable
+    {
+        private readonly string mDir = Path.Combine(Path.GetTempPath(), "FinTSTests_" + Guid.NewGuid().ToString("N"));
+        private readonly string mDaten;
+        private readonly BankServer mBank = new BankServer();
+
+        public FinTSTests()
+        {
+            Directory.CreateDirectory(mDir);
+            mDaten = Path.Combine(mDir, "bank.json");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "bank.json"), mDaten);
+            TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
+            frei.Start();
+            int port = ((IPEndPoint)frei.LocalEndpoint).Port;
+            frei.Stop();
+            mBank.Start(port, mDaten);
+            Globals.PathAppData = mDir + Path.DirectorySeparatorChar;
+        }
+
+        public void Dispose()
+        {
+            mBank.Stop();
+            Directory.Delete(mDir, true);
+        }
+
+        private MibelixZugang Zugang(string pin = "12345")
+        {
+            return new MibelixZugang
+            {
+                BLZ = "99012345", URL = mBank.Url, Benutzerkennung = "anna1", KundenID = "anna1", PIN = pin,
+                Modus = HbSecModus.PinTan, Medium = HbMedium.HbciPinTAN, HbciVersion = 300, TANVerfahren = "912",
+            };
+        }
+
+        private TanMedium Generator()
+        {
+            return BankDaten.Laden(mDaten).Kunden[0].TanMedien[0];
+        }
+
+        /// <summary>Der TAN-Generator der Kundin: Startcode aus der Challenge plus Geheimnis.</summary>
+        private string TanZu(MibelixAuftrag daten, MibelixTANVerfahren tv, MibelixDialogBase.MibelixTANTyp typ, string challenge, string hhd, string karte, byte[] grafik)
+        {
+            return Generator().Tan(long.Parse(Regex.Match(challenge, @"Startcode (\d+)").Groups[1].Value));
+        }
+
+        [Fact]
+        public void HKTAB_listet_die_TAN_Medien()
+        {
+            MibelixDialogHKTAB dlg = new MibelixDialogHKTAB(Zugang());
+            dlg.Send();
+
+            Assert.True(dlg.Status >= MibelixHbciStatus.Warning);
+            Assert.Equal("HKTAB", dlg.Auftraege[1].Kennung);
+            MibelixSegment hitab = dlg.Auftraege[1].AntwortSegmente.Single(s => s.Kennung == "HITAB");
+            var medien = hitab.ElementeFrom(Elements.TANMedienListe).Select(m => m.GetSubElementValue(SubElements.TANMediumKlasse, 0) + "|"
+                + m.GetSubElementValue(SubElements.BezeichnungTANMedium, 0) + "|" + m.GetSubElementValue(SubElements.Kartennummer, 0)
+                + m.GetSubElementValue(SubElements.Mobiltelefonnummer, 0));
+            Assert.Equal(new[] { "G|chipTAN Karte|5301000001", "M|Handy Anna|+491701234567" }, medien);
+        }
+
+        [Fact]
+        public void HKPAE_aendert_die_PIN_die_Bank_nimmt_danach_nur_die_neue()
+        {
+            // wie die Einrichtung: erst synchronisieren, dabei kommen die BPD mit den TAN-Verfahren
+            new MibelixDialogSync(Zugang()).Send();
+            MibelixDialogPinAendern dlg = new MibelixDialogPinAendern(Zugang());
+            dlg.EnterTAN += TanZu;
+            dlg.Send("67890");
+            Assert.True(dlg.Status >= MibelixHbciStatus.Warning);
+            Assert.Equal(0, dlg.Error.Count);
+
+            MibelixDialogHKTAB alt = new MibelixDialogHKTAB(Zugang("12345"));
+            alt.Send();
+            Assert.Equal(MibelixHbciStatus.Error, alt.Status);
+            MibelixDialogHKTAB neu = new MibelixDialogHKTAB(Zugang("67890"));
+            neu.Send();
+            Assert.True(neu.Status >= MibelixHbciStatus.Warning);
+        }
+
+        [Fact]
+        public void HKTSY_synchronisiert_den_TAN_Generator()
+        {
+            MibelixDialogHKTSY dlg = new MibelixDialogHKTSY(Zugang());
+            dlg.KartenNummer = "5301000001";
+            dlg.KartenFolgeNummer = "1";
+            dlg.ATC = "57";
+            dlg.TAN = Generator().Tan(57);
+            dlg.Send();
+
+            Assert.True(dlg.Status >= MibelixHbciStatus.Warning);
+            Assert.Equal(57, Generator().Atc);
+        }
+
+        [Fact]
+        public void Bankschluessellaenge_wird_anonym_gelesen()
+        {
+            MibelixZugang z = Zugang("");
+            z.Modus = HbSecModus.RDH_10;
+            z.Medium = HbMedium.DateiSicherung;
+            z.Sicherheitsdatei = Path.Combine(mDir, "neu.key");
+            MibelixDialogBankKeysLength dlg = new MibelixDialogBankKeysLength(z);
+            dlg.Send();
+
+            Assert.True(dlg.Status >= MibelixHbciStatus.Warning);
+            Assert.Equal(2048, z.KeyLen);
+        }
+
+        [Fact]
+        public void HKCCS_Ueberweisung_mit_pain001_wird_gebucht()
+        {
+            MibelixDialogStandard dlg = new MibelixDialogStandard(Zugang());
+            MibelixHbciAuftrag a = new MibelixHbciAuftrag();
+            a.Kennung = "HKCCS";
+            a.AuftragsDaten.Kennung = "HKCCS";
+            a.AuftragsDaten.Konto = new MibelixKonto { Name = "Anna Beispiel", Nummer = "1234567890", BLZ = "99012345", IBAN = "DE66990123451234567890", BIC = "STNDDE90XXX" };
+            a.AuftragsDaten.GegenKonto = new MibelixKonto { IBAN = "DE71990123459876543210", BIC = "STNDDE90XXX" };
+            a.AuftragsDaten.Empfaenger = "Bernd Muster";
+            a.AuftragsDaten.Verwendungszweck = "Miete März";
+            a.AuftragsDaten.Betrag.Wert = "12,34";
+            dlg.Auftraege.Add(a);
+            dlg.EnterTAN += TanZu;
+            dlg.Send();
+
+            Assert.True(dlg.Status >= MibelixHbciStatus.Warning);
+            BankDaten bank = BankDaten.Laden(mDaten);
+            Buchung soll = bank.KontoMitIban("DE66990123451234567890").Buchungen.Last();
+            Assert.Equal(-12.34m, soll.Betrag);
+            Assert.Equal("Miete März", soll.Vwz);
+            Assert.Equal(12.34m, bank.KontoMitIban("DE71990123459876543210").Buchungen.Last().Betrag);
+        }
+
+        [Fact]
+        public void Antwort_9942_wird_als_PIN_falsch_gelesen()
+        {
+            MibelixDialogHKTAB dlg = new MibelixDialogHKTAB(Zugang("00000"));
+            dlg.Send();
+
+            Assert.Equal(MibelixHbciStatus.Error, dlg.Status);
+            Assert.Contains(dlg.Error.Items, e => e.Code == 9942 && e.Message == "PIN falsch");
+            Assert.Equal(HbElementTyp.PIN, dlg.Error.ErrorElement);
+        }
+    }
+}
