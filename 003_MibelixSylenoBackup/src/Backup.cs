@@ -1183,7 +1183,7 @@ namespace Mibelix.Syleno.Backup
 
 					// Key files are backed up for file-based media or BCS 3.0, but never for
 					// FinTS_1 security.
-					if ( lSecMode != HbSecModus.FinTS_1 && ( lMedium == HbMedium.FileOnDisk || lSecMode == HbSecModus.BcsVerfahren30 ) )
+					if ( lSecMode != HbSecModus.PinTan && ( lMedium == HbMedium.DateiSicherung || lSecMode == HbSecModus.BcsVerfahren30 ) )
 					{
 						if ( !Directory.Exists( sTo ) )
 						{

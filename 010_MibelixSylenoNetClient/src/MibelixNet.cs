@@ -337,7 +337,7 @@ namespace Mibelix.Syleno.NetClient
 
                         clsBankDaten bank = new clsBankDaten();
                         bank.BankID = bankID;
-                        bank.Modus = HbSecModus.HbEbics;
+                        bank.Modus = HbSecModus.EBICS;
                         if (contact.SecurityMediumType == EbicsSecurityMediumType.A005)
                             bank.Medium = clsBankDaten.eMedium.Disk;
                         else
@@ -1086,7 +1086,7 @@ namespace Mibelix.Syleno.NetClient
                         {
                             Success = clsPayPal.PayPalSend(bank, Status, Banken);
                         }
-                        else if (bank.Modus == HbSecModus.HbEbics)
+                        else if (bank.Modus == HbSecModus.EBICS)
                         {
                             Success = clsEbicsSend.EbicsSendOrders(bank, Status, Banken);
                         }

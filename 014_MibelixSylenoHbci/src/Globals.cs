@@ -65,6 +65,7 @@ namespace Mibelix.Syleno.Hbci
 
         public static void SetKundensystemID(string blz, string benutzerkennung, string kundensystemID)
         {
+            System.IO.Directory.CreateDirectory(Globals.PathAppData);
             clsINIFile.WriteIniValue(Datei, blz + "_" + benutzerkennung, "KundensystemID", kundensystemID);
         }
 

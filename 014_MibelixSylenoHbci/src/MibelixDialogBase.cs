@@ -163,6 +163,8 @@ namespace Mibelix.Syleno.Hbci
         protected void StartSend()
         {
             mLaeuft = true;
+            // Abbrechen im Verbindungsfenster (PublicEvents.CancelDialog) bricht diesen Dialog ab.
+            PublicEvents.Cancel = () => DoAbortSend("Abbruch durch den Benutzer");
             if (MitInit) m_Auftraege.Insert(0, InitAuftrag());
             HashSet<MibelixHbciAuftrag> gesendet = new HashSet<MibelixHbciAuftrag>();
             for (int i = 0; i < m_Auftraege.Count && !SendData.DialogEnde; i++)
@@ -197,6 +199,7 @@ namespace Mibelix.Syleno.Hbci
             }
             Log.Add("Dialog " + DialogTyp + " beendet: Status = " + Status);
             mLaeuft = false;
+            PublicEvents.Cancel = null;
             if (Finished != null) Finished(this);
         }
 

@@ -8,6 +8,7 @@ using Mibelix.Syleno.Hbci;
 using Mibelix.Syleno.Hbci.CALLBACK;
 using Mibelix.Syleno.Comm;
 using Mibelix.Syleno.Procs;
+using HbSecModus = Mibelix.Syleno.Procs.HbSecModus;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Option;
 

@@ -118,7 +118,7 @@ namespace Mibelix.Syleno.Send
                     Log.HbciLogAdd(lt.GetLog());
                     Log.Add("LastBestand: Status = " + lt.Status.ToString());
 
-                    if (lt.Status >= MibelixDialogStatus.Ok)
+                    if (lt.Status >= MibelixHbciStatus.Warning)
                     {
                         Global.Result = true;
                         Global.Connected = false;

@@ -14,6 +14,8 @@ using Mibelix.Syleno.Misc.SQL;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Parser;
 using Mibelix.Syleno.Procs;
+using HbSecModus = Mibelix.Syleno.Procs.HbSecModus;
+using HbMedium = Mibelix.Syleno.Procs.HbMedium;
 using Mibelix.Syleno.Validation;
 using static Mibelix.Syleno.Procs.MibelixProcs;
 
@@ -369,7 +371,7 @@ namespace Mibelix.Syleno.Send
                 secMed.User.Benutzerkennung = zugang.Benutzerkennung;
                 secMed.User.SecVersion = MibelixMisc.SecModus2EVersion(zugang.Modus);
 
-                if (zugang.Medium == HbMedium.Datei)
+                if (zugang.Medium == HbMedium.DateiSicherung)
                 {
                     bRes = secMed.Disk.IniBrief();
                 }

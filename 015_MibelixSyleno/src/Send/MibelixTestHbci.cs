@@ -187,7 +187,7 @@ namespace Mibelix.Syleno.Send
             {
                 Log.HbciLogAdd(dlg.GetLog());
                 // Every status from Ok upward counts as success.
-                if (dlg.Status >= MibelixDialogStatus.Ok)
+                if (dlg.Status >= MibelixHbciStatus.Warning)
                 {
                     Global.Result = true;
                     Global.Connected = false;

@@ -88,9 +88,9 @@ namespace Mibelix.Syleno.Send
             PayPalCount = 0;
             for (int ii = 0; ii < Global.BankSend.Count; ii++)
             {
-                if (Global.BankSend.Items[ii].Modus == Procs.HbSecModus.HB_Ebics)
+                if (Global.BankSend.Items[ii].Modus == Procs.HbSecModus.EBICS)
                     EbicsCount += Global.BankSend.Items[ii].AnzAuftr;
-                else if (Global.BankSend.Items[ii].Modus == Procs.HbSecModus.HB_PayPal)
+                else if (Global.BankSend.Items[ii].Modus == Procs.HbSecModus.HbPayPal)
                     PayPalCount += Global.BankSend.Items[ii].AnzAuftr;
             }
             if (EbicsCount > 0 || PayPalCount > 0)

@@ -54,7 +54,7 @@ namespace Mibelix.Syleno.Send
           Log.Out("--- Erst-Einrichtung ---");
           Global.Connected = true;
 
-          if (Zugang.Modus == HbSecModus.PIN)
+          if (Zugang.Modus == HbSecModus.PinTan)
           {
             // PIN-TAN Verfahren
             Result = FirstInitPinTan(mBank);
@@ -63,7 +63,7 @@ namespace Mibelix.Syleno.Send
           else
           {
             // RDH/RAH
-            if (Zugang.Medium == HbMedium.Chipcard)
+            if (Zugang.Medium == HbMedium.Chipkarte)
             {
               Result = FirstInitChip(mBank);
             }
@@ -281,7 +281,7 @@ namespace Mibelix.Syleno.Send
       
       // ausnehmen von RAH-7 (keine Schlüssel senden)
 
-      if (Zugang.Modus == HbSecModus.PIN_RAH_7)
+      if (Zugang.Modus == HbSecModus.RAH_7)
       {
         bDoSendKeys = false;
         Log.Add("  RAH-7: keine Schlüssel senden");
@@ -335,7 +335,7 @@ namespace Mibelix.Syleno.Send
       {
         if (ValidateBankKey())
         {
-          if (Zugang.Modus == HbSecModus.PIN_RDH_10 || Zugang.Modus == HbSecModus.PIN_RDH_2)
+          if (Zugang.Modus == HbSecModus.RDH_10 || Zugang.Modus == HbSecModus.RDH_2)
             bSendMode = false;
           else
             bSendMode = true;
@@ -607,10 +607,10 @@ namespace Mibelix.Syleno.Send
       error = dialog.Error;
       Log.Add("SendKeys Status = " + dialog.Status);
 
-      if (dialog.Status >= DialogStatus.Done)
+      if (dialog.Status >= MibelixHbciStatus.Warning)
       {
         KeysSent = true;
-        if (Zugang.Medium == HbMedium.Disk)
+        if (Zugang.Medium == HbMedium.DateiSicherung)
         {
           // Schreibe die Schlüssellänge in die Datei
           WriteKeyLen(Zugang.KeyLen,"",-1);          
@@ -658,12 +658,12 @@ namespace Mibelix.Syleno.Send
           else
           {
 
-            if (Zugang.Medium == HbMedium.Disk)
+            if (Zugang.Medium == HbMedium.DateiSicherung)
             {
               Log.Add("SendKeys Disk.IniBrief");
               secMed.Disk.IniBrief();
             }
-            else if (Zugang.Medium == HbMedium.Chipcard)
+            else if (Zugang.Medium == HbMedium.Chipkarte)
             {
               if (secMed.Chip.Login(true))
               {
@@ -797,7 +797,7 @@ namespace Mibelix.Syleno.Send
         dialog.Send(neuPIN);
         error = dialog.Error;
 
-        if (dialog.Status >= DialogStatus.Done)
+        if (dialog.Status >= MibelixHbciStatus.Warning)
         {
           Log.Out("PIN-Änderung erfolgreich");
           bResult = true;
@@ -835,7 +835,7 @@ namespace Mibelix.Syleno.Send
       Log.Add("FirstInit: Status = " + dialog.Status);
       error = dialog.Error;
 
-      if (dialog.Status >= DialogStatus.Done)
+      if (dialog.Status >= MibelixHbciStatus.Warning)
       {
         clsParamsNeu.CheckParamUpdate(dialog, Bank,true);
       }      
@@ -849,7 +849,7 @@ namespace Mibelix.Syleno.Send
         needTANBez = false;
       }
 
-      if (dialog.Status >= DialogStatus.Done)
+      if (dialog.Status >= MibelixHbciStatus.Warning)
         return true;
 
       else
@@ -877,7 +877,7 @@ namespace Mibelix.Syleno.Send
       error = Dialog.Error;
       clsParamsNeu.CheckParamUpdate(Dialog, Bank,true);
       clsTANNeu.DecoupledCheckStatusEvent -= new clsTANNeu.DecoupledCheckStatusOnlineDelegate(Dialog.DecoupledSendStatusAbfrage);
-      if (Dialog.Status >= DialogStatus.Done)
+      if (Dialog.Status >= MibelixHbciStatus.Warning)
       {
         return true;
       }
@@ -902,7 +902,7 @@ namespace Mibelix.Syleno.Send
       Dialog.Send();
       error = Dialog.Error;
 
-      if (Dialog.Status >= DialogStatus.Done)
+      if (Dialog.Status >= MibelixHbciStatus.Warning)
       {
         return true;
       }
@@ -930,7 +930,7 @@ namespace Mibelix.Syleno.Send
       error = Dialog.Error;
       Log.Add("SendGetBankKeys: Error.Count = " + error.Count);
 
-      if (Dialog.Status >= DialogStatus.Done)
+      if (Dialog.Status >= MibelixHbciStatus.Warning)
       {
         return true;
       }
@@ -949,7 +949,7 @@ namespace Mibelix.Syleno.Send
       {     
         Log.HbciLogAdd(dlg.GetLog());
 
-        if (dlg.Status >= DialogStatus.Done)
+        if (dlg.Status >= MibelixHbciStatus.Warning)
         {                    
           Global.Result = true;
         }

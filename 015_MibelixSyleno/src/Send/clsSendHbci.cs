@@ -58,7 +58,7 @@ namespace Mibelix.Syleno.Send
                     {
                         // A PIN/TAN login with no TAN medium name gets one before any order is
                         // filled. Logins that only fetch data are skipped.
-                        if (Bank.Modus == Mibelix.Syleno.Procs.HbSecModus.HB_PIN_TAN)
+                        if (Bank.Modus == Mibelix.Syleno.Procs.HbSecModus.PinTan)
                         {
                             if (Bank.TANMedBez == "")
                             {
@@ -1076,7 +1076,7 @@ namespace Mibelix.Syleno.Send
         {
             if (Global.Hb.User.SecModus != TorroTo.HbSecModus.HB_HBCI_PIN_TAN)
             {
-                if (Global.Hb.User.Medium == HbMedium.HB_CHIP)
+                if (Global.Hb.User.Medium == TorroTo.HbMedium.HB_CHIP)
                 {
                     Log.Add("InsertMedium: Chipkarte");
                     // With no PIN stored, the card prompt appears only for readers with secure PIN
@@ -1457,7 +1457,7 @@ namespace Mibelix.Syleno.Send
             if (bpd.Load(Bank.BLZ, Bank.HBCIVersion))
             {
                 string url;
-                if (Bank.Modus == Mibelix.Syleno.Procs.HbSecModus.HB_PIN_TAN)
+                if (Bank.Modus == Mibelix.Syleno.Procs.HbSecModus.PinTan)
                 {
                     url = bpd.UrlPinTan.ToLower();
                     Log.Add("CheckNewBpdUrl: URL-PinTan in BPD = " + url);
@@ -1522,7 +1522,7 @@ namespace Mibelix.Syleno.Send
                             if (sLine.StartsWith(blz))
                             {
                                 string[] s = sLine.Split('\t');
-                                if (modus == Mibelix.Syleno.Procs.HbSecModus.HB_PIN_TAN)
+                                if (modus == Mibelix.Syleno.Procs.HbSecModus.PinTan)
                                 {
                                     // If the PIN/TAN version column is empty, the general version
                                     // is used.

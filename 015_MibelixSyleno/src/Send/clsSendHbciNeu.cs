@@ -24,7 +24,7 @@ namespace Mibelix.Syleno.Send
                 return;
             }
 
-            if (zugang.Medium == HbMedium.Chipcard)
+            if (zugang.Medium == HbMedium.Chipkarte)
             {
                 Log.Add("InsertMedium: Chipkarte");
 

@@ -26,17 +26,17 @@ namespace Mibelix.Syleno.Send
         {
             switch (typ)
             {
-                case MibelixDialogBase.MibelixTANTyp.T_MibelixDialogBase_TAND_DecText:
+                case MibelixDialogBase.MibelixTANTyp.Decoupled:
                     return GetTAN_Decoupled(daten, tanVerf, challenge);
-                case MibelixDialogBase.MibelixTANTyp.T_MibelixDialogBase_TAN_Optical:
+                case MibelixDialogBase.MibelixTANTyp.Optic:
                     return GetTANOptic(daten, tanVerf, challenge, challengeHHD, cardNr);
-                case MibelixDialogBase.MibelixTANTyp.T_MibelixDialogBase_TAN_Photo:
+                case MibelixDialogBase.MibelixTANTyp.Photo:
                     return GetTANPhoto(daten, tanVerf, challenge, challengeHHD, grafik);
-                case MibelixDialogBase.MibelixTANTyp.T_MibelixDialogBase_TAN_QR:
+                case MibelixDialogBase.MibelixTANTyp.QR:
                     return GetTANQR(daten, tanVerf, challenge, challengeHHD, grafik);
-                case MibelixDialogBase.MibelixTANTyp.T_MibelixDialogBase_TAN_Chipusb:
+                case MibelixDialogBase.MibelixTANTyp.Usb:
                     return GetTANChipUSB(daten, tanVerf, challenge, challengeHHD, cardNr);
-                case MibelixDialogBase.MibelixTANTyp.T_MibelixDialogBase_TAN_2Schritt:
+                case MibelixDialogBase.MibelixTANTyp.Zweischritt:
                     return GetTAN2Schritt(daten, tanVerf, challenge, challengeHHD);
                 default:
                     return "";
