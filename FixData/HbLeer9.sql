@@ -8,7 +8,8 @@ CREATE TABLE Optionen (
     Version     INTEGER DEFAULT 0,
     Passwort    TEXT DEFAULT '',
     Benutzer    TEXT DEFAULT '',
-    Zusatz      TEXT DEFAULT ''
+    Zusatz      TEXT DEFAULT '',
+    DbId        INTEGER DEFAULT 0
 );
 INSERT INTO Optionen (Version, Passwort, Benutzer, Zusatz) VALUES (900, '', '', '');
 

@@ -33,6 +33,14 @@ namespace  Mibelix.Syleno.Login
 		}
 
 		/// <summary>
+		/// Eine Zeile aus sFormat mit den Werten (String.Format).
+		/// </summary>
+		public static void DoLog(string sFormat, params object[] aWerte)
+		{
+			DoLog(String.Format(sFormat, aWerte));
+		}
+
+		/// <summary>
 		/// Deletes the whole log file; a missing file or error is ignored.
 		/// </summary>
 		public static void ClearLog()

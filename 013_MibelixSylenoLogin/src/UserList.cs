@@ -39,10 +39,6 @@ namespace Mibelix.Syleno.Login
         {
             try
             {
-                // Global.Owner is set here before anything else and is later used as the owner of
-                // the login and edit windows.
-                Global.Owner = MibelixOption.GetSetting(MibelixOption.mibelixSettings.Main);
-
                 if (string.IsNullOrWhiteSpace(XML_Path)) CheckPath();
 
                 if (!string.IsNullOrWhiteSpace(XML_Path))
@@ -63,6 +59,7 @@ namespace Mibelix.Syleno.Login
                         n.DbPath = MibelixOption.GetFullPath(xDoc.GetValue("Pfad", i));
                         n.IniFile = MibelixOption.GetFullPath(xDoc.GetValue("IniDatei", i));
                         n.PwdResetAllowed = Convert.ToBoolean(xDoc.GetValue("PwdReset", i));
+                        n.Aktiv = xDoc.GetValue("Aktiv", i) == "1";
                         // An empty IniDatei field falls back to the general options setting, so
                         // IniFile is never taken from an empty entry.
                         if (string.IsNullOrEmpty(xDoc.GetValue("IniDatei", i)))
@@ -98,7 +95,7 @@ namespace Mibelix.Syleno.Login
                 // Errors are logged and shown, not rethrown, so callers carry on with whatever the
                 // list held before.
                 Log.DoLog("{0}: {1}", "fillItems", ex.ToString());
-                System.Windows.MessageBox.Show(ex.Message, "MibelixLogin.FillUserList");
+                MibelixOption.Warnung(ex.Message, "MibelixLogin.FillUserList");
             }
         }
 
@@ -114,20 +111,21 @@ namespace Mibelix.Syleno.Login
 
                 XmlDbDocument xDoc = new XmlDbDocument(XML_Path);
 
-                // The list index i is also used as the record index in the file, which only
-                // matches while no restricted profile sits at index 0.
+                // The restricted profile at index 0 has no record in the file, so the records
+                // start one index later while it is there.
+                int iErster = mvarUserList.Count > 0 && mvarUserList[0].Eingeschr ? 1 : 0;
                 for (int i = 0; i < mvarUserList.Count; i++)
                 {
                     UserData u = mvarUserList[i];
                     if (u.DbPath == user.DbPath)
                     {
                         mvarUserList[i].Aktiv = true;
-                        xDoc.SetValue("Aktiv", "1", i);
+                        if (!u.Eingeschr) xDoc.SetValue("Aktiv", "1", i - iErster);
                     }
                     else
                     {
                         mvarUserList[i].Aktiv = false;
-                        xDoc.SetValue("Aktiv", "0", i);
+                        if (!u.Eingeschr) xDoc.SetValue("Aktiv", "0", i - iErster);
                     }
                 }
                 xDoc.Save();
@@ -135,7 +133,7 @@ namespace Mibelix.Syleno.Login
             catch (Exception ex)
             {
                 Log.DoLog("{0}: {1}", "SetAktiv", ex.ToString());
-                System.Windows.MessageBox.Show(ex.Message, "MibelixLogin.SetAktiv");
+                MibelixOption.Warnung(ex.Message, "MibelixLogin.SetAktiv");
             }
         }
 
@@ -167,7 +165,7 @@ namespace Mibelix.Syleno.Login
             catch (Exception ex)
             {
                 Log.DoLog("{0}: {1}", "AddNewUser", ex.ToString());
-                System.Windows.MessageBox.Show(ex.Message, "MibelixLogin.AddNewUser");
+                MibelixOption.Warnung(ex.Message, "MibelixLogin.AddNewUser");
             }
         }
 
@@ -190,9 +188,10 @@ namespace Mibelix.Syleno.Login
                         UserData u = mvarUserList[i];
                         if (u.UserID == id)
                         {
-                            // The file record is deleted at the list index, so the same index rule
-                            // as in SetAktiv applies here.
-                            xDoc.Delete(i);
+                            // The same index rule as in SetAktiv; the restricted profile is its
+                            // own file.
+                            if (u.Eingeschr) System.IO.File.Delete(MibelixOption.GetSetting(MibelixOption.mibelixSettings.Eingeschraenkt));
+                            else xDoc.Delete(mvarUserList[0].Eingeschr ? i - 1 : i);
                             mvarUserList.RemoveAt(i);
                             break;
                         }
@@ -204,7 +203,7 @@ namespace Mibelix.Syleno.Login
             catch (Exception ex)
             {
                 Log.DoLog("{0}: {1}", "Userliste löschen", ex.ToString());
-                System.Windows.MessageBox.Show(ex.Message, "MibelixLogin.DeleteUser");
+                MibelixOption.Warnung(ex.Message, "MibelixLogin.DeleteUser");
             }
         }
 
@@ -242,6 +241,35 @@ namespace Mibelix.Syleno.Login
                 if (u.UserName == username) return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Der angemeldete Benutzer; MibelixLogin setzt ihn nach Anmeldung, Wechsel und Neuanlage.
+        /// </summary>
+        public static UserData ActiveUser { get; set; }
+
+        private static List<UserData> mvarWechselList = new List<UserData>();
+
+        /// <summary>
+        /// Die Benutzer, zu denen in einer Sitzung gewechselt werden kann: alle außer dem
+        /// angemeldeten (FillWechselList).
+        /// </summary>
+        public static ObservableCollection<UserData> WechselList
+        {
+            get { return new ObservableCollection<UserData>(mvarWechselList); }
+        }
+
+        /// <summary>
+        /// Liest die Benutzer neu (Fill) und stellt daraus die WechselList zusammen.
+        /// </summary>
+        public static void FillWechselList()
+        {
+            Fill();
+            mvarWechselList.Clear();
+            foreach (var u in mvarUserList)
+            {
+                if (ActiveUser == null || u.UserID != ActiveUser.UserID) mvarWechselList.Add(u);
+            }
         }
     }
 }

@@ -18,8 +18,8 @@ namespace Mibelix.Syleno.Login
         private bool mbFromBackup = false;
 
         /// <summary>
-        /// The dialog is owned by Global.Owner, which UserList.Fill sets, so Fill has to run before
-        /// this window is built.
+        /// The dialog is owned by Global.Owner, the main window set at the program's start;
+        /// UserList.Fill has to run before this window is built.
         /// </summary>
         public LoginWindow(bool fromBackup)
         {

@@ -226,6 +226,7 @@ namespace Mibelix.Syleno.Db
             switch (o)
             {
                 case null: return 0;
+                case DBNull _: return 0;
                 case bool b: return b ? 1 : 0;
                 case string s: return int.TryParse(s.Trim(), out int i) ? i : 0;
                 case byte[] _: return 0;
