@@ -3,8 +3,6 @@ using System.Windows;
 
 using System.Security.Cryptography;
 
-using MibelixNetDB;
-using MibelixSerializer9;
 
 
 public static class abCrypt {

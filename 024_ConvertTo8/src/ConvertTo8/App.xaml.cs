@@ -1,4 +1,5 @@
 using System.Windows;
+using Mibelix.Syleno.Option;
 
 namespace ConvertTo8 {
     /// <summary>
@@ -6,6 +7,7 @@ namespace ConvertTo8 {
     /// </summary>
     public partial class App : Application {
         private void Application_Startup(object sender, StartupEventArgs e) {
+            MibelixOption.Oberflaeche = true;
             string Parameter = "";
             // Only exactly one argument is used; none or several pass an empty string.
             if (e.Args.Length == 1) {

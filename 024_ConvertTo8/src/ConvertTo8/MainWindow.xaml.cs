@@ -155,6 +155,12 @@ namespace ConvertTo8
       {
          try
          {
+            // A source older than version 7 (a USB folder is not checked before) is refused
+            // before anything of version 9 is changed.
+            if (Old.Version < 7)
+            {
+               return false;
+            }
             string userdb = SyleNo9.CurUser + "Daten\\";
             cmdStart.IsEnabled = false;
             spMain.Visibility = Visibility.Collapsed;
@@ -194,12 +200,6 @@ namespace ConvertTo8
             RecordSet newuser = new RecordSet("SELECT * FROM UserDaten", newdb);
 
             Out("Alte UserDat öffnen: " + Old.UserDat);
-            // Defensive stop: Version < 7 never gets here from cmdStart_Click, so the version-6
-            // branches inside the loop below are not reached either.
-            if (Old.Version < 7)
-            {
-               return false;
-            }
             Connection olddb = clsSecure.OpenUserDb(Old.UserDat);
             RecordSet olduser = new RecordSet("SELECT * FROM UserDaten", olddb);
             olduser.MoveFirst();
@@ -818,9 +818,7 @@ namespace ConvertTo8
                flags.OnlAbrufMaxTage = GetFlag(IniOld, "Online", "AbrufMaxTage");
 
                flags.UmsDruckEndToEndId = GetFlag(IniOld, "Umsaetze", "DruckEndToEndId");
-               // This second assignment to UmsNeuRead overwrites the value read from
-               // Homebanking/UmsNeuRead above.
-               flags.UmsNeuRead = GetFlag(IniOld, "Umsaetze", "NeuReadManual");
+               flags.UmsReadManual = GetFlag(IniOld, "Umsaetze", "NeuReadManual");
                flags.UmsCheckLas = GetFlag(IniOld, "Umsaetze", "CheckLast", true);
                flags.UmsShowMT942 = GetFlag(IniOld, "Umsaetze", "ShowMT942", true);
                flags.UmsShowOffen = GetFlag(IniOld, "Umsaetze", "ShowOffen");
@@ -1152,7 +1150,9 @@ namespace ConvertTo8
       private void ConvertLicenseFile(SyleNoTyp old, string OldFile, string NewFile)
       {
          #region - Convert V8 to V9
-         if (old.Version == 8)
+         // A version 8 licence, and the version 9 licence of a local installation (USBLokal),
+         // is copied as it is.
+         if (old.Version == 8 || old.Version == 9)
          {
             File.Copy(OldFile, NewFile);
             return;
