@@ -12,7 +12,7 @@ namespace Mibelix.Syleno.Update
     UpgradeDaten        tabDaten;
     UpgradeDownload     tabDownload;
     
-    private const string UPG_IMAGE_BACK = "https://www.vendor-site.example/images/UpgradeAssistentBack.jpg";
+    private static readonly string UPG_IMAGE_BACK = MibelixUpdate.ServerUrl + "images/UpgradeAssistentBack.png";
 
     public bool UpgradeStarted = false;
 

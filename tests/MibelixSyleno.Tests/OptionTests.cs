@@ -6,6 +6,7 @@ using Xunit;
 
 namespace MibelixSyleno.Tests
 {
+    [Collection("SyleNoAll.ini")]
     public class OptionTests
     {
         private readonly string mRoot = TestUmgebung.Root;
