@@ -159,9 +159,9 @@ namespace Mibelix.Syleno.Parser
                         PdfReader reader = new PdfReader(this.pdfFile);
                         PdfDictionary catalog;
                         catalog = reader.Catalog;
-                        PdfDictionary dictPdfEmbeddedFiles = catalog.GetAsDict(PdfName.NAMES);
-                        PdfDictionary dictEmbeddedFile = dictPdfEmbeddedFiles.GetAsDict(PdfName.EMBEDDEDFILES);
-                        PdfArray arrFiles = dictEmbeddedFile.GetAsArray(PdfName.NAMES);
+                        PdfDictionary dictPdfEmbeddedFiles = catalog.GetAsDict(PdfName.Names);
+                        PdfDictionary dictEmbeddedFile = dictPdfEmbeddedFiles.GetAsDict(PdfName.Embeddedfiles);
+                        PdfArray arrFiles = dictEmbeddedFile.GetAsArray(PdfName.Names);
                         int iEnd = arrFiles.ArrayList.Count;
                         // The PDF name tree array alternates file name and file specification, so
                         // the step is 2 and index i + 1 holds the dictionary for the name at i.
@@ -174,13 +174,13 @@ namespace Mibelix.Syleno.Parser
                             PdfString fileName = arrFiles.GetAsString(i);
                             PdfDictionary dictFileObject = arrFiles.GetAsDict(i + 1);
                             PdfDictionary dictEF = dictFileObject.GetAsDict(PdfName.EF);
-                            PRStream embeddedStream = null;
+                            PrStream embeddedStream = null;
                             // The unicode file entry is preferred and the plain one is only used
                             // when UF is absent.
-                            if (dictEF.Contains(PdfName.UF))
-                                embeddedStream = (PRStream)dictEF.GetAsStream(PdfName.UF);
+                            if (dictEF.Contains(PdfName.Uf))
+                                embeddedStream = (PrStream)dictEF.GetAsStream(PdfName.Uf);
                             else
-                                embeddedStream = (PRStream)dictEF.GetAsStream(PdfName.F);
+                                embeddedStream = (PrStream)dictEF.GetAsStream(PdfName.F);
                             byte[] embeddedBytes = PdfReader.GetStreamBytes(embeddedStream);
 
                             System.Text.Encoding utf = System.Text.Encoding.UTF8;
@@ -296,8 +296,11 @@ namespace Mibelix.Syleno.Parser
                 }
                 _auftrag.Betrag.Waehrung= clsGlobal.GetInnerText(xN, "InvoiceCurrencyCode");
                 _auftrag.GegenKonto.IBAN = clsGlobal.GetInnerText(xN, new string[] { "SpecifiedTradeSettlementPaymentMeans", "PayeePartyCreditorFinancialAccount", "IBANID" });
-                _auftrag.GegenKonto.BIC = clsGlobal.GetInnerText(xN, new string[] { "PayeeSpecifiedCreditorFinancialInstitution", "BICID" });
-                _auftrag.EndToEndID = clsGlobal.GetInnerText(xN, "PaymentReference");
+                _auftrag.GegenKonto.BIC = clsGlobal.GetInnerText(xN, new string[] { "SpecifiedTradeSettlementPaymentMeans", "PayeeSpecifiedCreditorFinancialInstitution", "BICID" });
+                // PaymentReference is the payee's remittance text (up to 140 characters), so it is
+                // the purpose of the transfer, not its end-to-end ID (35 characters).
+                string sReferenz = clsGlobal.GetInnerText(xN, "PaymentReference");
+                if (!string.IsNullOrEmpty(sReferenz)) _auftrag.Verwendungszweck = sReferenz;
             }
             catch (Exception e)
             {

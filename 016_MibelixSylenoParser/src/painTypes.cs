@@ -5,7 +5,12 @@ namespace Mibelix.Syleno.Parser
     /// </summary>
     public enum mibelixGutLastKennung {
         mibelixParserGutschrift = 0,
-        mibelixParserLastschrift = 1
+        mibelixParserLastschrift = 1,
+        Gutschrift = mibelixParserGutschrift,
+        Lastschrift = mibelixParserLastschrift,
+        GUT = mibelixParserGutschrift,
+        /// <summary>A single credit transfer (HKCCS, HKCSE, HKCDE).</summary>
+        EINZEL = 2
     };
 
     /// <summary>
@@ -23,13 +28,22 @@ namespace Mibelix.Syleno.Parser
         anlage_3_2_9 = 9,
         anlage_3_3_0 = 10,
         anlage_3_3_1 = 11,
-        anlage_3_3_7 = 12
+        anlage_3_3_7 = 12,
+        /// <summary>The bank names no pain version: the writer's default.</summary>
+        PainDefault = 0,
+        Pain001001002 = 13,
+        Pain001001003 = 14,
+        Pain001002002 = 15,
+        Pain001002003 = 16,
+        Pain001003003 = 17
     };
 
     public enum mibelixXMLFormat
     {
         standard = 0,
         container = 1,
-        EpcIso = 2
+        EpcIso = 2,
+        /// <summary>The XML as a string (what the FinTS segments carry).</summary>
+        StringXML = 3
     };
 }
