@@ -359,15 +359,13 @@ namespace Mibelix.Syleno.DockControls
                     {
                         cur.Margin = new Thickness (2);
                         sp.Margin = new Thickness (4);
-                        // This changes the entry's own font size, not the sub-item's, and it
-                        // overrides the FontSize property.
-                        tbName.FontSize = 14;
+                        cur.FontSize = 14;
                     }
                     else
                     {
                         cur.Margin = new Thickness(1);
                         sp.Margin = new Thickness(2);
-                        tbName.FontSize = 12;
+                        cur.FontSize = 12;
                     }
                 }
                 else
@@ -375,7 +373,7 @@ namespace Mibelix.Syleno.DockControls
                     cur.Height = 32 ;                    // 24 + 2* 4
                     cur.Margin = new Thickness(4);
                     sp.Margin  = new Thickness(6);
-                    tbName.FontSize = 16;
+                    cur.FontSize = 16;
                 }
 
 

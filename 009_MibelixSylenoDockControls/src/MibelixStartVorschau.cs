@@ -306,7 +306,7 @@ namespace Mibelix.Syleno.DockControls {
         private void pSetzeElementSerializer(MibelixVorschauItem item) {
             DockBar db = MibelixOption.Serializer.DockBar("Uebersicht", item.Key); // Collectionbar aus der XML-Datei holen.
             if (db == null) {
-                System.Windows.MessageBox.Show("Element " + Key + " nicht gefunden", "StartAnpasen.SetzeElement");
+                System.Windows.MessageBox.Show("Element " + item.Key + " nicht gefunden", "StartAnpasen.SetzeElement");
                 return;
             }
 
