@@ -41,31 +41,31 @@ namespace Mibelix.Syleno.Hbci
                 if (Daten.Kennung == "HKCCS")
                 {
                     Log.Add("  SEPA-Überweisung");
-                    Sepa = new MibelixSepa(mibelixGutLastKennung.mibelixParserGutschrift);
+                    Sepa = new MibelixSepa(mibelixGutLastKennung.Gutschrift);
                     Sepa.Add(Daten);
 
                     // HKCCS and HKCSE build the same XML here; both take the pain version from the
                     // BPD descriptor.
                     mibelixXMLVersion xmlVers = GetXMLVersionGutschrift(bpd);
-                    xml = Sepa.GenerateXML(mibelixXMLFormat.standard, xmlVers);
+                    xml = Sepa.GenerateXML(mibelixXMLFormat.StringXML, xmlVers);
                 }
                 else if (Daten.Kennung == "HKCSE")
                 {
                     Log.Add("  SEPA-Termin-Überweisung");
-                    Sepa = new MibelixSepa(mibelixGutLastKennung.mibelixParserGutschrift);
+                    Sepa = new MibelixSepa(mibelixGutLastKennung.Gutschrift);
                     Sepa.Add(Daten);
 
                     mibelixXMLVersion vers = GetXMLVersionGutschrift(bpd);
-                    xml = Sepa.GenerateXML(mibelixXMLFormat.standard, vers);
+                    xml = Sepa.GenerateXML(mibelixXMLFormat.StringXML, vers);
                 }
                 else
                 {
                     Log.Add("  Lastschrift - SetzeMandatsDaten");
-                    Sepa = new MibelixSepa(mibelixGutLastKennung.mibelixParserLastschrift);
+                    Sepa = new MibelixSepa(mibelixGutLastKennung.Lastschrift);
                     Sepa.Add(Daten);
 
                     mibelixXMLVersion vers = GetXMLVersionLastschrift(bpd);
-                    xml = Sepa.GenerateXML(mibelixXMLFormat.standard, vers);
+                    xml = Sepa.GenerateXML(mibelixXMLFormat.StringXML, vers);
                     // Only the direct-debit branch dumps the parser log when the generated XML is
                     // empty.
                     if (string.IsNullOrEmpty(xml)) 

@@ -13,8 +13,8 @@ namespace Mibelix.Syleno.Parser
     /// <summary>
     /// Erzeugt die SEPA-Nachricht (pain) zu Aufträgen eines Kontos: Überweisungen als pain.001
     /// (Schema der Version .03, Namensraum nach der gewählten Version), Lastschriften als pain.008
-    /// (.02, CORE) der entsprechenden Generation. Die Vorgängerformate pain.001.00x.02 und die
-    /// Formate Container und EpcIso erzeugt sie nicht (leeres Ergebnis, Grund im Logger).
+    /// (.02, CORE) der entsprechenden Generation, als Text (standard/StringXML). Die Vorgängerformate
+    /// pain.001.00x.02 und die Formate Container und EpcIso erzeugt sie nicht (leeres Ergebnis, Grund im Logger).
     /// </summary>
     public class MibelixSepa
     {
@@ -38,7 +38,7 @@ namespace Mibelix.Syleno.Parser
         {
             bool last = mArt == mibelixGutLastKennung.mibelixParserLastschrift;
             string pain = Namensraum(version, last);
-            if (format != mibelixXMLFormat.standard || pain == null || mAuftraege.Count == 0)
+            if ((format != mibelixXMLFormat.standard && format != mibelixXMLFormat.StringXML) || pain == null || mAuftraege.Count == 0)
             {
                 Logger.WriteLog("MibelixSepa: Format " + format + " / " + version + " mit " + mAuftraege.Count + " Aufträgen wird nicht erzeugt.", true);
                 return "";
