@@ -54,6 +54,7 @@ CREATE TABLE BankDaten (
     BankKey1                TEXT DEFAULT '',
     BankKey2                TEXT DEFAULT '',
     EbicsVersion            TEXT DEFAULT '',
+    HostID                  TEXT DEFAULT '',
     Zusatz                  TEXT DEFAULT ''
 );
 

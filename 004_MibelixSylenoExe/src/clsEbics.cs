@@ -133,10 +133,10 @@ namespace Mibelix.Syleno.Exe
                 MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {              
                 // Schlüssel-Version aktualisieren
-                if (EbicsAdmin(EbicsAdm.UpdateBankKey, BankID))
+                if (EbicsAdmin(EbicsAdm.ChangePIN, BankID))
                 {
-                    // The PIN is cleared only after the bank key update has succeeded, so a failed
-                    // update leaves the stored PIN untouched.
+                    // The PIN is cleared only after the PIN change has succeeded, so a failed
+                    // change leaves the stored PIN untouched.
                     RecordSet rs = new RecordSet();
 
                     if (clsDb.SucheBankByID(BankID, rs))
@@ -151,7 +151,7 @@ namespace Mibelix.Syleno.Exe
                         }
                         rs.Close();
                     }
-                    // Returns true once the key update succeeded, even when the bank record was
+                    // Returns true once the PIN change succeeded, even when the bank record was
                     // not found or had no stored PIN.
                     return true;
                 }
@@ -167,7 +167,7 @@ namespace Mibelix.Syleno.Exe
         {
             // The result is not used; success or failure is left to EbicsAdmin and the send
             // component.
-            if (EbicsAdmin(EbicsAdm.PrintIniLetter, BankID))
+            if (EbicsAdmin(EbicsAdm.PrintIni, BankID))
             {
             }
         }
@@ -184,7 +184,7 @@ namespace Mibelix.Syleno.Exe
               MessageBoxResult.Yes)
             {
                 // Schlüssel-Länge aktualisieren
-                if (EbicsAdmin(EbicsAdm.UpdateKeyLength, BankID))
+                if (EbicsAdmin(EbicsAdm.UpgradeKeys, BankID))
                 {
                 }
             }
@@ -197,7 +197,7 @@ namespace Mibelix.Syleno.Exe
         {
             // Only the protocol request asks for a date range first; if that dialog is cancelled,
             // nothing is sent and false is returned.
-            if (modus == EbicsAdm.PrintProtocol)
+            if (modus == EbicsAdm.Protokoll)
             {
                 frmEbicsProtokoll frm = new frmEbicsProtokoll();
                 frm.ShowDialog();

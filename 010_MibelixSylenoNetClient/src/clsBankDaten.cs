@@ -18,6 +18,7 @@ namespace Mibelix.Syleno.NetClient
 
         public int BankID { get; set; }
         public string BankName { get; set; } = "";
+        public HbSecModus Modus { get; set; }
         public eMedium Medium { get; set; }
         public int AnzAuftr { get; set; }
         public List<KontoDaten> Konten { get; } = new List<KontoDaten>();

@@ -10,7 +10,7 @@ using System.Text.Json;
 
 namespace Bank
 {
-    public class BankDaten
+    public partial class BankDaten
     {
         /// <summary>What the file is, kept in it (JSON has no comments).</summary>
         public string Hinweis { get; set; }

@@ -56,6 +56,11 @@ namespace Bank
         {
             try
             {
+                if (ctx.Request.HttpMethod == "POST" && ctx.Request.Url.AbsolutePath.TrimEnd('/') == "/ebics")
+                {
+                    Ebics.Beantworte(ctx, rechner);
+                    return;
+                }
                 if (ctx.Request.HttpMethod != "POST" || ctx.Request.Url.AbsolutePath.TrimEnd('/') != "/fints")
                 {
                     ctx.Response.StatusCode = 404;

@@ -11,7 +11,7 @@ using System.Security.Cryptography;
 
 namespace Bank
 {
-    internal class Bankrechner
+    internal partial class Bankrechner
     {
         /// <summary>Orders that need a TAN (HIPINS "J"); the others are carried out straight away.</summary>
         private static readonly string[] TanPflichtig = { "HKCCS", "HKDSE", "HKDME", "HKPAE" };

@@ -108,7 +108,7 @@ namespace Mibelix.Syleno.Send
 
         /// <summary>
         /// Runs one admin task against the given database connection. Global.Db is set for the
-        /// duration and cleared afterwards. Returns false for PrintIni and for unknown modes.
+        /// duration and cleared afterwards. Returns false for PrintIni, UpgradeKeys and for unknown modes.
         /// </summary>
         public static bool EbicsAdmin(EbicsAdm modus, int BankID, Connection db, string von, string bis)
         {
@@ -144,6 +144,10 @@ namespace Mibelix.Syleno.Send
                 case EbicsAdm.Sync:
                     Log.Titel = "EBICS Synchronisierung";
                     ret = net.Sync(BankID);
+                    break;
+                case EbicsAdm.UpgradeKeys:
+                    Log.Titel = "EBICS Schlüsseländerung";
+                    net.UpgradeKeys(BankID);
                     break;
             }
 
