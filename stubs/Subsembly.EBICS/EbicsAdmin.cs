@@ -46,6 +46,11 @@ namespace Subsembly.EBICS.Admin
         /// </summary>
         public static void GenerateUserKeysIniLetter(EbicsContact contact)
         {
+            if (!(contact.SecurityMedium is EbicsKeyFile keys) || keys.Signatur == null)
+            {
+                MessageBox.Show("Das Sicherheitsmedium ist nicht geöffnet.", "INI-Brief");
+                return;
+            }
             string datei = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(contact.KeyFilePath)),
                 "INI-Brief_" + contact.PartnerID + "_" + contact.UserID + ".txt");
             File.WriteAllText(datei, IniBrief(contact), Encoding.UTF8);
