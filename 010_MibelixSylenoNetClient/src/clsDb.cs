@@ -47,13 +47,13 @@ namespace Mibelix.Syleno.NetClient
         public static int EbicsSaveContactToDB(EbicsContact contact)
         {
             using (RecordSet rs = new RecordSet("SELECT * FROM BankDaten WHERE Sicherheitsmodus = @p0 AND HostID = @p1 AND KundenID = @p2 AND Benutzerkennung = @p3",
-                Global.DbConn, (int)HbSecModus.HbEbics, contact.HostID, contact.PartnerID, contact.UserID))
+                Global.DbConn, (int)HbSecModus.EBICS, contact.HostID, contact.PartnerID, contact.UserID))
             {
                 if (rs.EOF)
                 {
                     rs.AddNew();
                     rs.SetLong("ID", Global.DbConn.GetMax("ID", "BankDaten") + 1);
-                    rs.SetLong("Sicherheitsmodus", (int)HbSecModus.HbEbics);
+                    rs.SetLong("Sicherheitsmodus", (int)HbSecModus.EBICS);
                     rs.SetValue("HostID", contact.HostID);
                     rs.SetValue("KundenID", contact.PartnerID);
                     rs.SetValue("Benutzerkennung", contact.UserID);

@@ -22,7 +22,7 @@ namespace Mibelix.Syleno.NetClient
         public clsKonten(Connection db, bool bAlle, bool bSendHbci)
         {
             HashSet<int> ebics = new HashSet<int>();
-            using (RecordSet rs = new RecordSet("SELECT ID FROM BankDaten WHERE Sicherheitsmodus = @p0", db, (int)HbSecModus.HbEbics))
+            using (RecordSet rs = new RecordSet("SELECT ID FROM BankDaten WHERE Sicherheitsmodus = @p0", db, (int)HbSecModus.EBICS))
             {
                 while (!rs.EOF)
                 {

@@ -98,7 +98,7 @@ namespace MibelixSyleno.Tests
         /// <summary>Sends the marked orders (Status 1) of the EBICS accounts as MibelixNet.Send groups them.</summary>
         private bool Senden()
         {
-            clsBankDaten bank = new clsBankDaten { BankID = mBankID, Modus = Mibelix.Syleno.Procs.HbSecModus.HbEbics };
+            clsBankDaten bank = new clsBankDaten { BankID = mBankID, Modus = Mibelix.Syleno.Procs.HbSecModus.EBICS };
             bank.Konten.AddRange(new clsKonten(mDB, false, false));
             return clsEbicsSend.EbicsSendOrders(bank, 1, new clsBanken { bank });
         }
