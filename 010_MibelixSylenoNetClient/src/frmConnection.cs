@@ -23,6 +23,7 @@ namespace Mibelix.Syleno.NetClient
         public event DelProgress Progress;
         public event DelAktion Aktion;
         public event DelStatus Status;
+        /// <summary>Zum Ersetzen der letzten Zeile; 010 meldet jede Zeile neu (Progress).</summary>
         public event DelProgress ProgressLastRow;
 
         private readonly SendFinishedEventHandler mFinished;
@@ -168,7 +169,6 @@ namespace Mibelix.Syleno.NetClient
                         prgSend.Value = Math.Min(100, 100 * mBanken.Progress / mBanken.Requests);
                     }
                     Progress?.Invoke(text, mBanken);
-                    ProgressLastRow?.Invoke(text, mBanken);
                     break;
             }
             Refresh();
