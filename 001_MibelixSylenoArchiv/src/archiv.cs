@@ -155,8 +155,8 @@ namespace Mibelix.Syleno.Archiv
                     {
                         bMoved = false;
                         // A negative Nr is replaced only for the copy. Afterwards the source row
-                        // is set to -1, so an account that had any other negative Nr comes back as
-                        // -1.
+                        // gets its own Nr back.
+                        int iNr = rsOldKto.GetLong("Nr");
                         if (rsOldKto.GetLong("Nr") < 0)
                         {
                             iMax++;
@@ -168,7 +168,7 @@ namespace Mibelix.Syleno.Archiv
                         i++;
                         if (bMoved)
                         {
-                            rsOldKto.SetLong("Nr", -1);
+                            rsOldKto.SetLong("Nr", iNr);
                         }
                     }
                 }
@@ -270,7 +270,9 @@ namespace Mibelix.Syleno.Archiv
                 string sDatum = MibelixProcs.ConvDateString2Hbci(Global.gDatumBis.ToShortDateString());
 
                 if (Global.gSichern)
-                    File.Copy(Global.gDBName, Path.GetDirectoryName(Global.gDBName) + "\\" + Path.GetFileNameWithoutExtension(Global.gDBName) + ".aba9", true);
+                    // Named like NewArchive's copy (<file name>.aba9), so it cannot replace an
+                    // archive <name>.aba9 beside the database.
+                    File.Copy(Global.gDBName, Path.GetDirectoryName(Global.gDBName) + "\\" + Path.GetFileName(Global.gDBName) + ".aba9", true);
 
                 RecordSet rsWork = new RecordSet("SELECT * FROM Optionen", Global.gDB);
                 rsWork.MoveFirst();

@@ -94,7 +94,7 @@ namespace Mibelix.Syleno.Backup
 				}
 				WriteProgress( "Fertig", false );
 				MibelixOption.Setting.BackupManLast = MibelixProcs.TodayHbci();
-				MibelixOption.Setting.PathBackupMan = Global.gDateiname;
+				MibelixOption.Setting.PathBackupMan = System.IO.Path.GetDirectoryName( Global.gDateiname );
 				MibelixOption.GetSetting( MibelixOption.mibelixSettings.BackupManLast );
 				Global.gResult = 1;
 			}
@@ -408,7 +408,7 @@ namespace Mibelix.Syleno.Backup
 				if (!bErr)
 				{
 					MibelixOption.Setting.BackupManLast = MibelixProcs.TodayHbci();
-					MibelixOption.Setting.PathBackupMan = Global.gDateiname;
+					MibelixOption.Setting.PathBackupMan = System.IO.Path.GetDirectoryName( Global.gDateiname );
 				}
 				Global.gResult = 1;
 			}
@@ -492,7 +492,7 @@ namespace Mibelix.Syleno.Backup
 				//Info für Sicherung
 				sw = new StreamWriter( sSicherPath + "Sich_Info.txt" );
 				sw.WriteLine( "Verzeichnis: " + sSicherPath );
-				sw.WriteLine( "Sicherung Stand: " + string.Format( "{0:dd.MM.yyyy hh:mm:ss}", System.DateTime.Now ) );
+				sw.WriteLine( "Sicherung Stand: " + string.Format( "{0:dd.MM.yyyy HH:mm:ss}", System.DateTime.Now ) );
 
 				WriteProgress( "Allgemeine Einstellungen", true );
 
@@ -592,23 +592,23 @@ namespace Mibelix.Syleno.Backup
 							{
 								Global.Db = clsSecure.OpenConnection( cls.Path );
 								Global.AuszugRootLesen();
-								// If the statement root differs from the PDF path, the configured
-								// source folder is copied again. CopyAuszugFromDB then copies
+								// If the statement root differs from the PDF path, the statement
+								// root is copied as well. CopyAuszugFromDB then copies
 								// folders referenced by statements stored outside the database.
 								if ( Global.AuszugRootPath != sQuelle )
 								{
 									bExtern = false;
 									mAnz = 0;
-									iAnz = CopyDirectoryFiles( sQuelle, pfad, "*.sta", "" );
+									iAnz = CopyDirectoryFiles( Global.AuszugRootPath, pfad, "*.sta", "" );
 									WriteProgress( " - " + iAnz + " weiterer Kontoauszüge in MT940 Format", true );
 
 									mAnz = 0;
-									iAnz = CopyDirectoryFiles( sQuelle, pfad, "*.pdf", "" );
+									iAnz = CopyDirectoryFiles( Global.AuszugRootPath, pfad, "*.pdf", "" );
 									WriteProgress( " - " + iAnz + " weiterer Kontoauszüge in PDF Format", true );
 
 									if ( bExtern || iAnz > 0 )
 									{
-										Global.AuszugPathInfo = Global.AuszugPathInfo + sQuelle + "\r\n";
+										Global.AuszugPathInfo = Global.AuszugPathInfo + Global.AuszugRootPath + "\r\n";
 									}
 								}
 								iAnz = CopyAuszugFromDB( sQuelle, pfad );
@@ -769,6 +769,11 @@ namespace Mibelix.Syleno.Backup
 				Global.gProgress.Close();
 				Global.gProgress = null;
 				bool bRet = false;
+				// The log is closed before zipping, so Sich_Info.txt goes into the zip complete
+				// and does not hold the staging folder open; later log writes are skipped by the
+				// null checks.
+				sw.Close();
+				sw = null;
 				try
 				{
 					// The staging folder is deleted only after Zip reports success. If it fails,
@@ -785,11 +790,6 @@ namespace Mibelix.Syleno.Backup
 					{
 						if (sw != null)
 							sw.WriteLine( Global.gsInfo );
-
-						// sw is closed here before the fallback, so later log writes in this path
-						// are skipped by the null checks.
-						sw.Close();
-						sw = null;
 
 						bRet = Zippen.CompressDirectory( sDBSicher, sSicherPath );
 
@@ -952,10 +952,10 @@ namespace Mibelix.Syleno.Backup
 					else if (mr == MessageBoxResult.No)
 					{
 						// Answering No keeps the existing folder and builds a sibling name from
-						// the trailing-backslash-stripped path plus a timestamp. The "hh" in the
+						// the trailing-backslash-stripped path plus a timestamp. The "HH" in the
 						// format is a 12-hour clock, so morning and evening times can give the
 						// same name.
-						sBackupDir = sBackupDir.Substring( 0, sBackupDir.Length - 1 ) + string.Format( "{0:yyyyMMdd_hhmmss}", DateTime.Now ) + "\\";
+						sBackupDir = sBackupDir.Substring( 0, sBackupDir.Length - 1 ) + string.Format( "{0:yyyyMMdd_HHmmss}", DateTime.Now ) + "\\";
 						System.IO.Directory.CreateDirectory( sBackupDir );
 					}
 					else
@@ -1117,8 +1117,11 @@ namespace Mibelix.Syleno.Backup
 						// repeated folders are usually next to each other.
 						if ( sDir != sPath && sDir != sDirBefore )
 						{
-							iAnz1 = 0;
+							// CopyDirectoryFiles returns the running total mAnz, so it is reset
+							// before each call.
+							mAnz = 0;
 							iAnz1 = CopyDirectoryFiles( sDir, sTo, "*.sta", "" );
+							mAnz = 0;
 							iAnz1 += CopyDirectoryFiles( sDir, sTo, "*.pdf", "" );
 							iAnz += iAnz1;
 							sDirBefore = sDir;

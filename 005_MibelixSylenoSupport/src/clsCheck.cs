@@ -974,7 +974,7 @@ namespace Mibelix.Syleno.Support
                 sInfo =  "   - SQL-Server: " + Server + Environment.NewLine;
                 sInfo += "   - Datenbank: " + Database + Environment.NewLine;
                 // A value other than "0" counts as integrated security.
-                sInfo += isIntegratedSecurity ? "   - Windows Authentifizierung" : "   - Intergrated Security";
+                sInfo += isIntegratedSecurity ? "   - Windows Authentifizierung" : "   - SQL-Server Authentifizierung";
                 return sInfo;
             }
             else
