@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mibelix.Syleno.Db;
+using Mibelix.Syleno.Login;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Secure;
 
@@ -71,12 +72,17 @@ namespace Mibelix.Syleno.Backup
 		}
 
 		/// <summary>
-		/// Die Benutzer aus Userdat9.udb; der angemeldete (Aktiv = 1) gibt gUserID, gUserName,
-		/// gDBName und gbIsSQLite.
+		/// Die Benutzer aus Userdat9.udb; der angemeldete (UserList.ActiveUser) gibt gUserID,
+		/// gUserName, gDBName und gbIsSQLite.
 		/// </summary>
 		public static List<clsBenutzer> BenutzerLesen()
 		{
 			List<clsBenutzer> lBenutzer = new List<clsBenutzer>();
+			UserData akt = UserList.ActiveUser;
+			gDBName = akt == null ? "" : GetFullPath( akt.DbPath );
+			gUserID = akt == null ? 0 : akt.UserID;
+			gUserName = akt == null ? "" : akt.UserName;
+			gbIsSQLite = gDBName.IndexOf( ".alfsql" ) < 0;
 			OpenUserDB( gsPathAppData + "Userdat9.udb" );
 			if ( gUserDB == null )
 				return lBenutzer;
@@ -90,13 +96,6 @@ namespace Mibelix.Syleno.Backup
 					cls.Path = rs.GetValue( "Pfad" );
 					cls.INIFile = rs.GetValue( "INIDatei" );
 					lBenutzer.Add( cls );
-					if ( rs.GetBool( "Aktiv" ) )
-					{
-						gUserID = cls.ID;
-						gUserName = cls.Benutzer;
-						gDBName = GetFullPath( cls.Path );
-						gbIsSQLite = gDBName.IndexOf( ".alfsql" ) < 0;
-					}
 					rs.MoveNext();
 				}
 			}

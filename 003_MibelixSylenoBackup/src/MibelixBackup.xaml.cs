@@ -23,7 +23,6 @@ namespace Mibelix.Syleno.Backup
 			Global.gfrmBackup = this;
 			Global.gModus = modus;
 			Global.gResult = 0;
-			Global.gDBName = "";
 			Global.SetPaths();
 			b.grdBenutzer.ItemsSource = Global.BenutzerLesen();
 

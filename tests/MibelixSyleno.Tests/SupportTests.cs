@@ -14,8 +14,9 @@ namespace MibelixSyleno.Tests
     /// <summary>
     /// The support report's user part (clsCheck.WriteDatenbankInfo, reached by reflection: the
     /// report's constructors need WPF): the users of Userdat9.udb with their
-    /// databases.
+    /// databases. Collection Userdat9: the list lies in CurUser, as for LoginTests.
     /// </summary>
+    [Collection("Userdat9")]
     public class SupportTests
     {
         /// <summary>
