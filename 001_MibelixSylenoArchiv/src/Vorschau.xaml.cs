@@ -39,7 +39,7 @@ namespace Mibelix.Syleno.Archiv
             if (bOk)
             {
                 mFertig = true;
-                ShowProgress(Global.gsInfo);
+                ShowProgress((Global.gModus == Global.eModus.Mod_OldArchive ? "Das Archiv wurde ergänzt: " : "Das Archiv wurde angelegt: ") + Global.gDateiname);
                 Global.gfrm.wiz.ChangeNextName(Global.gfrm.wiz.Count() - 1, "");
                 Global.gfrm.wiz.EnableButton(Button.Zurueck, false);
             }
