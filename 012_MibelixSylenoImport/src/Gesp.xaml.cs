@@ -82,6 +82,7 @@ namespace Mibelix.Syleno.Import
             try
             {
                 grdImport.Items.Clear();
+                Global.gfrmImport.a.Clear();
                 RecordSet rec = new RecordSet("SELECT * FROM Daten WHERE Typ = " + 120.ToString(), Global.gDB);
                 string[] aTxt;
                 int iTyp = 0;
@@ -250,16 +251,16 @@ namespace Mibelix.Syleno.Import
             if (sTemp == "")
                 return false;
             mFormat = "";
-            // Only type codes 0 and 3 restore settings here; for other codes the page and global
-            // state are left as they are before the shared steps below.
+            // Type codes 0 and 3 restore their own fields; the others restore the common ones
+            // [1]-[6] in the default branch.
             switch (System.Convert.ToInt16(aTemp[1]))
             {
                 case 0: // Umsätze
                     Global.gImport = Global.eImport.Umsätze;
                     Global.gfrmImport.k.FillKontoGrid(false);
-                    // For Umsätze, field [7] serves both as the second account argument and as the
-                    // "no deletion of recent turnovers" flag.
-                    Global.gfrmImport.k.SetKonto(aTemp[2], aTemp[7]);
+                    // Field [7] is the "no turnovers of today" flag here, not AutoKonto as for
+                    // Zahlungen; Umsätze save no AutoKonto.
+                    Global.gfrmImport.k.SetKonto(aTemp[2], "");
                     Global.gfrmImport.f.SetFormat(aTemp[3]);
                     // In automatic import the file name already set by the caller is kept instead
                     // of the saved one.
@@ -313,6 +314,19 @@ namespace Mibelix.Syleno.Import
                     // Taken from the radio button just set from field [12], so "1" means
                     // collective import.
                     Global.IsAutoSammelImport = Global.gfrmImport.o.rbSammel.IsChecked.Value;
+                    if (!Global.gfrmImport.fe.SetProfile(aTemp[6]))
+                        return false;
+                    break;
+                default: // Empfänger, Mandat, Kategorien, OPOS, Depot, DepotUms
+                    Global.gImport = (Global.eImport)System.Convert.ToInt16(aTemp[1]);
+                    Global.gfrmImport.k.FillKontoGrid(Global.gImport == Global.eImport.Depot || Global.gImport == Global.eImport.DepotUms);
+                    Global.gfrmImport.k.SetKonto(aTemp[2], "");
+                    Global.gfrmImport.f.SetFormat(aTemp[3]);
+                    if (!Global.IsAutoImport)
+                        Global.gDateiname = aTemp[4];
+                    Global.gfrmImport.d.txtDatei.Text = Global.gDateiname;
+                    Global.gbUTF8 = aTemp[5] == "1";
+                    mFormat = aTemp[3];
                     if (!Global.gfrmImport.fe.SetProfile(aTemp[6]))
                         return false;
                     break;

@@ -15,6 +15,15 @@ namespace Mibelix.Syleno.Parser
 
         public static bool HasError { get; private set; }
 
+        /// <summary>
+        /// Leert das Protokoll; jeder Leser beginnt damit, so meldet HasError nur seine Fehler.
+        /// </summary>
+        public static void Clear()
+        {
+            mLog.Clear();
+            HasError = false;
+        }
+
         public static void WriteLog(string sText, bool bError)
         {
             mLog.AppendLine(sText);

@@ -39,5 +39,21 @@ namespace Mibelix.Syleno.Parser
         public MibelixKonto GegenKonto { get; } = new MibelixKonto();
         public MibelixTextListe Name { get; } = new MibelixTextListe();
         public MibelixTextListe VWZ { get; } = new MibelixTextListe();
+        /// <summary>Eigenes Konto, wie die Datei es nennt (MT940 :25:, CAMT Acct, OFX).</summary>
+        public MibelixKonto Konto { get; } = new MibelixKonto();
+        /// <summary>Saldo am Ende der Lieferung (Auszug), in der ihr Umsatz steht.</summary>
+        public MibelixBetrag SchlussSaldo { get; } = new MibelixBetrag();
+        /// <summary>Datum des Schlusssaldos.</summary>
+        public string SaldoDatum { get; set; } = "";
+        /// <summary>Geschäftsvorfall-Code (MT940 :86: 3 Ziffern).</summary>
+        public string GVCode { get; set; } = "";
+        public string Buchungstext { get; set; } = "";
+        public string Primanota { get; set; } = "";
+        /// <summary>Kundenreferenz.</summary>
+        public string Referenz { get; set; } = "";
+        public string Bankreferenz { get; set; } = "";
+        public string EndToEndId { get; set; } = "";
+        public string MandatsRef { get; set; } = "";
+        public string GläubigerID { get; set; } = "";
     }
 }

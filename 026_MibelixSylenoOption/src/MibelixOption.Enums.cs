@@ -23,7 +23,9 @@ namespace Mibelix.Syleno.Option
             waRootPfad, waAuszugPfad, waWorkPfad,
             // Einstellungen des Benutzers
             CurrentPage, gLastPage, gAktivKontoId, gPathBackup, gBackupAnz, gBackupNr, gBackupLastMan, gBackupManLast, BackupManLast,
-            AutoBackupOnlyPath, KeepAutoBackupsSQLServer, ProtFileSaveDays
+            AutoBackupOnlyPath, KeepAutoBackupsSQLServer, ProtFileSaveDays,
+            // Import: die zuletzt gewählte Datei je Format
+            ImCSVFile, ImQIFFile, ImMT940File, ImCAMTFile, ImXMLFile
         }
 
         /// <summary>

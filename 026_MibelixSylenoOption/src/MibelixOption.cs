@@ -198,6 +198,16 @@ namespace Mibelix.Syleno.Option
                     return Setting.PathBackupKomplett;
                 case mibelixSettings.ProtFileSaveDays:
                     return Setting.LogZeitraum;
+                case mibelixSettings.ImCSVFile:
+                    return Setting.ImCSVFile;
+                case mibelixSettings.ImQIFFile:
+                    return Setting.ImQIFFile;
+                case mibelixSettings.ImMT940File:
+                    return Setting.ImMT940File;
+                case mibelixSettings.ImCAMTFile:
+                    return Setting.ImCAMTFile;
+                case mibelixSettings.ImXMLFile:
+                    return Setting.ImXMLFile;
             }
             throw new ArgumentException("Unbekannte Einstellung " + setting.ToString());
         }
@@ -230,6 +240,16 @@ namespace Mibelix.Syleno.Option
                     Setting.PathBackupKomplett = sValue; break;
                 case mibelixSettings.ProtFileSaveDays:
                     Setting.LogZeitraum = sValue; break;
+                case mibelixSettings.ImCSVFile:
+                    Setting.ImCSVFile = sValue; break;
+                case mibelixSettings.ImQIFFile:
+                    Setting.ImQIFFile = sValue; break;
+                case mibelixSettings.ImMT940File:
+                    Setting.ImMT940File = sValue; break;
+                case mibelixSettings.ImCAMTFile:
+                    Setting.ImCAMTFile = sValue; break;
+                case mibelixSettings.ImXMLFile:
+                    Setting.ImXMLFile = sValue; break;
                 default:
                     throw new ArgumentException("Die Einstellung " + setting.ToString() + " kann nicht gesetzt werden");
             }
