@@ -153,7 +153,7 @@ namespace Mibelix.Syleno.Import
                 Global.ProfilID = 0;
                 return Global.gfrmImport.d.Parse();
             }
-            grdFelder.CommitEdit();
+            grdFelder.CommitEdit(DataGridEditingUnit.Row, true);
             Profil.Name = txtProfilName.Text.Trim() != "" ? txtProfilName.Text.Trim() : "Import " + Global.gImport.ToString();
             Profil.Trenner = txtTrenner.Text == "TAB" ? '\t' : (txtTrenner.Text.Length > 0 ? txtTrenner.Text[0] : ';');
             Profil.Kopfzeilen = MibelixProcs.StringToInt(txtKopf.Text);

@@ -39,6 +39,7 @@ namespace Mibelix.Syleno.Parser
 
         private MibelixDepot.Posten Feld(MibelixDepot.Posten p, string sTag, string s)
         {
+            s = s.TrimEnd();
             string sQual = s.StartsWith(":") && s.IndexOf("//") > 0 ? s.Substring(1, s.IndexOf("//") - 1) : "";
             string sWert = sQual != "" ? s.Substring(s.IndexOf("//") + 2) : s;
             switch (sTag)
