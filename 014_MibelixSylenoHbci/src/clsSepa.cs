@@ -2,15 +2,11 @@ using System;
 
 using PublicEvents = Mibelix.Syleno.Hbci.PublicEvents;
 using Log    = Mibelix.Syleno.Procs.Log;
-using MibelixXml = Mibelix.Syleno.Procs.MibelixXml;
-using MibelixConv = Mibelix.Syleno.Procs.MibelixConv;
 
 using Mibelix.Syleno.Procs;
 
 using MibelixOption = Mibelix.Syleno.Option.MibelixOption;
 
-using MibelixEreignisManuell = Mibelix.Syleno.Procs.MibelixEreignisManuell;
-using CallEvents         = Mibelix.Syleno.Procs.MibelixCallback.PublicEvents;
 
 using Mibelix.Syleno.Parser;
 
