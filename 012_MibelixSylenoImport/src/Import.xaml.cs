@@ -79,7 +79,7 @@ namespace Mibelix.Syleno.Import
             Global.IndexDatei = wiz.Count();
             wiz.AddPage("Datei", d, "");
             wiz.AddPage("Felder", fe, "");
-            bool bOptionen = art == Global.eImport.Umsätze || art == Global.eImport.Zahlung || art == Global.eImport.DepotUms;
+            bool bOptionen = art == Global.eImport.Umsätze || art == Global.eImport.Zahlung;
             wiz.AddPage("Vorschau", v, bOptionen ? "" : "Importieren");
             if (bOptionen) wiz.AddPage("Optionen", o, "Importieren");
             wiz.AddPage("Abschluss", i, "Neuer Import");

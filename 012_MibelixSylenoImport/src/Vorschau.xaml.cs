@@ -59,7 +59,7 @@ namespace Mibelix.Syleno.Import
 
         /// <summary>
         /// Zeigt die Vorschau und schreibt die Listen (Empfänger, Mandate, Kategorien, Offene
-        /// Posten, Depot) sowie die Umsätze aus MT940 mit dem Konto aus der Datei; fehlt eines
+        /// Posten, Depot), die Depotumsätze sowie die Umsätze aus MT940 mit dem Konto aus der Datei; fehlt eines
         /// ihrer Konten, fällt diese Option weg (gbOptionRemoved) und die Seite Optionen schreibt
         /// sie in das gewählte Konto.
         /// </summary>
@@ -73,6 +73,10 @@ namespace Mibelix.Syleno.Import
                 if (Global.gZeilen != null)
                 {
                     clsImport.SchreibeListe(Global.gDB, KontoID);
+                }
+                else if (Global.gImport == Global.eImport.DepotUms)
+                {
+                    clsImport.SchreibeUmsaetze(Global.gDB, KontoID, false);
                 }
                 else if (Global.gImport == Global.eImport.Umsätze && Global.gFormat == Global.eFormat.MT940 && Global.gbAutoKonto)
                 {
