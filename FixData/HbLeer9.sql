@@ -184,7 +184,9 @@ CREATE TABLE UmsZusatz (
     Wertstellungsdatum  TEXT DEFAULT '',
     Buchungsdatum       TEXT DEFAULT '',
     AuswDatum           TEXT DEFAULT '',
-    Notiz               TEXT DEFAULT ''
+    Notiz               TEXT DEFAULT '',
+    BuchungsText        TEXT DEFAULT '',
+    EditStatus          INTEGER DEFAULT 0
 );
 
 CREATE TABLE OffeneUmsätze (
@@ -428,7 +430,10 @@ CREATE TABLE Empfänger (
 
 CREATE TABLE Farben (
     ID              INTEGER PRIMARY KEY,
-    Name            TEXT DEFAULT ''
+    Name            TEXT DEFAULT '',
+    Typ             INTEGER DEFAULT 0,
+    Ref             INTEGER DEFAULT 0,
+    Farbe           INTEGER DEFAULT 0
 );
 
 CREATE TABLE Daten (

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using Mibelix.Syleno.Attributes;
 using Mibelix.Syleno.Controls;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Option;
@@ -18,8 +17,7 @@ using System.ComponentModel;
 using System.Windows.Controls.Primitives;
 using System.Collections.ObjectModel;
 using Mibelix.Syleno.WpfControls;
-using Mibelix.Syleno.Grids.Properties;
-using Mibelix.Syleno.Structs;
+using Mibelix.Syleno.Print;
 
 
 
@@ -168,7 +166,7 @@ namespace Mibelix.Syleno.Grids
                 {
                     // In chart grids, the first column holds dates; otherwise it holds row labels.
                     if (_mChart)
-                        col.Type = (int)ColumnTypes.Date;
+                        col.Type = (int)ColumnTypes.DATE;
 
                     col.Align = (int)eHorizontalAlignment.Center;
                 }

@@ -14,6 +14,7 @@ using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Serialize;
 using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Db;
+using Mibelix.Syleno.Print;
 
 namespace Mibelix.Syleno.Grids
 {

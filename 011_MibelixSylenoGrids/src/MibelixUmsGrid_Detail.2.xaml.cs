@@ -7,17 +7,12 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Option;
-using Mibelix.Syleno.General;
 using Microsoft.Win32;
-using System.Data.OleDb;
 using System.Windows.Controls.Primitives;
-using Mibelix.Syleno.Serializer;
 using Mibelix.Syleno.Controls;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Kategorie;
 using System.Windows.Threading;
 using System.Data;
-using Mibelix.Syleno.Crosstab;
 
 namespace Mibelix.Syleno.Grids
 {

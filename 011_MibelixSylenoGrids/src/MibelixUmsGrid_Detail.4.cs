@@ -1,7 +1,6 @@
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Grids;
 using Mibelix.Syleno.Procs;
-using MibelixNetDB;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -10,15 +9,12 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using MibelixControls;
 using Mibelix.Syleno.Controls;
 using System.Linq;
-using MibelixSyleno9;
 using Mibelix.Syleno.Print;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Runtime.CompilerServices;
-using Mibelix.Syleno.Collections;
 
 namespace Mibelix.Syleno.Grids
 {

@@ -11,18 +11,11 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using MibelixControls;
 
-using Mibelix.Syleno.Cash;
 using Mibelix.Syleno.Controls;
 using Mibelix.Syleno.Db;
-using Mibelix.Syleno.Kassa;
-using Mibelix.Syleno.KassaxIXOS;
-using Mibelix.Syleno.MC.ViewModel;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Ums;
-using Mibelix.Syleno.UmsSync;
 using Mibelix.Syleno.WpfControls;
 
 

@@ -15,9 +15,7 @@ using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Serialize;
-using Mibelix.Syleno.Windows;
 using Mibelix.Syleno.Print;
-using Mibelix.Syleno.Procs.Buchung;
 
 #endregion
 

@@ -9,14 +9,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using Mibelix.Syleno.Auswertung;
-using Mibelix.Syleno.Classes;
 using Mibelix.Syleno.Db;
-using Mibelix.Syleno.Modules;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Print;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Data;
 using Mibelix.Syleno.Controls;
 
 namespace Mibelix.Syleno.Grids

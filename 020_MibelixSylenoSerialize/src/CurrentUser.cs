@@ -106,11 +106,40 @@ namespace Mibelix.Syleno.Serialize
     }
 
     /// <summary>
-    /// Die gespeicherte Spalteneinstellung einer Tabelle.
+    /// Die gespeicherte Spalteneinstellung einer Tabelle: Spalten, Sortierspalte und -richtung
+    /// ("Ascending"/"Descending", leer oder "None" ohne Sortierung), und ob die letzte
+    /// sichtbare Spalte die Restbreite bekommt.
     /// </summary>
     public class GridTable
     {
         public string Key = "";
+        public string SortCol = "";
+        public string SortDirection = "";
+        public bool ExtendLastCol;
+        public List<GridColumn> Columns = new List<GridColumn>();
+    }
+
+    /// <summary>
+    /// Eine gespeicherte Spalte. Flag und Type sind Bitfelder (ColumnFlags, ColumnTypes im
+    /// Grid), Align 0 links, 1 rechts, 2 zentriert; Binding der Feldname der Zeile. Die
+    /// Breitenart steht als Zahl in Unit, damit die Optionendatei ohne WPF lesbar bleibt;
+    /// WidthUnit (GridColumn.WPF.cs) gibt sie als DataGridLengthUnitType.
+    /// </summary>
+    public partial class GridColumn
+    {
+        public string Name = "";
+        public string Binding = "";
+        public int Index;
+        public double Width = 100;
+        public int Unit;
+        public int Flag;
+        public int Type;
+        public int Align;
+        /// <summary>
+        /// Breite im Druck in Prozent der Seitenbreite; 0 nicht gedruckt, negativ noch nicht
+        /// gewählt (dann wird gedruckt, was sichtbar ist).
+        /// </summary>
+        public int DruckWidth = -1;
     }
 
     /// <summary>

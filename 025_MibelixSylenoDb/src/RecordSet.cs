@@ -13,7 +13,7 @@ namespace Mibelix.Syleno.Db
     /// gesetzt. Geänderte, neue (AddNew) und gelöschte Zeilen schreibt Update gesammelt in die
     /// Tabelle der Abfrage zurück, über ihren Primärschlüssel.
     /// </summary>
-    public class RecordSet : IDisposable
+    public partial class RecordSet : IDisposable
     {
         /// <summary>
         /// Wert von State() für ein offenes RecordSet.

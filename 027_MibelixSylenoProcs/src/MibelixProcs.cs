@@ -105,7 +105,7 @@ namespace Mibelix.Syleno.Procs
         /// Der Wert eines Betrags in deutscher ("1.234,56") oder HBCI-Schreibweise ("1234,56"),
         /// oder mit Dezimalpunkt ("1234.56"); 0, wenn es keiner ist.
         /// </summary>
-        public static double BetragWert(string s)
+        public static double BetragWert(this string s)
         {
             if (String.IsNullOrWhiteSpace(s)) return 0;
             s = s.Trim().Replace("€", "").Replace("EUR", "").Trim();
