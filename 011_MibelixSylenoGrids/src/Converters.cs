@@ -291,4 +291,14 @@ namespace Mibelix.Syleno.Grids
             return IstLeer(value) ? Visibility.Collapsed : Visibility.Visible;
         }
     }
+
+    /// <summary>Eine Breite; ohne Platz (0 oder weniger) automatisch.</summary>
+    public class BreiteConverter : GridConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            double d = Wert(value);
+            return d > 0 ? d : double.NaN;
+        }
+    }
 }

@@ -180,7 +180,7 @@ namespace Mibelix.Syleno.Grids
 
                 // Opens the file with the program associated with it in the shell. A missing file
                 // or missing association throws and is reported by the catch below.
-                Process.Start(cFile);
+                Process.Start(new ProcessStartInfo(cFile) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

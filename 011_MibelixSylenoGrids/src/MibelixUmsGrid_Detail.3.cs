@@ -544,7 +544,8 @@ namespace Mibelix.Syleno.Grids
                 bret = false;
                 if (!String.IsNullOrEmpty(mSuche.Text))
                 {
-                    if (!HasSplitbuchungText(sB, mSuche.Text, ref bret)) return false;
+                    // A part without the text is skipped; the other parts are still checked.
+                    if (!HasSplitbuchungText(sB, mSuche.Text, ref bret)) continue;
                     iCount++;
                 }
                 if (!String.IsNullOrEmpty(mSuche.Text2))

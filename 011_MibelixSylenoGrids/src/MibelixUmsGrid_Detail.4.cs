@@ -1,3 +1,4 @@
+#nullable enable annotations
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Grids;
 using Mibelix.Syleno.Procs;

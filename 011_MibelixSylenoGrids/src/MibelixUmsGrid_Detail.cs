@@ -593,9 +593,9 @@ namespace Mibelix.Syleno.Grids
           s = s + kd.KontoID.ToString() + ",";
         }
       }
-      // Removes the trailing comma; if no account has HasRightUms the opening "(" is cut instead,
-      // so the clause ends as " where KontoID in )".
-      s = s.Substring(0, s.Length - 1);
+      // Removes the trailing comma; if no account has HasRightUms the list gets 0, which is no
+      // account, so the clause ends as " where KontoID in (0)".
+      if (s.EndsWith(",")) s = s.Substring(0, s.Length - 1); else s = s + "0";
       s = s + ")";
 
       return s;

@@ -588,7 +588,9 @@ namespace Mibelix.Syleno.Grids
                     for (int i = 0; i < _umsaetzeKomplett.Count; i++)
                     {
                         MibelixUmsatz u = _umsaetzeKomplett[i];
-                        FilterInUms(u, hasRight, ref s);
+                        // The second argument decides whether the hits are summed, as in the
+                        // database path; it is not the split right.
+                        FilterInUms(u, true, ref s);
                     }
                     Mouse.OverrideCursor = null;
 

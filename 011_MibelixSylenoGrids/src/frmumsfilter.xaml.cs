@@ -639,10 +639,10 @@ namespace Mibelix.Syleno.Grids
                     else if (mSuche.optBereich == 1) //Monat
                     {
                         DateTime dt = dtMonth.SelectedDate.Value;
-                        // The end is computed from the selected day. For example, 15 Feb 2024 plus
-                        // one month is 15 Mar, and subtracting 15 days gives 29 Feb.
+                        // The end is the day before the first of the next month, e.g. 29 Feb 2024
+                        // for any day in Feb 2024, also for a chosen 31st.
                         mSuche.Von = new DateTime(dt.Year, dt.Month, 1);
-                        mSuche.Bis = dt.AddMonths(1).AddDays(-dt.Day);
+                        mSuche.Bis = mSuche.Von.AddMonths(1).AddDays(-1);
                     }
                     else if (mSuche.optBereich == 2) //Tag
                     {
