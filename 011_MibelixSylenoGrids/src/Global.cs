@@ -29,7 +29,7 @@ namespace Mibelix.Syleno.Grids
         public static double dpi = 1;
 
         /// <summary>Die Bankparameterdaten des zuletzt geladenen Kontos (UPD/BPD der Bank).</summary>
-        public static MibelixBPD BPD = new MibelixBPD(0);
+        public static MibelixBPD BPD = new MibelixBPD();
 
         public static MibelixKategorien gKat;
         /// <summary>Die Konten der zuletzt gefüllten Tabelle (für die Namen in Konto-Spalten).</summary>

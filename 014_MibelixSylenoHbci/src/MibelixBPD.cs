@@ -257,6 +257,12 @@ namespace Mibelix.Syleno.Hbci
             return Load(blz, hbciVersion, Globals.PathAppData, true, false);
         }
 
+        /// <summary>Die BPD der Bank aus dem Ordner pfad (die Umsatzliste, Grids).</summary>
+        public bool Load(string blz, int hbciVersion, string pfad)
+        {
+            return Load(blz, hbciVersion, pfad, true, false);
+        }
+
         /// <summary>Liest die BPD-Datei der Bank; false, wenn es keine gibt. Die Schalter gehen an Refresh.</summary>
         public bool Load(string blz, int hbciVersion, string pfad, bool tanVerfahren, bool protokoll)
         {
