@@ -1210,8 +1210,12 @@ namespace Mibelix.Syleno.Grids
         /// </summary>
         public virtual void ZeigeOptions(bool bNeu = true, double dHeight = 0)
         {
-            if (Exop == null || bNeu) AddExpandableOption();
             Panel p = Content as Panel;
+            if (Exop == null || bNeu)
+            {
+                if (p != null && Exop != null) p.Children.Remove(Exop);
+                AddExpandableOption();
+            }
             if (p != null && !p.Children.Contains(Exop)) p.Children.Add(Exop);
             Exop.ExpandOptions(dHeight);
         }

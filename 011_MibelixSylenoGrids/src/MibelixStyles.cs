@@ -51,15 +51,16 @@ namespace Mibelix.Syleno.Grids
         }
 
         /// <summary>
-        /// Der Kopf einer Spalte mit ihrer Ausrichtung; bText mit Innenabstand für Überschriften,
-        /// sonst (Symbolspalten) ohne.
+        /// Der Kopf einer Spalte mit ihrer Ausrichtung; bText mit Innenabstand für Überschriften.
+        /// Eine linksbündige Symbolspalte (0, false) bekommt keine eigenen Setter, so dass ein
+        /// angehängter Setter (der Klick der Umsatztabelle) der erste bleibt.
         /// </summary>
         public static Style DataGridHeaderStyle(DataGrid grd, int align, bool bText)
         {
             Style s = new Style(typeof(DataGridColumnHeader));
             if (grd.ColumnHeaderStyle != null) s.BasedOn = grd.ColumnHeaderStyle;
-            s.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, Ausrichtung(align)));
-            s.Setters.Add(new Setter(Control.PaddingProperty, bText ? new Thickness(4, 2, 4, 2) : new Thickness(0)));
+            if (align != 0) s.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, Ausrichtung(align)));
+            if (bText) s.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(4, 2, 4, 2)));
             return s;
         }
 
