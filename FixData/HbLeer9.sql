@@ -54,6 +54,7 @@ CREATE TABLE BankDaten (
     BankKey1                TEXT DEFAULT '',
     BankKey2                TEXT DEFAULT '',
     EbicsVersion            TEXT DEFAULT '',
+    HostID                  TEXT DEFAULT '',
     Zusatz                  TEXT DEFAULT ''
 );
 
@@ -185,7 +186,9 @@ CREATE TABLE UmsZusatz (
     Wertstellungsdatum  TEXT DEFAULT '',
     Buchungsdatum       TEXT DEFAULT '',
     AuswDatum           TEXT DEFAULT '',
-    Notiz               TEXT DEFAULT ''
+    Notiz               TEXT DEFAULT '',
+    BuchungsText        TEXT DEFAULT '',
+    EditStatus          INTEGER DEFAULT 0
 );
 
 CREATE TABLE OffeneUmsätze (
@@ -429,7 +432,10 @@ CREATE TABLE Empfänger (
 
 CREATE TABLE Farben (
     ID              INTEGER PRIMARY KEY,
-    Name            TEXT DEFAULT ''
+    Name            TEXT DEFAULT '',
+    Typ             INTEGER DEFAULT 0,
+    Ref             INTEGER DEFAULT 0,
+    Farbe           INTEGER DEFAULT 0
 );
 
 CREATE TABLE Daten (

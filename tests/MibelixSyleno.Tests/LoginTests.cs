@@ -14,6 +14,7 @@ namespace MibelixSyleno.Tests
     /// eingeschränkte Benutzer in AllUser/Eingeschraenkt.xml) und die Passwörter der Datenbanken.
     /// Jeder Test beginnt mit einer leeren Liste.
     /// </summary>
+    [Collection("Userdat9")]
     public class LoginTests : IDisposable
     {
         private readonly string mDir = Path.Combine(Path.GetTempPath(), "LoginTests_" + Guid.NewGuid().ToString("N"));
