@@ -132,8 +132,8 @@ namespace Mibelix.Syleno.Serialize
         }
 
         /// <summary>
-        /// Unlike the three-argument overload, this one does not set mLayoutDirectory, so a later
-        /// SetLayout for a named layout uses whatever mLayoutDirectory already holds.
+        /// As the three-argument overload, with the user's own layout beside the options file,
+        /// where SetLayout and the layout wizard keep it.
         /// </summary>
         public void LoginUser(string sOptFile, string sLayoutDirectory)
         {
@@ -142,6 +142,8 @@ namespace Mibelix.Syleno.Serialize
             mibelixCurUser = new CurrentUser();
             ReadCurrentUser();
             mColorsDirectory = sLayoutDirectory;
+            mLayoutDirectory = sLayoutDirectory;
+            if (mibelixCurUser.Option.Setting.Layout == "EigenesLayout") mColorsDirectory = Path.GetDirectoryName(mCurUserFile) + Path.DirectorySeparatorChar;
             mColorsFile = mColorsDirectory + mibelixCurUser.Option.Setting.Layout + ".ac9";
             ReadColors();
             CheckVersion();
