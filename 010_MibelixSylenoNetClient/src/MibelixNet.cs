@@ -337,7 +337,7 @@ namespace Mibelix.Syleno.NetClient
 
                         clsBankDaten bank = new clsBankDaten();
                         bank.BankID = bankID;
-                        bank.Modus = HbSecModus.HbEbics;
+                        bank.Modus = HbSecModus.EBICS;
                         if (contact.SecurityMediumType == EbicsSecurityMediumType.A005)
                             bank.Medium = clsBankDaten.eMedium.Disk;
                         else
@@ -679,9 +679,7 @@ namespace Mibelix.Syleno.NetClient
                 Log.Add("    Send");
 
                 EbicsTransportWin32 transport = new EbicsTransportWin32();
-                contact.Send(aHPB, secMedium, transport);
-                // The order sent above is replaced by the one returned from DownloadBankKeys. From
-                // here on, only the downloaded order's result, keys and trace count.
+                // DownloadBankKeys sends the HPB order itself; only its result, keys and trace count.
                 aHPB = contact.DownloadBankKeys(secMedium, transport);
 
                 Log.Add("Trace:");
@@ -1086,7 +1084,7 @@ namespace Mibelix.Syleno.NetClient
                         {
                             Success = clsPayPal.PayPalSend(bank, Status, Banken);
                         }
-                        else if (bank.Modus == HbSecModus.HbEbics)
+                        else if (bank.Modus == HbSecModus.EBICS)
                         {
                             Success = clsEbicsSend.EbicsSendOrders(bank, Status, Banken);
                         }
