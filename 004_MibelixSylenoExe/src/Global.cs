@@ -334,6 +334,8 @@ namespace Mibelix.Syleno.Exe
                 Process proc = new Process();
                 proc.StartInfo.FileName = path;
                 proc.StartInfo.Arguments = arguments;
+                // Documents such as the manual's PDF open with the program Windows assigns to them.
+                proc.StartInfo.UseShellExecute = true;
                 proc.Start();
                 return true;
             }
@@ -349,7 +351,7 @@ namespace Mibelix.Syleno.Exe
         {
             try
             {
-                Process.Start("https://www.finanzsoftware.example/support.html");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.finanzsoftware.example/support.html") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -361,7 +363,7 @@ namespace Mibelix.Syleno.Exe
         {
             try
             {
-                Process.Start("https://www.finanzsoftware.example/aktuelles");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.finanzsoftware.example/aktuelles") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -400,7 +402,7 @@ namespace Mibelix.Syleno.Exe
         {
             try
             {
-                Process.Start("https://www.finanzsoftware.example/forum/viewforum.php?f=1");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.finanzsoftware.example/forum/viewforum.php?f=1") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -415,7 +417,7 @@ namespace Mibelix.Syleno.Exe
         {
             try
             {
-                Process.Start("https://www.finanzsoftware.example");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.finanzsoftware.example") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -430,7 +432,7 @@ namespace Mibelix.Syleno.Exe
         {
             try
             {
-                Process.Start("https://www.finanzsoftware.example/faq");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.finanzsoftware.example/faq") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -457,7 +459,7 @@ namespace Mibelix.Syleno.Exe
         {
             try
             {
-                Process.Start("https://forum.finanzsoftware.example");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://forum.finanzsoftware.example") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -469,7 +471,7 @@ namespace Mibelix.Syleno.Exe
         {
             try
             {
-                Process.Start("https://festgeld.fmh.de/");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://festgeld.fmh.de/") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -481,7 +483,7 @@ namespace Mibelix.Syleno.Exe
         {
             try
             {
-                Process.Start("https://tagesgeld.fmh.de/");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://tagesgeld.fmh.de/") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -494,7 +496,7 @@ namespace Mibelix.Syleno.Exe
             try
             {
                 // The error caption and text name the support page, not the financing page.
-                Process.Start("https://baufinanzierung.example/");
+                Process.Start(new System.Diagnostics.ProcessStartInfo("https://baufinanzierung.example/") { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -16,7 +16,6 @@ using Mibelix.Syleno.Exe.Forms;
 using Mibelix.Syleno.Comm;
 using Mibelix.Syleno.Exe.Pages;
 using Mibelix.Syleno.Grids;
-using Mibelix.Syleno.Exe.Grids;
 using Mibelix.Syleno.WpfControls;
 using Mibelix.Syleno.Controls;
 using Mibelix.Syleno.Auswertung;
@@ -24,7 +23,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using Mibelix.Syleno.Exe.DemoDaten;
-using Mibelix.Syleno.Const;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
 

@@ -3,25 +3,12 @@ using System.Security.Principal;
 using System.Windows;
 
 using Mibelix;
-using Mibelix.Syleno.Data;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Globals;
 using Mibelix.Syleno.Option;
-using Mibelix.Syleno.Syleno;
-using Mibelix.Syleno.Forms;
-using Mibelix.Syleno.Reporting;
 using Mibelix.Syleno.Import;
 using Mibelix.Syleno.Update;
 using Mibelix.Syleno.Login;
-using Mibelix.Chipcard;
 using Mibelix.Syleno.Chipcard;
-using Mibelix.Syleno.ChipVerwaltung;
-using Mibelix.Syleno.Export9;
-using Mibelix.Wpf;
-using Mibelix.Wpf.Controls;
-using HBCIOnline;
-using MibelixProc;
-using Mibelix.Wpf.Controls.Grids.Properties;
 
 namespace Mibelix.Syleno.Exe {
   /// <summary>

@@ -77,7 +77,7 @@ namespace Mibelix.Syleno.Comm
                 streamWriter.WriteLine("");
                 streamWriter.WriteLine("");
             }
-            System.Diagnostics.Process.Start(sFile);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(sFile) { UseShellExecute = true });
         }
 
         private void txtCode_TextChanged(object sender, TextChangedEventArgs e)

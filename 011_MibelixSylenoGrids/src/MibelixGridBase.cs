@@ -225,6 +225,16 @@ namespace Mibelix.Syleno.Grids
         }
 
         /// <summary>
+        /// Die Konten der Seite, die die Tabelle zeigt (z.B. die Konten des Benutzers auf der
+        /// Umsatzseite).
+        /// </summary>
+        public List<KontoDaten> Kontoliste
+        {
+            get { return mKontoliste; }
+            set { mKontoliste = value; }
+        }
+
+        /// <summary>
         /// Die Optionen des angemeldeten Benutzers (Spaltenlayouts, Schalter).
         /// </summary>
         protected MibelixSerializer Serialiser

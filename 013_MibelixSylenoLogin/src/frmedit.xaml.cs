@@ -285,7 +285,7 @@ namespace Mibelix.Syleno.Login
         {
             try
             {
-                System.Diagnostics.Process.Start(Path.GetDirectoryName(txtDb.Text));
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.GetDirectoryName(txtDb.Text)) { UseShellExecute = true });
             }
             catch (Exception)
             {
@@ -296,7 +296,7 @@ namespace Mibelix.Syleno.Login
         {
             try
             {
-                System.Diagnostics.Process.Start(Path.GetDirectoryName(txtIni.Text));
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.GetDirectoryName(txtIni.Text)) { UseShellExecute = true });
             }
             catch (Exception)
             {

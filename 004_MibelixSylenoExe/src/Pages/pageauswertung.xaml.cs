@@ -16,7 +16,6 @@ using Mibelix.Syleno.Grids;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Print;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Utilities;
 using static Mibelix.Syleno.Option.MibelixOption;
 using static Mibelix.Syleno.Auswertung.Global;
 

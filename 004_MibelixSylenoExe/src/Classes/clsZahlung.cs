@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Mibelix.Syleno.Db;
+using Mibelix.Syleno.Procs;
+
+namespace Mibelix.Syleno.Exe
+{
+    /// <summary>
+    /// Art eines Auftrags in Aufträge.Typ: offen (noch nicht gesendet) oder gesendet.
+    /// </summary>
+    public enum AuftragsTypEnum
+    {
+        atOpen = 0,
+        atSent = 1
+    }
+
+    /// <summary>
+    /// Status eines offenen Auftrags in Aufträge.Status: tsTaken ist erfasst und wird mit dem
+    /// nächsten Senden geschickt (so schreiben ihn auch Import und EBICS).
+    /// </summary>
+    public enum AuftragsStatusEnum
+    {
+        tsNew = 0,
+        tsTaken = 1
+    }
+
+    /// <summary>
+    /// Speichert eine erfasste Zahlung: online als offenen Auftrag (Aufträge), bei einem
+    /// Offline-Konto als Buchung (Umsätze).
+    /// </summary>
+    public static class clsZahlung
+    {
+        public static string ArtText(string sArt)
+        {
+            switch (sArt)
+            {
+                case "Echt": return "Echtzeitüberweisung";
+                case "DA": return "Dauerauftrag";
+                case "TU": return "Terminüberweisung";
+                case "Umb": return "Umbuchung";
+                case "Aus": return "Auslandsüberweisung";
+                case "Last": return "Lastschrift";
+                case "OffAus": return "Auszahlung";
+                case "OffEin": return "Einzahlung";
+                case "OffUmb": return "Umbuchung (offline)";
+            }
+            return "Überweisung";
+        }
+
+        public static bool IstOffline(string sArt)
+        {
+            return sArt.StartsWith("Off");
+        }
+
+        /// <summary>
+        /// Der Geschäftsvorfall, mit dem die Bank den Auftrag bekommt.
+        /// </summary>
+        public static string Kennung(string sArt)
+        {
+            switch (sArt)
+            {
+                case "Echt": return "HKIPZ";
+                case "DA": return "HKCDE";
+                case "TU": return "HKCSE";
+                case "Umb": return "HKCUM";
+                case "Aus": return "HKAOM";
+                case "Last": return "HKDSE";
+            }
+            return "HKCCS";
+        }
+
+        /// <summary>
+        /// "" wenn gespeichert, sonst was fehlt.
+        /// </summary>
+        public static string Speichere(Connection db, string sArt, KontoDaten konto, string sName, string sIBAN, string sBIC,
+            string sBetrag, string sVwz, DateTime? datum, int iTurnus, string sMandat, string sGlaeubigerID, IEnumerable<KontoDaten> konten)
+        {
+            double betrag = MibelixProcs.BetragWert(sBetrag);
+            if (konto == null) return "Bitte wählen Sie ein Konto.";
+            if (betrag <= 0) return "Bitte geben Sie einen Betrag an.";
+            if (IstOffline(sArt)) return Buche(db, sArt, konto, sName, sIBAN, betrag, sVwz, datum ?? DateTime.Today, konten);
+            if (sName.Trim() == "") return "Bitte geben Sie den Namen an.";
+            if (sIBAN.Trim() == "") return "Bitte geben Sie die IBAN an.";
+            if (sArt == "Last" && (sMandat.Trim() == "" || sGlaeubigerID == "")) return "Eine Lastschrift braucht Mandatsreferenz und Gläubiger-ID.";
+            if ((sArt == "TU" || sArt == "DA") && datum == null) return "Bitte geben Sie das Datum der Ausführung an.";
+
+            string ausf = datum == null ? "" : MibelixProcs.ConvDate2Hbci(datum.Value);
+            db.Execute("INSERT INTO Aufträge (KontoID, Typ, Status, Kennung, Name, EmpfKonto, EmpfBLZ, Betrag, Währung, Vwz, AusfDatum, "
+                + "DatumVon, Turnus, Zeiteinheit, AusfTag, Mandatsref, GläubigerID, Datum, Zeit) "
+                + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18)",
+                konto.KontoID, (int)AuftragsTypEnum.atOpen, (int)AuftragsStatusEnum.tsTaken, Kennung(sArt), sName.Trim(),
+                sIBAN.Replace(" ", "").ToUpperInvariant(), sBIC.Trim().ToUpperInvariant(), MibelixProcs.Betrag2String(betrag), "EUR", sVwz.Trim(),
+                sArt == "DA" ? "" : ausf, sArt == "DA" ? ausf : "", sArt == "DA" ? iTurnus : 0, sArt == "DA" ? "M" : "",
+                sArt == "DA" && datum != null ? datum.Value.Day : 0, sArt == "Last" ? sMandat.Trim() : "", sArt == "Last" ? sGlaeubigerID : "",
+                MibelixProcs.TodayHbci(), MibelixProcs.NowHbci());
+            return "";
+        }
+
+        /// <summary>
+        /// Eine Buchung auf einem Offline-Konto; eine Umbuchung bucht auf das eigene Konto mit der
+        /// angegebenen IBAN gegen.
+        /// </summary>
+        private static string Buche(Connection db, string sArt, KontoDaten konto, string sName, string sIBAN, double betrag, string sVwz, DateTime datum, IEnumerable<KontoDaten> konten)
+        {
+            KontoDaten ziel = null;
+            if (sArt == "OffUmb")
+            {
+                string iban = sIBAN.Replace(" ", "").ToUpperInvariant();
+                ziel = konten.FirstOrDefault(k => k.IBAN.Replace(" ", "").ToUpperInvariant() == iban && k.KontoID != konto.KontoID);
+                if (ziel == null) return "Bitte geben Sie die IBAN eines Ihrer anderen Konten an.";
+            }
+            BucheUmsatz(db, konto, sArt == "OffEin" ? betrag : -betrag, sName, sVwz, datum);
+            if (ziel != null) BucheUmsatz(db, ziel, betrag, konto.ToString(), sVwz, datum);
+            return "";
+        }
+
+        private static void BucheUmsatz(Connection db, KontoDaten konto, double betrag, string sName, string sVwz, DateTime datum)
+        {
+            string d = MibelixProcs.ConvDate2Hbci(datum);
+            db.Execute("INSERT INTO Umsätze (KontoID, Name, Vwz, Betrag, Währung, Buchungsdatum, Wertstellungsdatum, Einnahme, LeseStatus) "
+                + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+                konto.KontoID, sName.Trim(), sVwz.Trim(), MibelixProcs.Betrag2String(betrag), "EUR", d, d, betrag > 0 ? 1 : 0, 1);
+        }
+    }
+}
