@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Syleno.Controls;
-using Mibelix.Syleno.Database;
 using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Wizard;
 

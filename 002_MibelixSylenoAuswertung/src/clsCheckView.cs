@@ -28,7 +28,7 @@ namespace Mibelix.Syleno.Auswertung
         public bool isExpandeded
         {
             get { return _isExpanded; }
-            set { _isExpanded = value; OnChanged("_isExpanded"); }
+            set { _isExpanded = value; OnChanged("isExpandeded"); }
         }
 
         public KategorieDaten dKat { get; set; }
