@@ -36,7 +36,7 @@ namespace Mibelix.Syleno.Auswertung
 
         /// <summary>
         /// Listet die Konten, deren Umsätze der Benutzer sehen darf, die der Auswahl angehakt
-        /// (ohne Auswahl alle).
+        /// (ohne Auswahl alle); ausgeblendete nur, wenn sie gewählt sind oder zur Wahl stehen.
         /// </summary>
         public void SetKonten()
         {
@@ -44,9 +44,10 @@ namespace Mibelix.Syleno.Auswertung
             foreach (KontoDaten kd in Global.gKonten.Items)
             {
                 if (!kd.HasRightUms) continue;
-                if (!mbInaktiv && (kd.KontoFlags & KONTO_AUSGEBLENDET) != 0) continue;
+                bool bGewaehlt = Global.gAusw.Konten.Exists(x => x.KontoID == kd.KontoID);
+                if (!mbInaktiv && !bGewaehlt && (kd.KontoFlags & KONTO_AUSGEBLENDET) != 0) continue;
                 clsKonto k = new clsKonto { KontoID = kd.KontoID, Name = kd.ToString() };
-                k.isChecked = Global.gAusw.Konten.Count == 0 || Global.gAusw.Konten.Exists(x => x.KontoID == kd.KontoID);
+                k.isChecked = Global.gAusw.Konten.Count == 0 || bGewaehlt;
                 mKonten.Add(k);
             }
             lstKonten.ItemsSource = null;

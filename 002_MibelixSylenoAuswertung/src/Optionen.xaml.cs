@@ -258,10 +258,10 @@ namespace Mibelix.Syleno.Auswertung
             }
             // The inactive-account list is switched when Kontostand is chosen and switched once
             // more on the first change away from it. bFillKonten records that the Kontostand
-            // switch is in effect.
+            // switch is in effect, so the second run from SelectVariante does not switch it back.
             if (eV == Global.eVariante.Kontostand)
             {
-                Global.gfrmAusw.k.ShowInativKonten();
+                if (!bFillKonten) Global.gfrmAusw.k.ShowInativKonten();
                 bFillKonten = true;
             }
             else if (bFillKonten)
