@@ -206,7 +206,7 @@ namespace Mibelix.Syleno.Auswertung
             AuswData b = FromDatenString(a.ToDatenString(ID));
             foreach (System.Reflection.PropertyInfo p in typeof(AuswData).GetProperties())
             {
-                if (p.Name == nameof(IsDirty) || p.Name == nameof(IsLoaded)) continue;
+                if (p.Name == "IsDirty" || p.Name == "IsLoaded") continue;
                 p.SetValue(this, p.GetValue(b));
             }
             VariantenString = a.VariantenString;
