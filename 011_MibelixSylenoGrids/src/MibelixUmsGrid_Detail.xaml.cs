@@ -9,14 +9,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using Mibelix.Syleno.Auswertung;
-using Mibelix.Syleno.Classes;
 using Mibelix.Syleno.Db;
-using Mibelix.Syleno.Modules;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Print;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Data;
 using Mibelix.Syleno.Controls;
 
 namespace Mibelix.Syleno.Grids
@@ -592,7 +588,9 @@ namespace Mibelix.Syleno.Grids
                     for (int i = 0; i < _umsaetzeKomplett.Count; i++)
                     {
                         MibelixUmsatz u = _umsaetzeKomplett[i];
-                        FilterInUms(u, hasRight, ref s);
+                        // The second argument decides whether the hits are summed, as in the
+                        // database path; it is not the split right.
+                        FilterInUms(u, true, ref s);
                     }
                     Mouse.OverrideCursor = null;
 
