@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using Mibelix.Syleno.Procs;
 
 namespace Mibelix.Syleno.Auswertung
@@ -55,12 +54,15 @@ namespace Mibelix.Syleno.Auswertung
 
     /// <summary>
     /// Das Ergebnis einer Auswertung: die Zeiträume als Spalten und die Zeilen. Mit
-    /// Durchschnitt zeigt die Tabelle neben der Summe den Durchschnitt je Spalte.
+    /// Durchschnitt zeigt die Tabelle neben der Summe den Durchschnitt je Spalte. Die Namen der
+    /// Spalten sind zugleich die der Tabelle (DataTable) der Seite: ohne Punkt und Schrägstrich.
     /// </summary>
     public class AuswTabelle
     {
         public List<string> Spalten { get; } = new List<string>();
         public List<AuswZeile> Zeilen { get; } = new List<AuswZeile>();
+        /// <summary>Die Überschrift der ersten Spalte (Kategorien, Empfänger, Konto, Art).</summary>
+        public string Titel { get; set; } = "";
         /// <summary>Die Tabelle listet die Umsätze jeder Zeile (Varianten mit Buchungen).</summary>
         public bool AnzeigeUms { get; set; }
         public bool Notizen { get; set; }
@@ -79,19 +81,13 @@ namespace Mibelix.Syleno.Auswertung
         }
 
         /// <summary>
-        /// Die Überschriften der Tabelle, wie sie angezeigt und exportiert wird.
+        /// Die Überschriften der Tabelle: Titel, die Zeiträume, bei mehreren Summe (Stand) und
+        /// Durchschnitt.
         /// </summary>
         public List<string> Kopf()
         {
             List<string> l = new List<string>();
-            if (AnzeigeUms)
-            {
-                l.AddRange(new[] { "", "Datum", "Name", "Verwendungszweck" });
-                if (Notizen) l.Add("Notiz");
-                l.Add("Betrag");
-                return l;
-            }
-            l.Add("");
+            l.Add(Titel);
             l.AddRange(Spalten);
             if (Spalten.Count > 1) l.Add(Stand ? "Stand" : "Summe");
             if (Durchschnitt && Spalten.Count > 1) l.Add("Durchschnitt");
@@ -99,62 +95,14 @@ namespace Mibelix.Syleno.Auswertung
         }
 
         /// <summary>
-        /// Die Zeilen der Tabelle als Texte, passend zu Kopf; zu jeder der Umsatz dahinter (bei
-        /// den Varianten mit Buchungen) oder null.
+        /// Die Zahlen der Zeile unter Kopf (ohne Titel).
         /// </summary>
-        public List<string[]> Text(List<AuswUmsatz> lUms)
+        public List<double> Werte(AuswZeile z)
         {
-            List<string[]> l = new List<string[]>();
-            int n = Kopf().Count;
-            foreach (AuswZeile z in Zeilen)
-            {
-                string[] s = new string[n];
-                s[0] = new string(' ', z.Ebene * 4) + z.Name;
-                if (AnzeigeUms)
-                {
-                    s[n - 1] = MibelixProcs.FormatBetragOut(z.Summe);
-                    l.Add(s);
-                    if (lUms != null) lUms.Add(null);
-                    foreach (AuswUmsatz u in z.Umsaetze)
-                    {
-                        string[] su = new string[n];
-                        su[0] = "";
-                        su[1] = MibelixProcs.ConvHbci2DateString(u.Datum);
-                        su[2] = u.Name;
-                        su[3] = u.Vwz;
-                        if (Notizen) su[4] = u.Notiz;
-                        su[n - 1] = MibelixProcs.FormatBetragOut(u.Betrag);
-                        l.Add(su);
-                        if (lUms != null) lUms.Add(u);
-                    }
-                    continue;
-                }
-                for (int i = 0; i < z.Werte.Length; i++) s[i + 1] = MibelixProcs.FormatBetragOut(z.Werte[i]);
-                int iSp = z.Werte.Length + 1;
-                if (Spalten.Count > 1) s[iSp++] = MibelixProcs.FormatBetragOut(Stand ? z.Werte[z.Werte.Length - 1] : z.Summe);
-                if (Durchschnitt && Spalten.Count > 1) s[iSp] = MibelixProcs.FormatBetragOut(z.Summe / z.Werte.Length);
-                l.Add(s);
-                if (lUms != null) lUms.Add(null);
-            }
+            List<double> l = new List<double>(z.Werte);
+            if (Spalten.Count > 1) l.Add(Stand ? z.Werte[z.Werte.Length - 1] : z.Summe);
+            if (Durchschnitt && Spalten.Count > 1) l.Add(z.Summe / z.Werte.Length);
             return l;
-        }
-
-        /// <summary>
-        /// Die Tabelle als CSV (Semikolon, Texte in Anführungszeichen).
-        /// </summary>
-        public string AlsCsv()
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.AppendLine(CsvZeile(Kopf().ToArray()));
-            foreach (string[] s in Text(null)) sb.AppendLine(CsvZeile(s));
-            return sb.ToString();
-        }
-
-        private static string CsvZeile(string[] s)
-        {
-            string[] t = new string[s.Length];
-            for (int i = 0; i < s.Length; i++) t[i] = "\"" + (s[i] ?? "").Trim().Replace("\"", "\"\"") + "\"";
-            return string.Join(";", t);
         }
 
         /// <summary>

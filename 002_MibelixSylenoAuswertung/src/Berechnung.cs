@@ -27,6 +27,8 @@ namespace Mibelix.Syleno.Auswertung
             t.Notizen = a.Notizen;
             t.Durchschnitt = a.Variante == Global.eVariante.KategorieVergleich;
             t.HauptKatSumme = a.HauptKatSumme && IsKategorie(a.Variante);
+            t.Titel = IsKategorie(a.Variante) ? "Kategorien" : IsEmpfaenger(a.Variante) ? "Empfänger"
+                : a.Variante == Global.eVariante.Kontostand ? "Konto" : "Art";
 
             List<DateTime> lStart = Zeitraeume(a, t.Spalten);
             bool bDaten = a.Variante == Global.eVariante.Kontostand ? Kontostand(a, t, lStart) : Summiere(a, t, lStart);
@@ -65,7 +67,7 @@ namespace Mibelix.Syleno.Auswertung
         #region Zeiträume
         /// <summary>
         /// Der Beginn jedes Zeitraums von dVon bis dBis nach der Darstellung (die Varianten mit
-        /// Buchungen haben einen); die Überschriften kommen nach lTitel.
+        /// Buchungen haben einen); die Überschriften ("2024", "Q1-2024", "01-2024") kommen nach lTitel.
         /// </summary>
         private static List<DateTime> Zeitraeume(AuswData a, List<string> lTitel)
         {
@@ -83,15 +85,15 @@ namespace Mibelix.Syleno.Auswertung
                         break;
                     case Global.eDarstellung.Quartal:
                         int q = (dBeginn.Month - 1) / 3;
-                        lTitel.Add("Q" + (q + 1).ToString() + " " + dBeginn.Year.ToString());
+                        lTitel.Add("Q" + (q + 1).ToString() + "-" + dBeginn.Year.ToString());
                         dBeginn = new DateTime(dBeginn.Year, q * 3 + 1, 1).AddMonths(3);
                         break;
                     case Global.eDarstellung.Monat:
-                        lTitel.Add(dBeginn.ToString("MM/yyyy", CultureInfo.InvariantCulture));
+                        lTitel.Add(dBeginn.ToString("MM-yyyy", CultureInfo.InvariantCulture));
                         dBeginn = new DateTime(dBeginn.Year, dBeginn.Month, 1).AddMonths(1);
                         break;
                     default:
-                        lTitel.Add(MibelixProcs.ConvDate2String(a.dVon) + " - " + MibelixProcs.ConvDate2String(a.dBis));
+                        lTitel.Add("Gesamt");
                         dBeginn = DateTime.MaxValue.Date;
                         break;
                 }

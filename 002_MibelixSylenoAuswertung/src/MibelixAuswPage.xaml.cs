@@ -1,49 +1,43 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
-using System.IO;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Mibelix.Syleno.Controls;
 using Mibelix.Syleno.Db;
+using Mibelix.Syleno.Grids;
 using Mibelix.Syleno.Option;
+using Mibelix.Syleno.Print;
 using Mibelix.Syleno.Procs;
 
 namespace Mibelix.Syleno.Auswertung
 {
     /// <summary>
-    /// Eine Zeile der Tabellen der Auswertungsseite: ihre Texte, fett für Summen und
-    /// Überschriften, dahinter die Zeile des Ergebnisses oder ein Umsatz.
-    /// </summary>
-    public class AuswGridZeile
-    {
-        public string[] Werte { get; set; }
-        public bool Fett { get; set; }
-        public AuswZeile Zeile { get; set; }
-        public AuswUmsatz Umsatz { get; set; }
-    }
-
-    /// <summary>
     /// Eine geöffnete Auswertung auf der Seite Auswertungen: oben die Grafik, darunter die
-    /// Tabelle und, für die gewählte Zelle, die Umsätze dahinter (Details). Bei den Varianten mit
-    /// Buchungen listet die Tabelle selbst die Umsätze.
+    /// Tabelle (KatGrid) und, für die gewählte Zelle, die Umsätze dahinter (DetailsGrid). Bei den
+    /// Varianten mit Buchungen listet KatGrid selbst die Umsätze, unter jeder Kategorie oder jedem
+    /// Empfänger.
     /// </summary>
     public partial class MibelixAuswPage : UserControl
     {
         public delegate void AuswertungChangedEventHandler(int Index, string ToolTip);
         public delegate void ShowUmsDetailsEventHandler(int Row, int Rows, int ID);
+        public delegate void PopupDel(MibelixContextMenu.PopupClickEvent clickEvent, bool Details);
+        public delegate void PopupClickEvent(string key);
         public delegate void SplitterDragCompletedEventHandler(double dH);
 
         /// <summary>Die Auswertung wurde neu gerechnet; ToolTip ist ihre Überschrift.</summary>
         public event AuswertungChangedEventHandler AuswertungChanged;
-        /// <summary>Der Umsatz ID (Zeile Row von Rows der Liste) soll im Detailfenster erscheinen.</summary>
+        /// <summary>Der Umsatz ID (Zeile Row von Rows der Tabelle) soll im Detailfenster erscheinen.</summary>
         public event ShowUmsDetailsEventHandler ShowUmsDetails;
+        /// <summary>Rechtsklick in eine Tabelle: der Empfänger baut das Menü (Details: in den Umsätzen).</summary>
+        public event PopupDel Popup;
+        /// <summary>Ein Eintrag dieses Menüs wurde gewählt.</summary>
+        public event PopupClickEvent PopupClick;
         public event SplitterDragCompletedEventHandler SplitterDragCompleted;
 
         private readonly MibelixChart mChart;
@@ -54,8 +48,8 @@ namespace Mibelix.Syleno.Auswertung
         private MibelixKategorien mKategorien;
         private Connection mDB;
         private bool mbImage = false;
-        /// <summary>Die Umsätze der Liste, in der Row und ID zählen: Details oder die Buchungen der Tabelle.</summary>
-        private List<AuswUmsatz> mUms = new List<AuswUmsatz>();
+        /// <summary>Die Umsätze der Tabellen nach ihrer ID (RowData der Zeilen).</summary>
+        private readonly Dictionary<int, AuswUmsatz> mUms = new Dictionary<int, AuswUmsatz>();
 
         public MibelixAuswPage(MibelixChart chart, AuswTabelle data, AuswData aData, int Index, MibelixKonten konten, MibelixKategorien kats, AuswChartDaten chartData)
         {
@@ -68,7 +62,12 @@ namespace Mibelix.Syleno.Auswertung
             mKategorien = kats;
             mChart.SetDaten(chartData);
             ccChart.Content = mChart;
-            Refresh();
+
+            KatGrid.GridClicked += KatGrid_GridClicked;
+            KatGrid.GridDblClicked += Grid_GridDblClicked;
+            DetailsGrid.GridDblClicked += Grid_GridDblClicked;
+            KatGrid.Popup += (key, clickEvent) => Popup?.Invoke(new MibelixContextMenu.PopupClickEvent(Menu_Click), false);
+            DetailsGrid.Popup += (key, clickEvent) => Popup?.Invoke(new MibelixContextMenu.PopupClickEvent(Menu_Click), true);
             FillTabelle();
         }
 
@@ -111,17 +110,17 @@ namespace Mibelix.Syleno.Auswertung
         /// <summary>Der gewählte Umsatz: seine Zeile, die Zahl der Zeilen, seine ID in Umsätze.</summary>
         public int Row
         {
-            get { return mUms.IndexOf(AktUmsatz()); }
+            get { return UmsGrid().Row; }
         }
 
         public int Rows
         {
-            get { return mUms.Count; }
+            get { return UmsGrid().Rows; }
         }
 
         public int ID
         {
-            get { return AktUmsatz() == null ? 0 : AktUmsatz().UmsID; }
+            get { return UmsGrid().GetRowData(UmsGrid().Row); }
         }
         #endregion
 
@@ -153,6 +152,15 @@ namespace Mibelix.Syleno.Auswertung
         }
 
         /// <summary>
+        /// Druckt die Umsätze (Details) oder die Tabelle.
+        /// </summary>
+        public void Drucken(DruckOptionen opt, string[] sFooter)
+        {
+            string[] sHeader = new[] { (mAusw.Name.Length > 0 ? mAusw.Name + ": " : "") + mAusw.VariantenString };
+            (Details ? DetailsGrid : KatGrid).Druck(opt, sHeader, null, sFooter, null);
+        }
+
+        /// <summary>
         /// Zeigt das Menü der Seite an der Maus.
         /// </summary>
         public void ShowPopup(ContextMenu menu)
@@ -162,25 +170,23 @@ namespace Mibelix.Syleno.Auswertung
         }
 
         /// <summary>
-        /// Wählt die erste Zelle der Tabelle; ihre Umsätze erscheinen in den Details.
+        /// Wählt die erste Zeile der Tabelle; die Umsätze ihres ersten Zeitraums erscheinen in den
+        /// Details.
         /// </summary>
         public void ShowDetailsTopCell()
         {
-            if (mDaten.AnzeigeUms || dgWerte.Items.Count == 0 || dgWerte.Columns.Count < 2) return;
-            dgWerte.CurrentCell = new DataGridCellInfo(dgWerte.Items[0], dgWerte.Columns[1]);
-            dgWerte.SelectedCells.Clear();
-            dgWerte.SelectedCells.Add(dgWerte.CurrentCell);
+            if (mDaten.AnzeigeUms || mDaten.Stand || mDaten.Zeilen.Count == 0) return;
+            KatGrid.Row = 0;
+            ZeigeDetails(mDaten.Zeilen[0].Umsaetze.FindAll(u => u.Spalte == 0));
         }
 
         /// <summary>
-        /// Schrift und Grafik neu, nach einer Änderung des Aussehens.
+        /// Tabellen und Grafik neu, nach einer Änderung des Aussehens.
         /// </summary>
         public void Refresh()
         {
-            dgWerte.FontFamily = AldaTraettings.FONT_FAMILY;
-            dgWerte.FontSize = AldaTraettings.FONT_SIZE_GRID;
-            dgDetails.FontFamily = AldaTraettings.FONT_FAMILY;
-            dgDetails.FontSize = AldaTraettings.FONT_SIZE_GRID;
+            KatGrid.Refresh();
+            DetailsGrid.Refresh();
             mChart.Zeichne();
         }
 
@@ -225,8 +231,8 @@ namespace Mibelix.Syleno.Auswertung
         /// </summary>
         public void VerschiebenUms()
         {
-            AuswUmsatz u = AktUmsatz();
-            if (u == null) return;
+            AuswUmsatz u;
+            if (!mUms.TryGetValue(ID, out u)) return;
             string s = MibelixOption.InputBox("Auf welches Datum (TT.MM.JJJJ) soll der Umsatz in den Auswertungen fallen?",
                 "Umsatz verschieben", MibelixProcs.ConvHbci2DateString(u.Datum));
             if (string.IsNullOrEmpty(s)) return;
@@ -241,28 +247,19 @@ namespace Mibelix.Syleno.Auswertung
         }
 
         /// <summary>
-        /// Wählt den Umsatz vor (up) oder nach dem gewählten; nRow und iID werden seine.
+        /// Wählt den Umsatz vor (up) oder nach dem gewählten, über die Zeilen der Kategorien
+        /// hinweg; nRow und iID werden seine.
         /// </summary>
         public void SelectUms(bool up, ref int nRow, ref int iID)
         {
-            int i = Row + (up ? -1 : 1);
-            if (i < 0 || i >= mUms.Count) i = Row;
-            if (i < 0) return;
-            AuswUmsatz u = mUms[i];
-            DataGrid dg = Details ? dgDetails : dgWerte;
-            foreach (AuswGridZeile z in dg.Items)
-            {
-                if (z.Umsatz != u) continue;
-                if (dg.SelectionUnit == DataGridSelectionUnit.FullRow) dg.SelectedItem = z;
-                else
-                {
-                    dg.SelectedCells.Clear();
-                    dg.SelectedCells.Add(new DataGridCellInfo(z, dg.Columns[0]));
-                }
-                dg.ScrollIntoView(z);
-            }
+            MibelixDataGrid grd = UmsGrid();
+            int i = grd.Row;
+            do i += up ? -1 : 1;
+            while (i >= 0 && i < grd.Rows && grd.GetRowData(i) == 0);
+            if (i < 0 || i >= grd.Rows) i = grd.Row;
+            grd.Row = i;
             nRow = i;
-            iID = u.UmsID;
+            iID = grd.GetRowData(i);
         }
 
         /// <summary>
@@ -270,11 +267,7 @@ namespace Mibelix.Syleno.Auswertung
         /// </summary>
         public void ExportCSV()
         {
-            Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-            dlg.Filter = "CSV-Dateien (*.csv)|*.csv";
-            dlg.FileName = (mAusw.Name.Length > 0 ? mAusw.Name : "Auswertung") + ".csv";
-            if (dlg.ShowDialog() != true) return;
-            File.WriteAllText(dlg.FileName, mDaten.AlsCsv(), new UTF8Encoding(true));
+            KatGrid.ExportCSV(false);
         }
 
         /// <summary>
@@ -283,9 +276,8 @@ namespace Mibelix.Syleno.Auswertung
         public void ShowColors()
         {
             int iReihe = 0;
-            AuswGridZeile z = AktZeile();
-            if (z != null && z.Zeile != null)
-                iReihe = Math.Max(mChart.Daten.Reihen.FindIndex(r => r.Name == z.Zeile.Name.Trim()), 0);
+            if (!mDaten.AnzeigeUms && KatGrid.Row > -1 && KatGrid.Row < mDaten.Zeilen.Count)
+                iReihe = Math.Max(mChart.Daten.Reihen.FindIndex(r => r.Name == mDaten.Zeilen[KatGrid.Row].Name), 0);
             Color c = mChart.GetFarbe(iReihe);
             using (System.Windows.Forms.ColorDialog dlg = new System.Windows.Forms.ColorDialog())
             {
@@ -296,162 +288,133 @@ namespace Mibelix.Syleno.Auswertung
         }
 
         /// <summary>
-        /// Menü der Tabelle: "tabanpassen" blendet Spalten ein und aus, "tabsuche" sucht einen
-        /// Text in den Zeilen.
+        /// Menü der Tabelle: "tabanpassen" zeigt ihre Spalten zur Wahl, "tabsuche" sucht in ihr.
         /// </summary>
         public void TabAnpassen(string MenuKey)
         {
-            if (MenuKey == "tabanpassen")
-            {
-                ContextMenu menu = new ContextMenu();
-                for (int i = 1; i < dgWerte.Columns.Count; i++)
-                {
-                    DataGridColumn col = dgWerte.Columns[i];
-                    MenuItem mi = new MenuItem { Header = col.Header, IsCheckable = true, IsChecked = col.Visibility == Visibility.Visible };
-                    mi.Click += (s, e) => col.Visibility = mi.IsChecked ? Visibility.Visible : Visibility.Collapsed;
-                    menu.Items.Add(mi);
-                }
-                ShowPopup(menu);
-            }
-            else if (MenuKey == "tabsuche")
-            {
-                string s = MibelixOption.InputBox("Welchen Text suchen Sie?", "Suche in der Tabelle");
-                if (string.IsNullOrEmpty(s)) return;
-                foreach (AuswGridZeile z in dgWerte.Items)
-                {
-                    if (!Array.Exists(z.Werte, w => w != null && w.IndexOf(s, StringComparison.CurrentCultureIgnoreCase) >= 0)) continue;
-                    dgWerte.SelectedCells.Clear();
-                    dgWerte.SelectedCells.Add(new DataGridCellInfo(z, dgWerte.Columns[0]));
-                    dgWerte.ScrollIntoView(z);
-                    return;
-                }
-                MessageBox.Show("'" + s + "' kommt in der Tabelle nicht vor.", "Suche in der Tabelle", MessageBoxButton.OK, MessageBoxImage.Information);
-            }
+            if (MenuKey == "tabanpassen") KatGrid.ZeigeOptions(true);
+            else if (MenuKey == "tabsuche") KatGrid.Search();
         }
         #endregion
 
         #region Tabellen
         /// <summary>
-        /// Füllt die Tabelle aus dem Ergebnis; die Details schließen sich.
+        /// Füllt die Tabelle aus dem Ergebnis: die Zahlen je Zeitraum, oder bei den Varianten mit
+        /// Buchungen die Umsätze unter jeder Zeile. Die Details schließen sich.
         /// </summary>
         private void FillTabelle()
         {
-            List<AuswUmsatz> lUms = new List<AuswUmsatz>();
-            List<string[]> lText = mDaten.Text(lUms);
-            List<AuswGridZeile> lZeilen = new List<AuswGridZeile>();
-            int iZeile = 0;
-            for (int i = 0; i < lText.Count; i++)
+            mUms.Clear();
+            if (mDaten.AnzeigeUms)
             {
-                AuswGridZeile z = new AuswGridZeile { Werte = lText[i], Umsatz = lUms[i] };
-                if (mDaten.AnzeigeUms) z.Fett = lUms[i] == null;
-                else
+                int n = 0;
+                foreach (AuswZeile z in mDaten.Zeilen) n += 1 + z.Umsaetze.Count;
+                KatGrid.Init(MibelixGridBase.eModus.Auswertung_Details);
+                KatGrid.Rows = n;
+                int r = 0;
+                foreach (AuswZeile z in mDaten.Zeilen)
                 {
-                    z.Zeile = mDaten.Zeilen[iZeile++];
-                    z.Fett = z.Zeile.IsSumme || (mDaten.HauptKatSumme && z.Zeile.Ebene == 0 && mDaten.Zeilen.Exists(x => x.Ebene > 0));
+                    Setze(KatGrid, r, "Name", z.Name);
+                    Setze(KatGrid, r, "Betrag", MibelixProcs.Betrag2String(z.Summe));
+                    KatGrid.SetBold(r++, true, true);
+                    foreach (AuswUmsatz u in z.Umsaetze) Umsatzzeile(KatGrid, r++, u);
                 }
-                lZeilen.Add(z);
             }
-
-            Spalten(dgWerte, mDaten.Kopf(), mDaten.AnzeigeUms ? 1 : mDaten.Kopf().Count - 1);
-            dgWerte.ItemsSource = lZeilen;
-            mUms = mDaten.AnzeigeUms ? lUms.FindAll(u => u != null) : new List<AuswUmsatz>();
+            else
+            {
+                List<string> lKopf = mDaten.Kopf();
+                DataTable dt = new DataTable();
+                foreach (string s in lKopf) dt.Columns.Add(s);
+                KatGrid.Init(dt);
+                KatGrid.Rows = mDaten.Zeilen.Count;
+                for (int r = 0; r < mDaten.Zeilen.Count; r++)
+                {
+                    AuswZeile z = mDaten.Zeilen[r];
+                    KatGrid.SetText(r, 0, new string(' ', z.Ebene * 4) + z.Name);
+                    List<double> lWerte = mDaten.Werte(z);
+                    for (int i = 0; i < lWerte.Count; i++) KatGrid.SetText(r, i + 1, MibelixProcs.Betrag2String(lWerte[i]));
+                    if (z.IsSumme || (mDaten.HauptKatSumme && z.Ebene == 0 && mDaten.Zeilen.Exists(x => x.Ebene > 0)))
+                        KatGrid.SetBold(r, true, true);
+                }
+            }
+            KatGrid.SetItemSource(false);
             ZeigeDetails(null);
         }
 
         /// <summary>
-        /// Die Spalten aus den Überschriften; die letzten iBetraege zeigen Beträge (rechtsbündig).
-        /// </summary>
-        private static void Spalten(DataGrid dg, List<string> lKopf, int iBetraege)
-        {
-            dg.Columns.Clear();
-            Style rechts = new Style(typeof(TextBlock));
-            rechts.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Right));
-            for (int i = 0; i < lKopf.Count; i++)
-            {
-                DataGridTextColumn col = new DataGridTextColumn();
-                col.Header = lKopf[i];
-                col.Binding = new Binding("Werte[" + i.ToString() + "]");
-                if (i >= lKopf.Count - iBetraege) col.ElementStyle = rechts;
-                dg.Columns.Add(col);
-            }
-            Style fett = new Style(typeof(DataGridRow));
-            DataTrigger t = new DataTrigger { Binding = new Binding("Fett"), Value = true };
-            t.Setters.Add(new Setter(Control.FontWeightProperty, FontWeights.Bold));
-            fett.Triggers.Add(t);
-            dg.RowStyle = fett;
-        }
-
-        /// <summary>
-        /// Zeigt die Umsätze hinter einer Zelle neben der Tabelle, ohne sie (null) schließen die Details.
+        /// Zeigt die Umsätze hinter einer Zelle neben der Tabelle; ohne Umsätze schließen die
+        /// Details.
         /// </summary>
         private void ZeigeDetails(List<AuswUmsatz> lUms)
         {
             if (lUms == null || lUms.Count == 0)
             {
                 colDetails.Width = new GridLength(0);
-                dgDetails.ItemsSource = null;
-                if (!mDaten.AnzeigeUms) mUms = new List<AuswUmsatz>();
                 return;
             }
-            List<string> lKopf = new List<string> { "Datum", "Konto", "Name", "Verwendungszweck", "Kategorie" };
-            if (mAusw.Notizen) lKopf.Add("Notiz");
-            lKopf.Add("Betrag");
-            List<AuswGridZeile> lZeilen = new List<AuswGridZeile>();
-            foreach (AuswUmsatz u in lUms)
-            {
-                KontoDaten k = mKonten == null ? null : mKonten.ItemByID(u.KontoID);
-                List<string> s = new List<string> { MibelixProcs.ConvHbci2DateString(u.Datum), k == null ? "" : k.ToString(), u.Name, u.Vwz,
-                    mKategorien == null ? "" : mKategorien.FullName(u.Kategorie) };
-                if (mAusw.Notizen) s.Add(u.Notiz);
-                s.Add(MibelixProcs.FormatBetragOut(u.Betrag));
-                lZeilen.Add(new AuswGridZeile { Werte = s.ToArray(), Umsatz = u });
-            }
-            Spalten(dgDetails, lKopf, 1);
-            dgDetails.ItemsSource = lZeilen;
+            DetailsGrid.Init(MibelixGridBase.eModus.Auswertung_Details);
+            DetailsGrid.Rows = lUms.Count;
+            for (int r = 0; r < lUms.Count; r++) Umsatzzeile(DetailsGrid, r, lUms[r]);
+            DetailsGrid.SetItemSource(false);
             colDetails.Width = new GridLength(2, GridUnitType.Star);
-            mUms = new List<AuswUmsatz>(lUms);
         }
 
-        private AuswGridZeile AktZeile()
+        /// <summary>
+        /// Ein Umsatz als Zeile r; ihre Zeilendaten sind seine ID in Umsätze.
+        /// </summary>
+        private void Umsatzzeile(MibelixDataGrid grd, int r, AuswUmsatz u)
         {
-            if (dgWerte.SelectedCells.Count == 0) return null;
-            return dgWerte.SelectedCells[0].Item as AuswGridZeile;
+            KontoDaten k = mKonten == null ? null : mKonten.ItemByID(u.KontoID);
+            Setze(grd, r, "Datum", u.Datum);
+            Setze(grd, r, "Konto", k == null ? "" : k.ToString());
+            Setze(grd, r, "Name", u.Name);
+            Setze(grd, r, "Verwendungszweck", u.Vwz);
+            Setze(grd, r, "Kategorie", mKategorien == null ? "" : mKategorien.FullName(u.Kategorie));
+            if (mAusw.Notizen) Setze(grd, r, "Notiz", u.Notiz);
+            Setze(grd, r, "Betrag", MibelixProcs.Betrag2String(u.Betrag));
+            grd.SetRowData(r, u.UmsID);
+            if (!mUms.ContainsKey(u.UmsID)) mUms[u.UmsID] = u;
         }
 
-        private AuswUmsatz AktUmsatz()
+        /// <summary>
+        /// Schreibt in die Spalte namens sSpalte der Tabelle.
+        /// </summary>
+        private static void Setze(MibelixDataGrid grd, int r, string sSpalte, string sText)
         {
-            if (Details)
-            {
-                AuswGridZeile z = dgDetails.SelectedItem as AuswGridZeile;
-                return z == null ? null : z.Umsatz;
-            }
-            AuswGridZeile zw = AktZeile();
-            return zw == null ? null : zw.Umsatz;
+            int i = grd.ColumnList.FindIndex(c => c.Name == sSpalte);
+            if (i > -1) grd.SetText(r, i, sText);
+        }
+
+        /// <summary>
+        /// Die Tabelle, deren Umsätze gewählt werden: die Details oder die Buchungen der Tabelle.
+        /// </summary>
+        private MibelixDataGrid UmsGrid()
+        {
+            return Details ? DetailsGrid : KatGrid;
         }
         #endregion
 
         #region Events
         /// <summary>
-        /// Die Zelle einer Zeile zeigt die Umsätze ihres Zeitraums, der Name und die Summen alle.
+        /// Eine Zelle einer Zeile zeigt die Umsätze ihres Zeitraums, der Name und die Summen alle.
         /// </summary>
-        private void dgWerte_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
+        private void KatGrid_GridClicked(int Row, int ID)
         {
-            if (mDaten.AnzeigeUms) return;
-            AuswGridZeile z = AktZeile();
-            if (z == null || z.Zeile == null) return;
-            int iSpalte = dgWerte.Columns.IndexOf(dgWerte.SelectedCells[0].Column) - 1;
-            if (iSpalte < 0 || iSpalte >= mDaten.Spalten.Count) ZeigeDetails(z.Zeile.Umsaetze);
-            else ZeigeDetails(z.Zeile.Umsaetze.FindAll(u => u.Spalte == iSpalte));
+            if (mDaten.AnzeigeUms || Row < 0 || Row >= mDaten.Zeilen.Count) return;
+            AuswZeile z = mDaten.Zeilen[Row];
+            DataGridColumn col = KatGrid.aGrid.CurrentColumn;
+            int iSpalte = col == null ? -1 : mDaten.Spalten.IndexOf(Convert.ToString(col.Header));
+            ZeigeDetails(iSpalte < 0 ? z.Umsaetze : z.Umsaetze.FindAll(u => u.Spalte == iSpalte));
         }
 
-        private void dgWerte_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void Grid_GridDblClicked(int Row, int ID)
         {
-            if (mDaten.AnzeigeUms && AktUmsatz() != null) ShowUmsDetails?.Invoke(Row, Rows, ID);
+            if (ID > 0) ShowUmsDetails?.Invoke(this.Row, Rows, this.ID);
         }
 
-        private void dgDetails_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void Menu_Click(string key)
         {
-            if (AktUmsatz() != null) ShowUmsDetails?.Invoke(Row, Rows, ID);
+            PopupClick?.Invoke(key);
         }
 
         private void ccChart_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -459,7 +422,7 @@ namespace Mibelix.Syleno.Auswertung
             mbImage = true;
         }
 
-        private void dg_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void grd_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             mbImage = false;
         }

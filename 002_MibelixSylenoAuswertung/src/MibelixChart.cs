@@ -4,7 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using System.Windows.Input;
 using Mibelix.Syleno.Controls;
+using Mibelix.Syleno.Grids;
 using Mibelix.Syleno.Procs;
 
 namespace Mibelix.Syleno.Auswertung
@@ -12,11 +14,18 @@ namespace Mibelix.Syleno.Auswertung
     /// <summary>
     /// Die Grafik einer Auswertung, mit WPF-Formen gezeichnet: Balken oder Linien je Reihe über
     /// die Zeiträume, oder ein Kreis aus den Summen der Reihen; wahlweise mit Legende, Werten
-    /// an den Balken und Punkten und in Graustufen.
+    /// an den Balken und Punkten und in Graustufen. Ein Rechtsklick fragt nach dem Menü (ChartPopup).
     /// </summary>
     public class MibelixChart : UserControl
     {
         public enum eChartTyp { Balken = 0, Linien = 1, Kreis = 2 }
+
+        public delegate void ChartPopupDel(MibelixContextMenu.PopupClickEvent clickEvent, bool Details);
+        public delegate void ChartPopupClickEvent(string key);
+        /// <summary>Rechtsklick in die Grafik: der Empfänger baut das Menü.</summary>
+        public event ChartPopupDel ChartPopup;
+        /// <summary>Ein Eintrag dieses Menüs wurde gewählt.</summary>
+        public event ChartPopupClickEvent ChartPopupClick;
 
         private static readonly Color[] FARBEN =
         {
@@ -39,6 +48,7 @@ namespace Mibelix.Syleno.Auswertung
             mCanvas.ClipToBounds = true;
             Content = mCanvas;
             SizeChanged += (s, e) => Zeichne();
+            MouseRightButtonUp += MibelixChart_MouseRightButtonUp;
         }
 
         #region Eigenschaften
@@ -277,6 +287,20 @@ namespace Mibelix.Syleno.Auswertung
         private static Point Punkt(Point m, double r, double dWinkel)
         {
             return new Point(m.X + r * Math.Cos(dWinkel), m.Y + r * Math.Sin(dWinkel));
+        }
+        #endregion
+
+        #region Events
+        private void MibelixChart_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (ChartPopup == null) return;
+            ChartPopup(new MibelixContextMenu.PopupClickEvent(Menu_Click), false);
+            e.Handled = true;
+        }
+
+        private void Menu_Click(string key)
+        {
+            ChartPopupClick?.Invoke(key);
         }
         #endregion
     }

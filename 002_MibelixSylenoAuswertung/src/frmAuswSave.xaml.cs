@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 
 namespace Mibelix.Syleno.Auswertung
@@ -13,6 +14,7 @@ namespace Mibelix.Syleno.Auswertung
             InitializeComponent();
             if (Mibelix.Syleno.Wizard.Global.Owner != null && Mibelix.Syleno.Wizard.Global.Owner.IsVisible)
                 Owner = Mibelix.Syleno.Wizard.Global.Owner;
+            Closing += frmAuswSave_Closing;
         }
 
         public int Option
@@ -23,6 +25,11 @@ namespace Mibelix.Syleno.Auswertung
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
+        }
+
+        private void frmAuswSave_Closing(object sender, CancelEventArgs e)
+        {
+            if (DialogResult == null) DialogResult = false;
         }
     }
 }

@@ -45,5 +45,7 @@ namespace Mibelix.Syleno.Print
         /// <summary>Der Zeitraum bei Bereich = DruckBereich.Bereich.</summary>
         public MibelixBereich Zeitraum;
         public bool Hochformat = true;
+        /// <summary>Falsch, wenn der Benutzer die Wahl abbricht (clsDruck.WähleDruckBereich).</summary>
+        public bool Result = true;
     }
 }

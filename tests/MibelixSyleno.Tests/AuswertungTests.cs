@@ -82,7 +82,7 @@ namespace MibelixSyleno.Tests
         {
             AuswTabelle t = Rechne(Auswahl(Global.eVariante.KategorieVergleich));
 
-            Assert.Equal(new[] { "01/2024", "02/2024", "03/2024" }, t.Spalten);
+            Assert.Equal(new[] { "Kategorien", "01-2024", "02-2024", "03-2024", "Summe", "Durchschnitt" }, t.Kopf());
             Assert.Equal(new[] { 2000.0, 0, 0 }, t.Zeile("Gehalt").Werte);
             Assert.Equal(new[] { -50.0, -30, 0 }, t.Zeile("Benzin").Werte);
             Assert.Equal(new[] { 0, -80.0, 0 }, t.Zeile("Lebensmittel").Werte);

@@ -187,7 +187,7 @@ namespace MibelixSyleno.Tests
             File.Copy(MibelixOption.Paths.FixData + "Options.aop9", datei, true);
             MibelixSerializer ser = new MibelixSerializer(datei);
 
-            foreach (string key in new[] { "Umsätze2", "Konto_Übersicht2", "Auswertung", "NeueKonten", "ListeAuswahl", "BestandsLastabruf" })
+            foreach (string key in new[] { "Umsätze2", "Konto_Übersicht2", "Auswertung", "Auswertung_Details", "NeueKonten", "ListeAuswahl", "BestandsLastabruf" })
             {
                 GridTable gt = ser.Grid(key);
                 Assert.NotNull(gt);
