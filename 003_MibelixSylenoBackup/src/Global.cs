@@ -30,7 +30,7 @@ namespace Mibelix.Syleno.Backup
 		/// <summary>
 		/// Daten-Typ des Eintrags mit dem Stammordner der Kontoauszüge ("root" = Standardordner).
 		/// </summary>
-		public const int DATEN_TYP_AUSZUGROOT = 30;
+		public const int DATEN_TYP_AUSZUGROOT = 42;
 
 		public static MibelixBackup     gfrmBackup;
 		public static MibelixProgress   gProgress;
