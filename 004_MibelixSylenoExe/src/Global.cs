@@ -12,6 +12,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using Mibelix.Syleno.Db;
+using Log = Mibelix.Syleno.Procs.Log;
 
 namespace Mibelix.Syleno.Exe
 {

@@ -175,7 +175,6 @@ namespace Mibelix.Syleno.Exe
                 case "Regeln": clsForms.ShowRegelWindow(); break;
                 case "Farben": clsForms.ShowFarbenWindow(); break;
                 case "Layout": clsForms.ShowLayout(); break;
-                case "Umrechnung": new Grids.frmUmrechnung { Owner = this }.ShowDialog(); break;
 
                 case "Sendebericht": clsForms.ShowSendebericht(); break;
                 case "Sendeprotokolle": clsForms.ShowSendeprotokolle(this); break;

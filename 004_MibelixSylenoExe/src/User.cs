@@ -25,6 +25,7 @@ using System.Windows.Media;
 using Mibelix.Syleno.Exe.DemoDaten;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
+using Log = Mibelix.Syleno.Procs.Log;
 
 namespace Mibelix.Syleno.Exe
 {
@@ -1499,8 +1500,7 @@ namespace Mibelix.Syleno.Exe
                     {
                         if (ShowMsg)
                         {
-                            MessageBox.Show("Dieser Auftrag wurde vom Benutzer " + user + " angelegt und darf nur von diesem bearbeitet werden.",
-                            "4 Augen Prinzip aktiviert", MessageBoxButton.OK, MessageBoxImage.Hand);
+                            Meldung4Augen("Dieser Auftrag wurde vom Benutzer " + user + " angelegt und darf nur von diesem bearbeitet werden.");
                         }
                         return false;
                     }
@@ -1528,14 +1528,18 @@ namespace Mibelix.Syleno.Exe
                     {
                         if (ShowMsg)
                         {
-                            MessageBox.Show("Dieser Auftrag wurde vom Benutzer " + user + " angelegt und darf von diesem nicht gesendet werden.",
-                                "4 Augen Prinzip aktiviert", MessageBoxButton.OK, MessageBoxImage.Hand);
+                            Meldung4Augen("Dieser Auftrag wurde vom Benutzer " + user + " angelegt und darf von diesem nicht gesendet werden.");
                         }
                         return false;
                     }
                 }
             }
             return true;
+        }
+
+        private static void Meldung4Augen(string sText)
+        {
+            MessageBox.Show(sText, "4 Augen Prinzip aktiviert", MessageBoxButton.OK, MessageBoxImage.Hand);
         }
 
         private static void FirstInit4Augen()

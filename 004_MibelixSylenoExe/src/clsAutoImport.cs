@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using Mibelix.Syleno.Procs;
 using ImportGlobal = Mibelix.Syleno.Import.Global;
+using Log = Mibelix.Syleno.Procs.Log;
 
 namespace Mibelix.Syleno.Exe
 {

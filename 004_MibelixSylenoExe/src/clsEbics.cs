@@ -93,11 +93,16 @@ namespace Mibelix.Syleno.Exe
 
             // Messages ausgeben
             if (bShow)
-                MibelixOption.MsgBox("Der Geschäftsvorfall \"" + EbicsOrderText(EBICS) +
-                    "\" kann für das aktuell gewählte EBICS-Konto nicht durchgeführt werden.", Global.ProgrammName);
+                ZeigeNichtErlaubt("Der Geschäftsvorfall \"" + EbicsOrderText(EBICS) +
+                    "\" kann für das aktuell gewählte EBICS-Konto nicht durchgeführt werden.");
             // Reached only when the list is non-empty and does not contain the type; the message
             // is shown only when bShow is set.
             return false;
+        }
+
+        private static void ZeigeNichtErlaubt(string sText)
+        {
+            MibelixOption.MsgBox(sText, Global.ProgrammName);
         }
 
         /// <summary>

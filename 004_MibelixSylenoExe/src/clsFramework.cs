@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using Microsoft.Win32;
+using Log = Mibelix.Syleno.Procs.Log;
 
 namespace Mibelix.Syleno.Exe
 {

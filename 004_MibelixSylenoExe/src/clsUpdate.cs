@@ -9,6 +9,7 @@ using Mibelix.Syleno.Import;
 using Mibelix.Syleno.Update;
 using Mibelix.Syleno.Login;
 using Mibelix.Syleno.Chipcard;
+using Log = Mibelix.Syleno.Procs.Log;
 
 namespace Mibelix.Syleno.Exe {
   /// <summary>

@@ -44,6 +44,11 @@ namespace Mibelix.Syleno.Option
             return MsgBox(sText, sTitel, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
+        public static MessageBoxResult MsgBox(string sText, string sTitel, MessageBoxButton button)
+        {
+            return MsgBox(sText, sTitel, button, MessageBoxImage.Information);
+        }
+
         public static MessageBoxResult MsgBox(string sText, MessageBoxButton button)
         {
             return MsgBox(sText, PROGRAMMNAME, button, MessageBoxImage.Information);

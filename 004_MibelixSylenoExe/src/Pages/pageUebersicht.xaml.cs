@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Controls;
 using Mibelix.Syleno.Auswertung;
 using Mibelix.Syleno.Db;
+using Mibelix.Syleno.DockControls;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Serialize;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using Mibelix.Syleno.Db;
+using Mibelix.Syleno.Exe.Classes;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Parser;
 using Mibelix.Syleno.Procs;

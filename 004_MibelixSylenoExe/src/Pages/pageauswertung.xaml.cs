@@ -333,8 +333,8 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
                 }
             }
 
-            // Name in RecordSet setzen
-            int id = grdGespAusw.GetRowData(row);
+            // Name in RecordSet setzen; start evaluations carry a negative row ID.
+            int id = Math.Abs(grdGespAusw.GetRowData(row));
 
             using (var rs = new RecordSet("Select * from Daten where ID = " + id, User.Db)) {
 
@@ -1184,8 +1184,6 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
 
     private bool  Save(bool bStandard = true) {
 
-        GetChartLookAndFeel();
-
         // On the grid tab, saving only moves the selected row between start and normal type after
         // every start row has been reset.
         if (tcAusw.SelectedIndex == 0) {
@@ -1195,7 +1193,10 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
             return true;
 
         }
-        else if (mAktAuswData.IsLoaded) {
+
+        // Only an evaluation tab has a chart whose look is saved with it.
+        GetChartLookAndFeel();
+        if (mAktAuswData.IsLoaded) {
             
             return SaveLoadedAuswertung(!bStandard);
         }
