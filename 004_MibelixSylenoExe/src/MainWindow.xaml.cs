@@ -30,6 +30,7 @@ namespace Mibelix.Syleno.Exe
             clsFramework.Check();
             Global.MainWin = this;
             Global.Comm = new MibelixComm();
+            Comm.Global.Lizenz = Global.Comm;
             Global.Init();
             clsUpdate.StartCheckAutoUpdate();
         }

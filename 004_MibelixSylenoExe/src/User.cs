@@ -349,6 +349,7 @@ namespace Mibelix.Syleno.Exe
                 UserId = userID;
                 UserName = userName;
                 DbPath = userPath;
+                MibelixOption.SettingsFile = login.ActiveUser.IniFile;
                 pInitUser(ribbon, false, true);
                 StartProgress(0);
                 return (true);

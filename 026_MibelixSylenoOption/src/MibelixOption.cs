@@ -40,8 +40,8 @@ namespace Mibelix.Syleno.Option
         }
 
         /// <summary>
-        /// Die Optionendatei des angemeldeten Benutzers. Eine beschädigte Datei wird aus der
-        /// Vorlage FixData\Options.aop9 ersetzt.
+        /// Die Optionendatei des angemeldeten Benutzers; gesetzt, werden seine Optionen gelesen.
+        /// Eine beschädigte Datei wird aus der Vorlage FixData\Options.aop9 ersetzt.
         /// </summary>
         public static string SettingsFile
         {
@@ -50,6 +50,7 @@ namespace Mibelix.Syleno.Option
             {
                 mSettingsFile = value;
                 Serializer.FixData = Paths.FixData + "Options.aop9";
+                Serializer.LoginUser(value, Paths.Layouts);
             }
         }
 

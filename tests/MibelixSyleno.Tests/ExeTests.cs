@@ -67,6 +67,51 @@ namespace MibelixSyleno.Tests
         }
 
         [Fact]
+        public void Zahlung_als_offener_Auftrag_gespeichert_und_gelesen()
+        {
+            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (1, 1, 'Giro', 'DE66990123451234567890')");
+            MibelixKonten konten = new MibelixKonten(mDb);
+            KontoDaten giro = konten.ItemByID(1);
+
+            Assert.NotEqual("", clsZahlung.Speichere(mDb, "Ueb", giro, "Vermieter", "", "", "650", "Miete", null, 0, "", "", konten.Items));
+            Assert.NotEqual("", clsZahlung.Speichere(mDb, "TU", giro, "Vermieter", "DE02120300000000202051", "", "650", "Miete", null, 0, "", "", konten.Items));
+            Assert.Equal("", clsZahlung.Speichere(mDb, "TU", giro, "Vermieter", "de02 1203 0000 0000 2020 51", "byladem1001", "1.650,5", "Miete",
+                new DateTime(2027, 1, 3), 0, "", "", konten.Items));
+
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge", mDb))
+            {
+                Assert.Equal(1, rs.RecordCount);
+                Assert.Equal("HKCSE", rs.GetValue("Kennung"));
+                Assert.Equal((int)AuftragsTypEnum.atOpen, rs.GetLong("Typ"));
+                Assert.Equal((int)AuftragsStatusEnum.tsTaken, rs.GetLong("Status"));
+                Assert.Equal("DE02120300000000202051", rs.GetValue("EmpfKonto"));
+                Assert.Equal("BYLADEM1001", rs.GetValue("EmpfBLZ"));
+                Assert.Equal(1650.5, MibelixProcs.BetragWert(rs.GetValue("Betrag")));
+                Assert.Equal("20270103", rs.GetValue("AusfDatum"));
+            }
+        }
+
+        [Fact]
+        public void Umbuchung_offline_bucht_auf_beiden_Konten()
+        {
+            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (1, 1, 'Kasse', 'DE11000000000000000001')");
+            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (2, 2, 'Sparbuch', 'DE22000000000000000002')");
+            MibelixKonten konten = new MibelixKonten(mDb);
+
+            Assert.NotEqual("", clsZahlung.Speichere(mDb, "OffUmb", konten.ItemByID(1), "", "DE99", "", "100", "", null, 0, "", "", konten.Items));
+            Assert.Equal("", clsZahlung.Speichere(mDb, "OffUmb", konten.ItemByID(1), "", "DE22 0000 0000 0000 0000 02", "", "100", "Sparen", null, 0, "", "", konten.Items));
+
+            using (RecordSet rs = new RecordSet("SELECT KontoID, Betrag FROM Umsätze ORDER BY KontoID", mDb))
+            {
+                Assert.Equal(2, rs.RecordCount);
+                Assert.Equal(-100, MibelixProcs.BetragWert(rs.GetValue("Betrag")));
+                rs.MoveNext();
+                Assert.Equal(2, rs.GetLong("KontoID"));
+                Assert.Equal(100, MibelixProcs.BetragWert(rs.GetValue("Betrag")));
+            }
+        }
+
+        [Fact]
         public void Sammelbuchungen_gleich_nach_IBAN_BIC_Betrag_und_Zweck()
         {
             SammelVergleich a = new SammelVergleich(1, "DE66990123451234567890", "STNDDE90XXX", "1.234,50", "Miete", "A");
