@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Exe;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Secure;
 using Xunit;
 
 namespace MibelixSyleno.Tests
@@ -13,24 +11,12 @@ namespace MibelixSyleno.Tests
     /// doppelte Sammelbuchungen.
     /// </summary>
     [Collection("User")]
-    public class ExeTests : IDisposable
+    public class ExeTests : TestDatenbank
     {
-        private readonly string mDir = Path.Combine(Path.GetTempPath(), "ExeTests_" + Guid.NewGuid().ToString("N"));
-        private readonly Connection mDb;
-
-        public ExeTests()
+        public override void Dispose()
         {
-            Directory.CreateDirectory(mDir);
-            string db = Path.Combine(mDir, "Test.alfdb9");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), db);
-            mDb = clsSecure.OpenConnection(db);
-        }
-
-        public void Dispose()
-        {
-            mDb.Close();
             User.Is4AugenPrinzip = false;
-            Directory.Delete(mDir, true);
+            base.Dispose();
         }
 
         [Fact]
@@ -55,10 +41,10 @@ namespace MibelixSyleno.Tests
         [Fact]
         public void Ebics_Auftrag_nur_wenn_das_Konto_ihn_erlaubt()
         {
-            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, EbicsOrders) VALUES (1, 1, 'EBICS', 'STA CCT')");
-            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, EbicsOrders) VALUES (2, 2, 'Alles', '')");
+            mDB.Execute("INSERT INTO Konten (ID, Nr, KontoName, EbicsOrders) VALUES (1, 1, 'EBICS', 'STA CCT')");
+            mDB.Execute("INSERT INTO Konten (ID, Nr, KontoName, EbicsOrders) VALUES (2, 2, 'Alles', '')");
             User.Konten = new MibelixKonten();
-            User.Konten.Fill(mDb);
+            User.Konten.Fill(mDB);
 
             Assert.True(clsEbics.EbicsGVErlaubt("HKCCS", false, 1));
             Assert.True(clsEbics.EbicsGVErlaubt("HKKAZ", false, 1));
@@ -69,16 +55,16 @@ namespace MibelixSyleno.Tests
         [Fact]
         public void Zahlung_als_offener_Auftrag_gespeichert_und_gelesen()
         {
-            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (1, 1, 'Giro', 'DE66990123451234567890')");
-            MibelixKonten konten = new MibelixKonten(mDb);
+            mDB.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (1, 1, 'Giro', 'DE66990123451234567890')");
+            MibelixKonten konten = new MibelixKonten(mDB);
             KontoDaten giro = konten.ItemByID(1);
 
-            Assert.NotEqual("", clsZahlung.Speichere(mDb, "Ueb", giro, "Vermieter", "", "", "650", "Miete", null, 0, "", "", konten.Items));
-            Assert.NotEqual("", clsZahlung.Speichere(mDb, "TU", giro, "Vermieter", "DE02120300000000202051", "", "650", "Miete", null, 0, "", "", konten.Items));
-            Assert.Equal("", clsZahlung.Speichere(mDb, "TU", giro, "Vermieter", "de02 1203 0000 0000 2020 51", "byladem1001", "1.650,5", "Miete",
+            Assert.NotEqual("", clsZahlung.Speichere(mDB, "Ueb", giro, "Vermieter", "", "", "650", "Miete", null, 0, "", "", konten.Items));
+            Assert.NotEqual("", clsZahlung.Speichere(mDB, "TU", giro, "Vermieter", "DE02120300000000202051", "", "650", "Miete", null, 0, "", "", konten.Items));
+            Assert.Equal("", clsZahlung.Speichere(mDB, "TU", giro, "Vermieter", "de02 1203 0000 0000 2020 51", "byladem1001", "1.650,5", "Miete",
                 new DateTime(2027, 1, 3), 0, "", "", konten.Items));
 
-            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge", mDb))
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge", mDB))
             {
                 Assert.Equal(1, rs.RecordCount);
                 Assert.Equal("HKCSE", rs.GetValue("Kennung"));
@@ -94,14 +80,14 @@ namespace MibelixSyleno.Tests
         [Fact]
         public void Umbuchung_offline_bucht_auf_beiden_Konten()
         {
-            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (1, 1, 'Kasse', 'DE11000000000000000001')");
-            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (2, 2, 'Sparbuch', 'DE22000000000000000002')");
-            MibelixKonten konten = new MibelixKonten(mDb);
+            mDB.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (1, 1, 'Kasse', 'DE11000000000000000001')");
+            mDB.Execute("INSERT INTO Konten (ID, Nr, KontoName, IBAN) VALUES (2, 2, 'Sparbuch', 'DE22000000000000000002')");
+            MibelixKonten konten = new MibelixKonten(mDB);
 
-            Assert.NotEqual("", clsZahlung.Speichere(mDb, "OffUmb", konten.ItemByID(1), "", "DE99", "", "100", "", null, 0, "", "", konten.Items));
-            Assert.Equal("", clsZahlung.Speichere(mDb, "OffUmb", konten.ItemByID(1), "", "DE22 0000 0000 0000 0000 02", "", "100", "Sparen", null, 0, "", "", konten.Items));
+            Assert.NotEqual("", clsZahlung.Speichere(mDB, "OffUmb", konten.ItemByID(1), "", "DE99", "", "100", "", null, 0, "", "", konten.Items));
+            Assert.Equal("", clsZahlung.Speichere(mDB, "OffUmb", konten.ItemByID(1), "", "DE22 0000 0000 0000 0000 02", "", "100", "Sparen", null, 0, "", "", konten.Items));
 
-            using (RecordSet rs = new RecordSet("SELECT KontoID, Betrag FROM Umsätze ORDER BY KontoID", mDb))
+            using (RecordSet rs = new RecordSet("SELECT KontoID, Betrag FROM Umsätze ORDER BY KontoID", mDB))
             {
                 Assert.Equal(2, rs.RecordCount);
                 Assert.Equal(-100, MibelixProcs.BetragWert(rs.GetValue("Betrag")));
