@@ -21,5 +21,9 @@ namespace Mibelix.Syleno.Hbci
         // Konto und Aufträge (HKSAL, HKKAZ, HKCCS, HISPA, HIKAZ)
         CAccountId, CAllAccounts, CDatFrom, CDatTo, CIPainId, Cin, Kontoverbindung,
         StatementOfAccount, StatementOfRsrvdAccount,
+        // Bestand rückgabefähiger SEPA-Lastschriften (HIDSB, HIDSBS), wie 015 sie liest
+        DatumRueckgabe, Empfaengername, Ziel_IBAN_BIC, Auftraggeber_IBAN_BIC, Verwendungszweck, Betrag, StatusCodeRueckgabe,
+        Mandatsreferenz, Creditor_Identifier, UmsZeitraum, BuchDat, RgltName, Zweck, EC, Gegenkonto, Buchungstext, SEPAREF,
+        MANDREF, GLAEUBREF, AutraegeId,
     }
 }

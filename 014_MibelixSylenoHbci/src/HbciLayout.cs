@@ -38,6 +38,10 @@ namespace Mibelix.Syleno.Hbci
             "HIKAZ: StatementOfAccount=2 StatementOfRsrvdAccount=3",
             "HKCCS 1: CAccountId=2(CIban,CBic,CNumber,CSubaccount,CCountrycode,CBlz) CIPainId=3 Cin=4",
             "HKDSB 1: CAccountId=2(CIban,CBic,CNumber,CSubaccount,CCountrycode,CBlz)",
+            // HIDSB: eine Lastschrift je Segment; die zweite Zeile nennt dieselben Stellen so, wie frmBestandLast sie liest.
+            "HIDSB: Auftraggeber_IBAN_BIC=2(IBAN,BIC) DatumRueckgabe=3(Datum,ZielZeitEinheit) Empfaengername=4 Ziel_IBAN_BIC=5(IBAN,BIC) Verwendungszweck=6 Betrag=7(Betrag,Waehrung) StatusCodeRueckgabe=8 Mandatsreferenz=9 Creditor_Identifier=10 SEPAREF=11 AutraegeId=12 EC=13",
+            "HIDSB: BuchDat=3(BuchDatSt,ZielZeitEinheit) RgltName=4 Gegenkonto=5(GegenktoKto,GegenktoBlz) Zweck=6 Betrag=7(BetragWert,BetragWhg) Buchungstext=8 MANDREF=9 GLAEUBREF=10",
+            "HIDSBS: UmsZeitraum=5(UmsZeitraumSt)",
         };
 
         internal class Lage

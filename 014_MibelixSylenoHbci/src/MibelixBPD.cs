@@ -42,6 +42,11 @@ namespace Mibelix.Syleno.Hbci
         }
 
         public string Nummer { get; set; } = "";
+        /// <summary>Die Nummer, wie das Fenster der Verfahrenswahl (015 Neu/frmTANVerf) sie nennt.</summary>
+        public string Verfahren
+        {
+            get { return Nummer; }
+        }
         public int Prozess { get; set; }
         public string TechID { get; set; } = "";
         public string ZKAVerfahren { get; set; } = "";

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 using Mibelix.Syleno.Procs;
@@ -13,8 +14,9 @@ namespace Mibelix.Syleno.Parser
     /// <summary>
     /// Erzeugt die SEPA-Nachricht (pain) zu Aufträgen eines Kontos: Überweisungen als pain.001
     /// (Schema der Version .03, Namensraum nach der gewählten Version), Lastschriften als pain.008
-    /// (.02, CORE) der entsprechenden Generation, als Text (standard/StringXML). Die Vorgängerformate
-    /// pain.001.00x.02 und die Formate Container und EpcIso erzeugt sie nicht (leeres Ergebnis, Grund im Logger).
+    /// (.02, CORE) der entsprechenden Generation, als Text (standard/StringXML); mit dem Format als
+    /// Text auch pain.001.001.09 und pain.008.001.08. Die Vorgängerformate pain.001.00x.02 und die
+    /// Formate Container und EpcIso erzeugt sie nicht (leeres Ergebnis, Grund im Logger).
     /// </summary>
     public class MibelixSepa
     {
@@ -26,6 +28,11 @@ namespace Mibelix.Syleno.Parser
         public MibelixSepa(mibelixGutLastKennung art)
         {
             mArt = art;
+        }
+
+        /// <summary>Ohne Art: die Art (Überweisung oder Lastschrift) ergibt sich aus dem Format beim Erzeugen.</summary>
+        public MibelixSepa() : this(mibelixGutLastKennung.GUT)
+        {
         }
 
         public void Add(MibelixAuftrag daten)
@@ -43,6 +50,38 @@ namespace Mibelix.Syleno.Parser
                 Logger.WriteLog("MibelixSepa: Format " + format + " / " + version + " mit " + mAuftraege.Count + " Aufträgen wird nicht erzeugt.", true);
                 return "";
             }
+            return Erzeuge(pain, last, false);
+        }
+
+        /// <summary>
+        /// Die XML-Nachricht im Format pain (z.B. "urn:iso:std:iso:20022:tech:xsd:pain.001.001.09"
+        /// oder "pain.008.001.08"); das Format bestimmt die Art: pain.008 Lastschrift, sonst
+        /// Überweisung. Ab pain.001.001.09/pain.008.001.08 stehen BICs als BICFI und das
+        /// Ausführungsdatum der Überweisung in Dt. Einen Container (bContainer) erzeugt sie nicht.
+        /// </summary>
+        public string GenerateXML(string pain, bool bContainer)
+        {
+            string ns = (pain ?? "").Trim();
+            if (ns.StartsWith(NS)) ns = ns.Substring(NS.Length);
+            Match m = Regex.Match(ns, @"^pain\.(001|008)\.\d{3}\.(\d{2})$");
+            if (bContainer || !m.Success || mAuftraege.Count == 0)
+            {
+                Logger.WriteLog("MibelixSepa: Format " + pain + (bContainer ? " (Container)" : "") + " mit " + mAuftraege.Count + " Aufträgen wird nicht erzeugt.", true);
+                return "";
+            }
+            bool last = m.Groups[1].Value == "008";
+            int version = int.Parse(m.Groups[2].Value, Inv);
+            return Erzeuge(ns, last, last ? version >= 8 : version >= 9);
+        }
+
+        /// <summary>Ein Sammelauftrag: alle hinzugefügten Aufträge in einer Zahlung (wie GenerateXML).</summary>
+        public string GenerateXMLSammel(string pain, bool bContainer)
+        {
+            return GenerateXML(pain, bContainer);
+        }
+
+        private string Erzeuge(string pain, bool last, bool neu)
+        {
             MibelixAuftrag erster = mAuftraege[0];
             string summe = mAuftraege.Sum(a => Betrag(a)).ToString("0.00", Inv);
             string anzahl = mAuftraege.Count.ToString(Inv);
@@ -78,10 +117,20 @@ namespace Mibelix.Syleno.Parser
                     w.WriteElementString("SeqTp", string.IsNullOrEmpty(erster.SequenceTyp) ? "OOFF" : erster.SequenceTyp);
                 }
                 w.WriteEndElement();
-                w.WriteElementString(last ? "ReqdColltnDt" : "ReqdExctnDt", Datum(erster.AusfDatum, last ? DateTime.Today.ToString("yyyy-MM-dd", Inv) : "1999-01-01"));
+                string ausf = Datum(erster.AusfDatum, last ? DateTime.Today.ToString("yyyy-MM-dd", Inv) : "1999-01-01");
+                if (neu && !last)
+                {
+                    w.WriteStartElement("ReqdExctnDt");
+                    w.WriteElementString("Dt", ausf);
+                    w.WriteEndElement();
+                }
+                else
+                {
+                    w.WriteElementString(last ? "ReqdColltnDt" : "ReqdExctnDt", ausf);
+                }
                 string eigen = last ? "Cdtr" : "Dbtr";
                 Name(w, eigen, Eigner(erster));
-                Konto(w, eigen, erster.Konto);
+                Konto(w, eigen, erster.Konto, neu);
                 w.WriteElementString("ChrgBr", "SLEV");
                 if (last)
                 {
@@ -120,7 +169,7 @@ namespace Mibelix.Syleno.Parser
                         w.WriteEndElement();
                     }
                     string partei = last ? "Dbtr" : "Cdtr";
-                    if (!string.IsNullOrEmpty(a.GegenKonto.BIC)) Agent(w, partei + "Agt", a.GegenKonto.BIC);
+                    if (!string.IsNullOrEmpty(a.GegenKonto.BIC)) Agent(w, partei + "Agt", a.GegenKonto.BIC, neu);
                     Name(w, partei, string.IsNullOrEmpty(a.Empfaenger) ? a.Name : a.Empfaenger);
                     w.WriteStartElement(partei + "Acct");
                     w.WriteStartElement("Id");
@@ -191,17 +240,17 @@ namespace Mibelix.Syleno.Parser
             w.WriteEndElement();
         }
 
-        private static void Konto(XmlWriter w, string partei, MibelixKonto konto)
+        private static void Konto(XmlWriter w, string partei, MibelixKonto konto, bool neu)
         {
             w.WriteStartElement(partei + "Acct");
             w.WriteStartElement("Id");
             w.WriteElementString("IBAN", konto.IBAN);
             w.WriteEndElement();
             w.WriteEndElement();
-            Agent(w, partei + "Agt", konto.BIC);
+            Agent(w, partei + "Agt", konto.BIC, neu);
         }
 
-        private static void Agent(XmlWriter w, string element, string bic)
+        private static void Agent(XmlWriter w, string element, string bic, bool neu)
         {
             w.WriteStartElement(element);
             w.WriteStartElement("FinInstnId");
@@ -213,7 +262,7 @@ namespace Mibelix.Syleno.Parser
             }
             else
             {
-                w.WriteElementString("BIC", bic);
+                w.WriteElementString(neu ? "BICFI" : "BIC", bic);
             }
             w.WriteEndElement();
             w.WriteEndElement();

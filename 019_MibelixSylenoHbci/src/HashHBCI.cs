@@ -74,6 +74,13 @@ namespace Mibelix.Syleno.Hbci
         /// </summary>
         TextSchl = 140, VWZ = 150,
         ChipkartenNummer = 6,
+        /// <summary>Kein falsches Element (Anfangswert).</summary>
+        NULL = Unbekannt,
+        /// <summary>Die Bankleitzahl (Kreditinstitutskennung) ist falsch.</summary>
+        BankKey = BLZ,
+        Kundenid = KundenID,
+        /// <summary>Die Kundensystem-ID ist ungültig (Rückmeldung 3076).</summary>
+        KundenID3076 = 3076,
     }
 
     // These are the various kinds of sub-elements which HBCI segments can carry
@@ -148,6 +155,8 @@ namespace Mibelix.Syleno.Hbci
         // Gruppe stehen, sagt HbciLayout.
         Landeskennung, Bankleitzahl, CIban, CBic, CNumber, CSubaccount, CCountrycode, CBlz, KontonummerOderIBAN, Kreditkarte,
         TANMediumKlasse, BezeichnungTANMedium, Mobiltelefonnummer, SE_KartenNrErf, SE_KartenFoNrErf,
-        _104, _110, _237, _156, _231, _143, _31, _71, _30, _223, _87
+        _104, _110, _237, _156, _231, _143, _31, _71, _30, _223, _87,
+        // Teile im Bestand rückgabefähiger Lastschriften (HIDSB, HIDSBS), wie 015 sie liest.
+        Betrag, ZielZeitEinheit, BuchDatSt, BetragWert, BetragWhg, GegenktoKto, GegenktoBlz, UmsZeitraumSt
     }
 }

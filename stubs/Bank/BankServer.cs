@@ -1,6 +1,7 @@
 // Plain stand-in bank for tests and runs, not a real bank: an HTTP server on 127.0.0.1 that takes
 // base64 FinTS 3.0 PIN/TAN messages by POST on /fints and answers them in base64, as the FinTS
-// HTTP transport does. Requests are handled one after the other.
+// HTTP transport does; /ebics is its EBICS side, /web its web site (Web.cs). Requests are handled
+// one after the other.
 using System;
 using System.IO;
 using System.Net;
@@ -59,6 +60,11 @@ namespace Bank
                 if (ctx.Request.HttpMethod == "POST" && ctx.Request.Url.AbsolutePath.TrimEnd('/') == "/ebics")
                 {
                     Ebics.Beantworte(ctx, rechner);
+                    return;
+                }
+                if (ctx.Request.Url.AbsolutePath.StartsWith("/web"))
+                {
+                    Web.Beantworte(ctx, rechner);
                     return;
                 }
                 if (ctx.Request.HttpMethod != "POST" || ctx.Request.Url.AbsolutePath.TrimEnd('/') != "/fints")

@@ -81,6 +81,7 @@ namespace Mibelix.Syleno.Send
         public static string SE_Waehrung = "Waehrung";
         public static string SE_Uhrzeit = "Uhrzeit";
         public static string SE_Unterkonto = "Unterkonto";
+        public static string SE_Text = "Text";
         public static string SE_Verbrauchskennzeichen = "Verbrauchskennzeichen";
         public static string SE_Zeile = "Zeile";
         public static string SE_Zeit = "Zeit";

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using TorroTo;
 using Mibelix.Syleno.Hbci;
-using Mibelix.Syleno.Hbci.CALLBACK;
 using Mibelix.Syleno.Comm;
 using Mibelix.Syleno.Procs;
 using HbSecModus = Mibelix.Syleno.Procs.HbSecModus;
@@ -14,7 +13,7 @@ using Mibelix.Syleno.Option;
 
 namespace Mibelix.Syleno.Send
 {
-    static class Global
+    static partial class Global
     {
         // ##########################################################
         //

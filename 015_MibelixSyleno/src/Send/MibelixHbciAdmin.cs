@@ -4,8 +4,6 @@ using System.IO;
 using System.Windows;
 
 using Mibelix.Syleno.Db;
-using Mibelix.Syleno.EBICS;
-using Mibelix.Syleno.Forms;
 using Mibelix.Syleno.Hbci;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Procs;
@@ -51,6 +49,9 @@ namespace Mibelix.Syleno.Send
             bool bAnonym = false;
             IsAdmin = true;
             Log.Add("DoHbciAdmin: Start BankID = " + Global.BankId.ToString());
+            // Ein Auftrag nach Geschäftsvorfall (AdminGV, z.B. HKPAE) bestimmt den Modus; ohne dies
+            // lief der zuletzt gesetzte Modus.
+            if (AdminGV != "") Modus = ModusZuGV(AdminGV);
 
             clsBank Bank = Global.BankSend.ItemByid(Global.BankId);
 
@@ -94,6 +95,7 @@ namespace Mibelix.Syleno.Send
                 case AdminModus.PinSperreAufheben:
                     break;
                 case AdminModus.Profilwechsel:
+                    DoProfilWechsel(Global.BankId, Global.Hb.Auftrag.Daten);
                     break;
                 case AdminModus.SchluesselSperren:
                     SendSchluesselSperren(Bank);
@@ -146,6 +148,23 @@ namespace Mibelix.Syleno.Send
             }
         }
 
+        /// <summary>Der Modus zum Geschäftsvorfall eines Verwaltungsauftrags (AdminGV).</summary>
+        private static AdminModus ModusZuGV(string gv)
+        {
+            switch (gv.Length == 5 ? "HK" + gv.Substring(2) : gv)
+            {
+                case "HKPAE": return AdminModus.PinAenderung;
+                case "HKSYN": return AdminModus.Synchronisierung;
+                case "HKTAB": return AdminModus.TanMedien;
+                case "HKTSY": return AdminModus.TanGenSync;
+                case "HKSSP": return AdminModus.SchluesselSperren;
+                case "HKISA": return AdminModus.BankSchluesselAbruf;
+                case "HKSAK": return AdminModus.Profilwechsel;
+                case "HKVVB": return AdminModus.Parameter;
+            }
+            return Modus;
+        }
+
         private static bool CheckGVAllowed(ref string Kennung)
         {
             // Both comparisons use the non-short-circuit operator, so both are always evaluated.
@@ -173,7 +192,7 @@ namespace Mibelix.Syleno.Send
         private static void SendHKTSY(clsBank Bank)
         {
             Log.Add("DoHbciAdmin: HKTSY");
-            string CardNr, CardFoNr, ATC, Code;
+            string CardNr = "", CardFoNr = "", ATC, Code;
 
             Mibelix.Syleno.Hbci.MibelixBPD Bpd = new Mibelix.Syleno.Hbci.MibelixBPD();
             Bpd.Load(Bank.BLZ, Bank.HBCIVersion, MibelixOption.GetSetting(MibelixOption.mibelixSettings.AS_BPDPfad), false, false);
@@ -186,13 +205,13 @@ namespace Mibelix.Syleno.Send
                 // The card number is asked for only when the BPD parameter requires it with "J"
                 // and no card number is preset. Cancelling with an empty entry aborts the
                 // synchronisation.
-                if (Bpd.GetValue("HKTSY", Elements.HE_HKTSY_Parameter, SubElements.SE_KartenNrErf) == "J")
+                if (Bpd.GetValue("HKTSY", Hbci.Elements.HE_HKTSY_Parameter, SubElements.SE_KartenNrErf) == "J")
                 {
                     CardNr = MibelixOption.InputBox("Bitte geben Sie die Karten-Nummer ein", sModus, false);
                     if (CardNr == "") return;
                 }
             }
-            if (Bpd.GetValue("HKTSY", Elements.HE_HKTSY_Parameter, SubElements.SE_KartenFoNrErf) == "J")
+            if (Bpd.GetValue("HKTSY", Hbci.Elements.HE_HKTSY_Parameter, SubElements.SE_KartenFoNrErf) == "J")
             {
                 CardFoNr = MibelixOption.InputBox("Bitte geben Sie die Karten-Folgenummer ein", sModus, false);
                 if (CardFoNr == "") return;
@@ -209,6 +228,11 @@ namespace Mibelix.Syleno.Send
             if (clsDbNeu.HbSetZugangByID(Zugang,Bank, true))
             {
                 Mibelix.Syleno.Hbci.MibelixDialogHKTSY Dlg = new Mibelix.Syleno.Hbci.MibelixDialogHKTSY(Zugang);
+                // Die Kartendaten, ATC und TAN gehen an den Dialog (sie wurden nur abgefragt).
+                Dlg.KartenNummer = TSYCardNr != "" ? TSYCardNr : CardNr;
+                Dlg.KartenFolgeNummer = CardFoNr;
+                Dlg.ATC = ATC;
+                Dlg.TAN = Code;
 
                 Dlg.ShowInfo += new MibelixDialogBase.ShowInfoEventHandler(Dlg_ShowInfo);
                 Dlg.SocketFehler += new MibelixDialogBase.SocketFehlerEventHandler(Dlg_SocketFehler);
@@ -602,7 +626,8 @@ namespace Mibelix.Syleno.Send
                                 // The flag tells frmTANMedien it was opened to pick a name; the
                                 // chosen name comes back in sTABName.
                                 bTABName = true;
-                                frmTANMedien frm = new frmTANMedien();
+                                // Die Medien aus dem Dialog, den der Kern dafür geführt hat (das Fenster braucht ihn).
+                                frmTANMedien frm = new frmTANMedien(Global.Hb.Dialog);
                                 frm.ShowDialog();
                                 // An empty name means nothing was chosen, and bank, user and
                                 // database stay unchanged.
@@ -680,7 +705,8 @@ namespace Mibelix.Syleno.Send
                             {
                                 Result = true;
                                 bTABName = true;
-                                frmTANMedien frm = new frmTANMedien();
+                                // Die Medien aus dem Dialog, den der Kern dafür geführt hat (das Fenster braucht ihn).
+                                frmTANMedien frm = new frmTANMedien(Global.Hb.Dialog);
                                 frm.ShowDialog();
                                 if (sTABName != "")
                                 {

@@ -198,44 +198,44 @@ namespace Mibelix.Syleno.Send
             MibelixSegment s2 = new MibelixSegment("HIDSB", 1);
             // Dates as yyyyMMdd and amounts with a decimal comma, in the same format as real
             // answer segments.
-            s2.SetValue(Elements.DatumRueckgabe, SubElements.Datum, "20230101");
-            s2.SetValue(Elements.Empfaengername, "Name des Empfängers 1");
-            s2.SetValue(Elements.Ziel_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
-            s2.SetValue(Elements.Auftraggeber_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
-            s2.SetValue(Elements.Verwendungszweck, "VWZ Test-Lastschrift");
-            s2.SetValue(Elements.Betrag, SubElements.Betrag, "123,45");
-            s2.SetValue(Elements.Betrag, SubElements.Waehrung, "EUR");
-            s2.SetValue(Elements.StatusCodeRueckgabe, "Code");
-            s2.SetValue(Elements.Mandatsreferenz, "Mandats-Ref");
-            s2.SetValue(Elements.Creditor_Identifier, "GID");
+            s2.SetValue(Hbci.Elements.DatumRueckgabe, SubElements.Datum, "20230101");
+            s2.SetValue(Hbci.Elements.Empfaengername, "Name des Empfängers 1");
+            s2.SetValue(Hbci.Elements.Ziel_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
+            s2.SetValue(Hbci.Elements.Auftraggeber_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
+            s2.SetValue(Hbci.Elements.Verwendungszweck, "VWZ Test-Lastschrift");
+            s2.SetValue(Hbci.Elements.Betrag, SubElements.Betrag, "123,45");
+            s2.SetValue(Hbci.Elements.Betrag, SubElements.Waehrung, "EUR");
+            s2.SetValue(Hbci.Elements.StatusCodeRueckgabe, "Code");
+            s2.SetValue(Hbci.Elements.Mandatsreferenz, "Mandats-Ref");
+            s2.SetValue(Hbci.Elements.Creditor_Identifier, "GID");
 
             auftrag.AntwortSegmente.Add(s2);
 
             s2 = new MibelixSegment("HIDSB", 1);
-            s2.SetValue(Elements.DatumRueckgabe, SubElements.Datum, "20230202");
-            s2.SetValue(Elements.Empfaengername, "Name des Empfängers 2");
-            s2.SetValue(Elements.Ziel_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
-            s2.SetValue(Elements.Auftraggeber_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
-            s2.SetValue(Elements.Verwendungszweck, "VWZ Test-Lastschrift");
-            s2.SetValue(Elements.Betrag, SubElements.Betrag, "234,45");
-            s2.SetValue(Elements.Betrag, SubElements.Waehrung, "EUR");
-            s2.SetValue(Elements.StatusCodeRueckgabe, "Code");
-            s2.SetValue(Elements.Mandatsreferenz, "Mandats-Ref");
-            s2.SetValue(Elements.Creditor_Identifier, "GID");
+            s2.SetValue(Hbci.Elements.DatumRueckgabe, SubElements.Datum, "20230202");
+            s2.SetValue(Hbci.Elements.Empfaengername, "Name des Empfängers 2");
+            s2.SetValue(Hbci.Elements.Ziel_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
+            s2.SetValue(Hbci.Elements.Auftraggeber_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
+            s2.SetValue(Hbci.Elements.Verwendungszweck, "VWZ Test-Lastschrift");
+            s2.SetValue(Hbci.Elements.Betrag, SubElements.Betrag, "234,45");
+            s2.SetValue(Hbci.Elements.Betrag, SubElements.Waehrung, "EUR");
+            s2.SetValue(Hbci.Elements.StatusCodeRueckgabe, "Code");
+            s2.SetValue(Hbci.Elements.Mandatsreferenz, "Mandats-Ref");
+            s2.SetValue(Hbci.Elements.Creditor_Identifier, "GID");
 
             auftrag.AntwortSegmente.Add(s2);
 
             s2 = new MibelixSegment("HIDSB", 1);
-            s2.SetValue(Elements.DatumRueckgabe, SubElements.Datum, "20230303");
-            s2.SetValue(Elements.Empfaengername, "Name des Empfängers 3");
-            s2.SetValue(Elements.Ziel_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
-            s2.SetValue(Elements.Auftraggeber_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
-            s2.SetValue(Elements.Verwendungszweck, "VWZ Test-Lastschrift");
-            s2.SetValue(Elements.Betrag, SubElements.Betrag, "345,45");
-            s2.SetValue(Elements.Betrag, SubElements.Waehrung, "EUR");
-            s2.SetValue(Elements.StatusCodeRueckgabe, "Code");
-            s2.SetValue(Elements.Mandatsreferenz, "Mandats-Ref");
-            s2.SetValue(Elements.Creditor_Identifier, "GID");
+            s2.SetValue(Hbci.Elements.DatumRueckgabe, SubElements.Datum, "20230303");
+            s2.SetValue(Hbci.Elements.Empfaengername, "Name des Empfängers 3");
+            s2.SetValue(Hbci.Elements.Ziel_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
+            s2.SetValue(Hbci.Elements.Auftraggeber_IBAN_BIC, SubElements.IBAN, "DE1234567890123456");
+            s2.SetValue(Hbci.Elements.Verwendungszweck, "VWZ Test-Lastschrift");
+            s2.SetValue(Hbci.Elements.Betrag, SubElements.Betrag, "345,45");
+            s2.SetValue(Hbci.Elements.Betrag, SubElements.Waehrung, "EUR");
+            s2.SetValue(Hbci.Elements.StatusCodeRueckgabe, "Code");
+            s2.SetValue(Hbci.Elements.Mandatsreferenz, "Mandats-Ref");
+            s2.SetValue(Hbci.Elements.Creditor_Identifier, "GID");
 
             auftrag.AntwortSegmente.Add(s2);
 

@@ -10,13 +10,11 @@ using Mibelix.Syleno.Crypt;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Hbci;
 using Mibelix.Syleno.Misc;
-using Mibelix.Syleno.Misc.SQL;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Parser;
 using Mibelix.Syleno.Procs;
 using HbSecModus = Mibelix.Syleno.Procs.HbSecModus;
 using HbMedium = Mibelix.Syleno.Procs.HbMedium;
-using Mibelix.Syleno.Validation;
 using static Mibelix.Syleno.Procs.MibelixProcs;
 
 namespace Mibelix.Syleno.Send
@@ -289,6 +287,8 @@ namespace Mibelix.Syleno.Send
 
             // The mode must be set before the window opens, because DoHbciAdmin reads it.
             MibelixHbciAdmin.Modus = modus;
+            // Kein Geschäftsvorfall eines früheren Aufrufs: sonst gälte er statt des Modus.
+            MibelixHbciAdmin.AdminGV = "";
 
             Global.LogFileName = MibelixOption.Setting.PathLogfile;
             Log.Add("HbciAdmin: ShowNewConnWin");

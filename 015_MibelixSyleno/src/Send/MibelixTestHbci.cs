@@ -150,14 +150,14 @@ namespace Mibelix.Syleno.Send
                                 if (s.Kennung == "HIKAZ")
                                 {
                                     // Gebuchte Umsätze (MT940) lesen
-                                    string ums = s.GetBinaryString(Elements.StatementOfAccount);
+                                    string ums = s.GetBinaryString(Hbci.Elements.StatementOfAccount);
                                     MibelixMT940 m4 = new MibelixMT940(ums);
                                     // If the bank sends several HIKAZ segments, each one replaces
                                     // the lists, so only the last segment's transactions remain.
                                     Umsaetze = m4.Umsaetze;
 
                                     // Ungebuchte Umsätze (MT942) lesen
-                                    string ums2 = s.GetBinaryString(Elements.StatementOfRsrvdAccount);
+                                    string ums2 = s.GetBinaryString(Hbci.Elements.StatementOfRsrvdAccount);
                                     MibelixMT942 m2 = new MibelixMT942(ums2);
                                     UmsaetzeUngebucht = m2.Umsaetze;
                                 }

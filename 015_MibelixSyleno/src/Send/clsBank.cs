@@ -21,6 +21,8 @@ namespace Mibelix.Syleno.Send
         public string TANVerf { get; set; } = "";
         public string TANVerfErl { get; set; } = "";
         public string TANMedBez { get; set; } = "";
+        /// <summary>Sicherheitsverfahren des Zugangs (BankDaten.Sicherheitsmodus): HBCI/FinTS, EBICS, PayPal, Screen scraping.</summary>
+        public HbSecModus Modus { get; set; }
         /// <summary>Anzahl der Aufträge aller Konten.</summary>
         public int AnzAuftr { get; set; }
         /// <summary>Wahr, solange nur Abrufe (Saldo, Umsätze) anstehen, keine Zahlungen.</summary>

@@ -3,9 +3,7 @@ using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Procs;
 using System.Windows;
 using System.Windows.Forms;
-using Mibelix.Syleno.Day;
 using Mibelix.Syleno.Db;
-using Mibelix.Syleno.DbLists;
 
 namespace Mibelix.Syleno.Send
 {

@@ -447,7 +447,8 @@ namespace Mibelix.Syleno.Send
 
       public static void zeigeNeueKonten(int bankFlags, MibelixDialogBase dlg)
       {
-         frmKontoNeu f1 = new frmKontoNeu(bankFlags, dlg);
+         // Die vollständigeren Neu-Fenster: Send.frmKontoNeu (alter Kern) ginge hier vor using Send.Neu.
+         Neu.frmKontoNeu f1 = new Neu.frmKontoNeu(bankFlags, dlg);
          f1.ShowDialog();
 
       }
@@ -591,7 +592,7 @@ namespace Mibelix.Syleno.Send
 
       private static bool GetTANVerf(MibelixZugang zugang, MibelixBPD bpd, clsBank bank, bool firstInit = false)
       {
-         frmTANVerf f1 = new frmTANVerf(bpd, zugang, bank, firstInit);
+         Neu.frmTANVerf f1 = new Neu.frmTANVerf(bpd, zugang, bank, firstInit);
          f1.ShowDialog();
 
          return f1.Result;

@@ -1,4 +1,3 @@
-using Mibelix.Syleno.DDLib.DDAccess;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Procs;
 using System;
@@ -332,10 +331,17 @@ namespace Mibelix.Syleno.Send
             if (Global.Hb.Auftrag.Sammel.Count == 1)
             {
                 // Maps the single order code to its batch code: HKBSE becomes HKBME, HKDSC becomes
-                // HKDMC, and every other code becomes HKDME.
+                // HKDMC, and HKDSE becomes HKDME.
                 if (Kennung == "HKBSE") Kennung = "HKBME";
                 else if (Kennung == "HKDSC") Kennung = "HKDMC";
-                else Kennung = "HKDME";
+                else if (Kennung == "HKDSE") Kennung = "HKDME";
+                else
+                {
+                    // Änderung und Löschung (HKDSA, HKDSL, HKBSL) gingen sonst als neue
+                    // Sammellastschrift (HKDME) an die Bank.
+                    MibelixOption.MsgBox("Das Institut unterstützt keine Einzel-Lastschriften; Änderung und Löschung (" + Kennung + ") sind so nicht möglich.", "HbSend:SepaEinzelSammelLast");
+                    return 0;
+                }
 
                 return Global.Hb.Auftrag.Sammel.SetIt(rsAufträge.GetLong("ID"), Kennung);
             }
@@ -902,8 +908,9 @@ namespace Mibelix.Syleno.Send
                         dRueck = dRueck.AddDays(7);
                         break;
                     default:
-                        dRueck = dVon;
-                        break;
+                        // Ein anderer Turnus hat keinen nächsten Termin: bisher lief die Schleife
+                        // hier endlos, weil dRueck nie nach dVon kam.
+                        return dVon;
                 }
                 if (iTurnus > 0)
                 {

@@ -64,7 +64,8 @@ namespace Mibelix.Syleno.Send
                             {
                                 if (!(Bank.NurAbruf))
                                 {
-                                    MibelixHbciAdmin.CheckTANMediumBez(Bank);
+                                    // Mit dem zweiten Argument (kein Fehler 9955); es fehlte.
+                                    MibelixHbciAdmin.CheckTANMediumBez(Bank, false);
                                 }
                             }
                         }

@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using MibelixHbParser9;
 using TorroTo;
-using MibelixSsc;
 using Mibelix.Syleno.Parser;
 using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Hbci;
@@ -224,7 +223,7 @@ namespace Mibelix.Syleno.Send
             int pos = Challenge.IndexOf('\0');
             Log.Add(" Challenge: " + Challenge);
             Log.Add(" x = " + pos.ToString());
-            sText = Challenge.Substring(0, pos - 1);
+            sText = Challenge.Substring(0, pos);
             ChaHHD = Challenge.Substring(pos + 1);
 
             Log.Add(" Len ChHHD = " + ChaHHD.Length.ToString());

@@ -1,15 +1,12 @@
 using System.Xml.Serialization;
 using Mibelix.Syleno.Db;
 using System.Windows;
-using MibelixSsc;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Grid;
 using Mibelix.Syleno.Chipcard;
-using MibelixCryptMisc9;
 
 namespace Mibelix.Syleno.Send
 {

@@ -7,11 +7,9 @@ using System.Xml.Serialization;
 using System.Threading;
 using Mibelix.Syleno;
 using Mibelix.Syleno.Hbci;
-using Mibelix.Syleno.Layout.HBCI;
 using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Comm;
 using Mibelix.Syleno.Procs;
-using Mibelix.Syleno.Segment;
 
 namespace Mibelix.Syleno.Send
 {

@@ -7,8 +7,6 @@ using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Crypt;
 using Mibelix.Syleno.Comm;
-using Mibelix.Syleno.CryptMisc;
-using Mibelix.Syleno.Segment;
 
 namespace Mibelix.Syleno.Send
 {

@@ -6,6 +6,9 @@ using Mibelix.Syleno.Procs;
 
 namespace Mibelix.Syleno.Send.Neu
 {
+    // Send.Elements (die Namen des alten Kerns) verdeckte sonst die Elemente des FinTS-Kerns.
+    using Elements = Mibelix.Syleno.Hbci.Elements;
+
     /// <summary>
     /// Interaktionslogik für frmBestandLast.xaml
     /// </summary>

@@ -6,6 +6,9 @@ using Mibelix.Syleno.Hbci;
 
 namespace Mibelix.Syleno.Send.Neu
 {
+    // Send.Elements (die Namen des alten Kerns) verdeckte sonst die Elemente des FinTS-Kerns.
+    using Elements = Mibelix.Syleno.Hbci.Elements;
+
     /// <summary>
     /// Interaction logic for frmTANMedien.xaml
     /// </summary>
