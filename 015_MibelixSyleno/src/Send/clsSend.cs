@@ -22,13 +22,15 @@ namespace Mibelix.Syleno.Send
             "HKCMB", "HKBMB", "HKDMB", "HKSLB", "HKTSB", "HKBAZ", "DKBAZ", "HKEKA", "HKEKP", "HKKAU", "HKWPD", "HKWPK", "HKWPR", "HKWSD", "HKOAN", "HKWSO" };
 
         /// <summary>
-        /// Sendet die offenen Aufträge mit dem Status Status (MibelixSend.Send: 0, nur neue 5).
+        /// Sendet die offenen Aufträge der Auftragsarten (MibelixSend.Send): 0 die zum Senden
+        /// markierten (Status Sign), 5 ("nur neue") die des automatischen Abrufs (Status 5).
         /// bNurAbruf: es standen nur Abrufe an. bDelete: die gesendeten Aufträge danach löschen
         /// (automatische Abrufe). bAskIfSend: vor dem Senden von Zahlungen fragen. true, wenn
         /// alle Zugänge ohne Fehler gesendet haben (oder nichts anstand).
         /// </summary>
-        public static bool DoSend(int Status, out bool bNurAbruf, bool bDelete, bool bAskIfSend)
+        public static bool DoSend(int Auftragsarten, out bool bNurAbruf, bool bDelete, bool bAskIfSend)
         {
+            int Status = Auftragsarten == 0 ? (int)MibelixHbciAuftrag.eStatus.Sign : Auftragsarten;
             bNurAbruf = true;
             Global.AbortSend = false;
             Global.SendFinished = false;
