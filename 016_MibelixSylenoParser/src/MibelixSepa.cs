@@ -169,11 +169,13 @@ namespace Mibelix.Syleno.Parser
                         w.WriteEndElement();
                     }
                     string partei = last ? "Dbtr" : "Cdtr";
-                    if (!string.IsNullOrEmpty(a.GegenKonto.BIC)) Agent(w, partei + "Agt", a.GegenKonto.BIC, neu);
+                    // Ohne IBAN/BIC stehen sie in Nummer/BLZ (so füllt 015 den Auftrag aus EmpfKonto/EmpfBLZ).
+                    string gegenBic = a.GegenKonto.BIC != "" ? a.GegenKonto.BIC : a.GegenKonto.BLZ;
+                    if (!string.IsNullOrEmpty(gegenBic)) Agent(w, partei + "Agt", gegenBic, neu);
                     Name(w, partei, string.IsNullOrEmpty(a.Empfaenger) ? a.Name : a.Empfaenger);
                     w.WriteStartElement(partei + "Acct");
                     w.WriteStartElement("Id");
-                    w.WriteElementString("IBAN", a.GegenKonto.IBAN);
+                    w.WriteElementString("IBAN", a.GegenKonto.IBAN != "" ? a.GegenKonto.IBAN : a.GegenKonto.Nummer);
                     w.WriteEndElement();
                     w.WriteEndElement();
                     if (!string.IsNullOrEmpty(a.Verwendungszweck))

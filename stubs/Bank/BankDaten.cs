@@ -89,7 +89,7 @@ namespace Bank
         }
     }
 
-    public class Konto
+    public partial class Konto
     {
         public string Kontonummer { get; set; }
         public string Iban { get; set; }

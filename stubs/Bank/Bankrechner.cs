@@ -14,9 +14,9 @@ namespace Bank
     internal partial class Bankrechner
     {
         /// <summary>Orders that need a TAN (HIPINS "J"); the others are carried out straight away.</summary>
-        private static readonly string[] TanPflichtig = { "HKCCS", "HKDSE", "HKDME", "HKPAE" };
-        private static readonly string[] OhneTan = { "HKIDN", "HKSAL", "HKKAZ", "HKCAZ", "HKSPA", "HKTAB", "HKTSY" };
-        private static readonly string[] KontoGvs = { "HKSAL", "HKKAZ", "HKCAZ", "HKSPA", "HKCCS", "HKDSE", "HKDME" };
+        private static readonly string[] TanPflichtig = { "HKCCS", "HKDSE", "HKDME", "HKPAE", "HKCDE", "HKCDN", "HKCDL" };
+        private static readonly string[] OhneTan = { "HKIDN", "HKSAL", "HKKAZ", "HKCAZ", "HKSPA", "HKTAB", "HKTSY", "HKCDB" };
+        private static readonly string[] KontoGvs = { "HKSAL", "HKKAZ", "HKCAZ", "HKSPA", "HKCCS", "HKDSE", "HKDME", "HKCDE", "HKCDN", "HKCDL", "HKCDB" };
         private const string AnonymeKennung = "9999999999";
         private const string TanVerfahren = "912";
         private const string Camt = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.02";
@@ -221,6 +221,10 @@ namespace Bank
             a.Seg("HIDSES", 1, bezug, allg.Append(FinTS.Deg("1", "14", "1", "14")).ToArray());
             a.Seg("HIDMES", 1, bezug, allg.Append(FinTS.Deg("1", "14", "1", "14", "1000", "N", "J")).ToArray());
             a.Seg("HIPAES", 1, bezug, allg);
+            a.Seg("HICDES", 1, bezug, allg);
+            a.Seg("HICDNS", 1, bezug, allg);
+            a.Seg("HICDLS", 1, bezug, allg);
+            a.Seg("HICDBS", 1, bezug, allg);
             a.Seg("HITABS", 4, bezug, allg);
             a.Seg("HITSYS", 1, bezug, allg);
             // One two-step method: chipTAN manuell (HHD 1.4), process variant 2, TAN of six digits,
@@ -373,6 +377,12 @@ namespace Bank
                     }
                     bank.Speichern(datei);
                     a.Meldung(bezug, "0020", "Auftrag ausgeführt.");
+                    break;
+                case "HKCDE":
+                case "HKCDN":
+                case "HKCDL":
+                case "HKCDB":
+                    Dauerauftrag(seg, bezug, k, a);
                     break;
                 case "HKPAE":
                     string neu = seg.Get(1);

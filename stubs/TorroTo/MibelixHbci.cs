@@ -248,7 +248,9 @@ namespace TorroTo
                 clsRequestDaten r = z.Value;
                 r.Antworten.AddRange(a.AntwortSegmente.Where(s => s.Kennung != "HITAN"));
                 r.Meldungen = a.MeldungsTexte;
-                r.Code = a.StatusSegmente.SelectMany(s => s.StatusElemente).Select(e => e.IntCode).DefaultIfEmpty(0).Max();
+                // Der Code der Rückmeldungen zum Auftrag (HIRMS), ohne sie der zur Nachricht (HIRMG).
+                List<MibelixStatusSegment> zumAuftrag = a.StatusSegmente.Where(s => s.Kennung == "HIRMS").ToList();
+                r.Code = (zumAuftrag.Count > 0 ? zumAuftrag : a.StatusSegmente).SelectMany(s => s.StatusElemente).Select(e => e.IntCode).DefaultIfEmpty(0).Max();
                 r.Status = a.Status == HbciStatus.Success || a.Status == HbciStatus.Completed ? HbStatus.HbSuccess
                     : a.Status == HbciStatus.Warning ? HbStatus.HbWarning
                     : a.Status == HbciStatus.Sent ? HbStatus.HbSent

@@ -17,6 +17,7 @@ namespace MibelixSyleno.Tests
     /// freien Port mit einer Kopie ihrer Daten startet. Kundin anna1, PIN 12345, TAN-Generator
     /// "chipTAN Karte".
     /// </summary>
+    [Collection("FinTS-Bank")]
     public class FinTSTests : IDisposable
     {
         private readonly string mDir = Path.Combine(Path.GetTempPath(), "FinTSTests_" + Guid.NewGuid().ToString("N"));

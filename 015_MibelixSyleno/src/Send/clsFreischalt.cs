@@ -41,7 +41,7 @@ namespace Mibelix.Syleno.Send
             UserDaten user = Comm.Global.Lizenz.User;
             if (user != null && (user.State == mibelixCommState.TestStarted || user.AktiveVersion >= mibelixCommState.Einzelnutzer))
                 return true;
-            Log.Out("Senden nicht möglich: keine Testversion und keine freigeschaltete Version");
+            Log.Add("Senden nicht möglich: keine Testversion und keine freigeschaltete Version");
             MibelixOption.Warnung("Aufträge können nur mit der Testversion oder einer freigeschalteten Version gesendet werden.", "Lizenz");
             return false;
         }

@@ -21,7 +21,7 @@ namespace Mibelix.Syleno.Send
         /// abgelehnt mit Fehlertext (ab Code 9000 Status 3). true, wenn die Bank die Anfrage
         /// ausgeführt hat; ErrorsToShow, wenn nicht.
         /// </summary>
-        static bool RequestAntwortAuswerten(int ReqNr, RecordSet rsAufträge, ref bool ErrorsToShow)
+        internal static bool RequestAntwortAuswerten(int ReqNr, RecordSet rsAufträge, ref bool ErrorsToShow)
         {
             clsRequestDaten r = Global.Hb.Request[ReqNr];
             if (r == null) return false;
@@ -135,7 +135,7 @@ namespace Mibelix.Syleno.Send
             if (!ok)
             {
                 ErrorsToShow = true;
-                Log.Out(HbciSegmente.GetSegmentText(kennung) + ": " + (r.Meldungen.Trim() != "" ? r.Meldungen.Trim() : "nicht ausgeführt"));
+                Log.Add("  " + HbciSegmente.GetSegmentText(kennung) + ": " + (r.Meldungen.Trim() != "" ? r.Meldungen.Trim() : "nicht ausgeführt"));
             }
             return ok;
         }

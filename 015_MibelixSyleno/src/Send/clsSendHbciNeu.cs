@@ -264,8 +264,12 @@ namespace Mibelix.Syleno.Send
                         Auftrag.ZeitEinheit = rsAufträge.GetValue("ZeitEinheit");
                         Auftrag.Turnus = rsAufträge.GetValue("Turnus");
                         Auftrag.LetztmalsAusf = rsAufträge.GetValue("DatumBis");
-                        // Parameter Mandatsreferenz
-                        clsSepa.SEPASetzeMandatsDaten(Global.Hb.Auftrag.Daten, rsAufträge.GetValue("MandatsRef"));
+                        // Parameter Mandatsreferenz: am zurückgegebenen Auftrag (stand am Auftrag des alten
+                        // Kerns, so fehlte das Mandat in der SEPA-Nachricht).
+                        string[] mandat = rsAufträge.GetValue("MandatsRef").Split('\t');
+                        Auftrag.Mandatsref = mandat[0];
+                        if (mandat.Length > 1) Auftrag.DtOfSgntr = mandat[1];
+                        if (mandat.Length > 2) Auftrag.SequenceTyp = mandat[2];
                         Auftrag.GläubigerID = rsAufträge.GetValue("GläubigerID");
                         if (Kennung != "HKDSE")
                             Auftrag.AuftragsId = rsAufträge.GetValue("AuftragsID");

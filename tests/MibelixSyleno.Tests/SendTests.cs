@@ -1,0 +1,255 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Bank;
+using Mibelix.Syleno.Comm;
+using Mibelix.Syleno.Db;
+using Mibelix.Syleno.Hbci;
+using Mibelix.Syleno.Parser;
+using Mibelix.Syleno.Send;
+using Mibelix.Syleno.Send.Classes;
+using MibelixHbParser9;
+using TorroTo;
+using Xunit;
+using SendGlobal = Mibelix.Syleno.Send.Global;
+
+namespace MibelixSyleno.Tests
+{
+    /// <summary>
+    /// Part 015 ohne Fenster: der alte Kern (stubs/TorroTo) gegen die Stand-in-Bank mit der
+    /// Auswertung in clsResult, die SEPA-Nachrichten, die Termine der MultiPay-Zahlungen, die
+    /// Lizenzprüfung beim Senden. Jeder Test hat seine Kopie von HbLeer9.new und der Bankdaten.
+    /// </summary>
+    [Collection("FinTS-Bank")]
+    public class SendTests : IDisposable
+    {
+        private readonly string mDir = Path.Combine(Path.GetTempPath(), "SendTests_" + Guid.NewGuid().ToString("N"));
+        private readonly string mDaten;
+        private readonly BankServer mBank = new BankServer();
+        private readonly Connection mDb;
+
+        public SendTests()
+        {
+            Directory.CreateDirectory(mDir);
+            mDaten = Path.Combine(mDir, "bank.json");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "bank.json"), mDaten);
+            string db = Path.Combine(mDir, "test.alfdb9");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), db);
+            mDb = new Connection(db, "");
+            SendGlobal.Db = mDb;
+            TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
+            frei.Start();
+            int port = ((IPEndPoint)frei.LocalEndpoint).Port;
+            frei.Stop();
+            mBank.Start(port, mDaten);
+            Globals.PathAppData = mDir + Path.DirectorySeparatorChar;
+        }
+
+        public void Dispose()
+        {
+            mBank.Stop();
+            mDb.Close();
+            SendGlobal.Db = null;
+            SendGlobal.Hb = null;
+            Directory.Delete(mDir, true);
+        }
+
+        /// <summary>Der Kern mit Annas Zugang; TAN-Rückrufe beantwortet ihr TAN-Generator (Startcode plus Geheimnis).</summary>
+        private MibelixHbci Kern()
+        {
+            MibelixHbci hb = new MibelixHbci();
+            hb.User.BLZOnline = "99012345";
+            hb.User.IPAddress = mBank.Url;
+            hb.User.Benutzer = "anna1";
+            hb.User.KundenId = "anna1";
+            hb.User.PIN = "12345";
+            hb.User.SecModus = TorroTo.HbSecModus.HB_HBCI_PIN_TAN;
+            hb.User.HbciVersion = 300;
+            hb.User.TANVerfahren = "912";
+            // Der Rückruf-Typ trägt TypeIdentifier (COM-Einbettung) und lässt sich hier nicht nennen.
+            EventInfo ev = typeof(MibelixHbci).GetEvent("Callback");
+            ev.AddEventHandler(hb, Delegate.CreateDelegate(ev.EventHandlerType, this, nameof(Rueckruf)));
+            SendGlobal.Hb = hb;
+            return hb;
+        }
+
+        private void Rueckruf(ref int art, ref int wert, ref string text)
+        {
+            if (art != 5) return;
+            long start = long.Parse(Regex.Match(text, @"Startcode (\d+)").Groups[1].Value);
+            SendGlobal.Hb.Request[SendGlobal.Hb.RequestSendNr()].TAN = BankDaten.Laden(mDaten).Kunden[0].TanMedien[0].Tan(start);
+        }
+
+        [Fact]
+        public void Dauerauftrag_einrichten_und_den_Bestand_in_die_Datenbank_lesen()
+        {
+            MibelixHbci hb = Kern();
+            Assert.True(hb.Init(true));
+            clsAuftragsDaten d = hb.Auftrag.Daten;
+            d.Konto.Nummer = "1234567890";
+            d.Konto.BLZ = "99012345";
+            d.Konto.IBAN = "DE66990123451234567890";
+            d.Konto.BIC = "STNDDE90XXX";
+            d.Name.set_Item(1, "Anna Beispiel");
+            d.GegenKonto.Nummer = "DE19990543211000000002";
+            d.GegenKonto.BLZ = "GEGNDE90XXX";
+            d.GegenName.set_Item(0, "Hausverwaltung Nord");
+            d.Betrag.set_Wert("850,00");
+            d.Betrag.set_Währung("EUR");
+            d.Vwz.set_Item(0, "Miete Whg. 3");
+            d.ErstmalsAusf = "20250201";
+            d.ZeitEinheit = "M";
+            d.Turnus = "1";
+            d.AusfTag = "1";
+            Assert.Equal(1, hb.Auftrag.SetIt(-7, "HKCDE"));
+            Assert.Equal(2, hb.Bestand.SetGVSEPABestand("HKCDB", -7, false, "DE66990123451234567890", "STNDDE90XXX", "1234567890:99012345"));
+            hb.Send();
+
+            bool fehler = false;
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0", mDb))
+            {
+                Assert.True(clsResult.RequestAntwortAuswerten(1, rs, ref fehler));
+                Assert.True(clsResult.RequestAntwortAuswerten(2, rs, ref fehler));
+            }
+            Assert.False(fehler);
+            using (RecordSet b = new RecordSet("SELECT * FROM Bestand", mDb))
+            {
+                Assert.Equal(1, b.RecordCount);
+                Assert.Equal("HICDB", b.GetValue("Kennung"));
+                Assert.Equal(7, b.GetLong("KontoID"));
+                Assert.Equal("DE19990543211000000002", b.GetValue("EmpfKonto"));
+                Assert.Equal("Hausverwaltung Nord", b.GetValue("Name"));
+                Assert.Equal("850,00", b.GetValue("Betrag"));
+                Assert.Equal("Miete Whg. 3", b.GetValue("VWZ"));
+                Assert.Equal("20250201", b.GetValue("Erstmals"));
+                Assert.Equal("M", b.GetValue("ZeitEinheit"));
+                Assert.Equal(1, b.GetLong("Turnus"));
+                Assert.Equal(1, b.GetLong("AusfTag"));
+                Assert.Equal(BankDaten.Laden(mDaten).Kunden[0].Konten[0].Dauerauftraege.Single().AuftragsId, b.GetValue("AuftragsID"));
+            }
+        }
+
+        [Fact]
+        public void Abgelehnter_Abruf_bleibt_ohne_Daten_und_meldet_den_Fehler()
+        {
+            MibelixHbci hb = Kern();
+            Assert.True(hb.Init(true));
+            // Ein Konto, das Anna nicht hat.
+            Assert.Equal(1, hb.Bestand.SetGVSEPABestand("HKCDB", -3, false, "DE02990123459999999999", "STNDDE90XXX", "9999999999:99012345"));
+            hb.Send();
+
+            bool fehler = false;
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0", mDb))
+            {
+                Assert.False(clsResult.RequestAntwortAuswerten(1, rs, ref fehler));
+            }
+            Assert.True(fehler);
+            Assert.Equal(HbStatus.HbError, hb.Request[1].Status);
+            Assert.Equal(9010, hb.Request[1].Code);
+            using (RecordSet b = new RecordSet("SELECT * FROM Bestand", mDb))
+            {
+                Assert.Equal(0, b.RecordCount);
+            }
+        }
+
+        [Fact]
+        public void Einzelueberweisung_als_pain_001_001_09()
+        {
+            MibelixAuftrag a = new MibelixAuftrag { Kennung = "HKCCS", AuftragGeber = "Anna Beispiel", Empfaenger = "Hausverwaltung Nord",
+                Verwendungszweck = "Miete", AusfDatum = "20250301", EndToEndID = "E2E-1" };
+            a.Konto.IBAN = "DE66990123451234567890";
+            a.Konto.BIC = "STNDDE90XXX";
+            // Wie clsSendHbciNeu.FillSepaEinzelAuftrag ihn füllt: IBAN und BIC des Empfängers in Nummer und BLZ.
+            a.GegenKonto.Nummer = "DE19990543211000000002";
+            a.GegenKonto.BLZ = "GEGNDE90XXX";
+            a.Betrag.Wert = "1.234,50";
+            a.Betrag.Waehrung = "EUR";
+
+            XDocument x = XDocument.Parse(clsPainTest.GeneriereSepaXmlEinzel(a, "urn:iso:std:iso:20022:tech:xsd:pain.001.001.09"));
+            XNamespace ns = "urn:iso:std:iso:20022:tech:xsd:pain.001.001.09";
+            XElement pmt = x.Root.Element(ns + "CstmrCdtTrfInitn").Element(ns + "PmtInf");
+            Assert.Equal("TRF", pmt.Element(ns + "PmtMtd").Value);
+            Assert.Equal("2025-03-01", pmt.Element(ns + "ReqdExctnDt").Element(ns + "Dt").Value);
+            Assert.Equal("STNDDE90XXX", pmt.Element(ns + "DbtrAgt").Descendants(ns + "BICFI").Single().Value);
+            XElement tx = pmt.Element(ns + "CdtTrfTxInf");
+            Assert.Equal("1234.50", tx.Descendants(ns + "InstdAmt").Single().Value);
+            Assert.Equal("GEGNDE90XXX", tx.Element(ns + "CdtrAgt").Descendants(ns + "BICFI").Single().Value);
+            Assert.Equal("DE19990543211000000002", tx.Element(ns + "CdtrAcct").Descendants(ns + "IBAN").Single().Value);
+            Assert.Equal("E2E-1", tx.Descendants(ns + "EndToEndId").Single().Value);
+        }
+
+        [Fact]
+        public void Sammellastschrift_als_pain_008_001_08()
+        {
+            MibelixSepa sepa = new MibelixSepa();
+            foreach ((string iban, string betrag, string mandat) in new[] { ("DE19990543211000000002", "10,00", "M-1"), ("DE89990543211000000003", "2,55", "M-2") })
+            {
+                MibelixAuftrag a = new MibelixAuftrag { Kennung = "HKDME", AuftragGeber = "Verein", Empfaenger = "Mitglied", GläubigerID = "DE98ZZZ09999999999",
+                    Mandatsref = mandat, DtOfSgntr = "20240101", SequenceTyp = "RCUR", AusfDatum = "20250305" };
+                a.Konto.IBAN = "DE66990123451234567890";
+                a.GegenKonto.IBAN = iban;
+                a.Betrag.Wert = betrag;
+                sepa.Add(a);
+            }
+
+            XDocument x = XDocument.Parse(sepa.GenerateXMLSammel("pain.008.001.08", false));
+            XNamespace ns = "urn:iso:std:iso:20022:tech:xsd:pain.008.001.08";
+            XElement pmt = x.Root.Element(ns + "CstmrDrctDbtInitn").Element(ns + "PmtInf");
+            Assert.Equal("DD", pmt.Element(ns + "PmtMtd").Value);
+            Assert.Equal("2", pmt.Element(ns + "NbOfTxs").Value);
+            Assert.Equal("12.55", pmt.Element(ns + "CtrlSum").Value);
+            Assert.Equal("2025-03-05", pmt.Element(ns + "ReqdColltnDt").Value);
+            Assert.Equal("RCUR", pmt.Descendants(ns + "SeqTp").Single().Value);
+            Assert.Equal(new[] { "M-1", "M-2" }, pmt.Descendants(ns + "MndtId").Select(m => m.Value));
+            Assert.Equal("", sepa.GenerateXMLSammel("pain.008.001.08", true));
+        }
+
+        [Fact]
+        public void Naechster_Termin_der_MultiPay_Zahlungen_je_Turnus()
+        {
+            // Turnus: Monate (1-6, 9, 12), 13 vierwöchentlich, 26 zweiwöchentlich, 52 wöchentlich; 7 kennt die Rechnung nicht.
+            int[] turnus = { 1, 2, 3, 4, 5, 6, 9, 12, 13, 26, 52, 7 };
+            for (int i = 0; i < turnus.Length; i++)
+            {
+                mDb.Execute("INSERT INTO Zahlungen (ID, SammelID, Turnus, NextTermin, Zuletzt) VALUES (@p0, 5, @p1, '20250110', '20250315')", i + 1, turnus[i]);
+            }
+            clsSammel.MultiPayNachSend(5);
+
+            string[] erwartet = { "20250410", "20250510", "20250410", "20250510", "20250610", "20250710", "20251010", "20260110",
+                "20250404", "20250321", "20250321", "20250315" };
+            using (RecordSet rs = new RecordSet("SELECT * FROM Zahlungen ORDER BY ID", mDb))
+            {
+                Assert.Equal(erwartet, Enumerable.Range(0, turnus.Length).Select(i =>
+                {
+                    string t = rs.GetValue("NextTermin");
+                    Assert.Equal(0, rs.GetLong("SammelID"));
+                    rs.MoveNext();
+                    return t;
+                }));
+            }
+        }
+
+        [Fact]
+        public void Senden_nur_in_der_Testzeit_oder_mit_freigeschalteter_Version()
+        {
+            UserDaten user = Mibelix.Syleno.Comm.Global.Lizenz.User;
+            mibelixCommState vorher = user.State;
+            try
+            {
+                user.State = mibelixCommState.TestStarted;
+                Assert.True(clsFreischalt.CheckBasisVersion());
+                user.State = mibelixCommState.csUserDialogClosed;
+                Assert.False(clsFreischalt.CheckBasisVersion());
+            }
+            finally
+            {
+                user.State = vorher;
+            }
+        }
+    }
+}
