@@ -24,8 +24,8 @@ namespace Mibelix.Syleno.Send
         /// <summary>
         /// Sendet die offenen Aufträge der Auftragsarten (MibelixSend.Send): 0 die zum Senden
         /// markierten (Status Sign), 5 ("nur neue") die des automatischen Abrufs (Status 5).
-        /// bNurAbruf: es standen nur Abrufe an. bDelete: die gesendeten Aufträge danach löschen
-        /// (automatische Abrufe). bAskIfSend: vor dem Senden von Zahlungen fragen. true, wenn
+        /// bNurAbruf: es standen nur Abrufe an. bDelete: die Aufträge danach löschen (automatische
+        /// Abrufe). bAskIfSend: vor dem Senden von Zahlungen fragen. true, wenn
         /// alle Zugänge ohne Fehler gesendet haben (oder nichts anstand).
         /// </summary>
         public static bool DoSend(int Auftragsarten, out bool bNurAbruf, bool bDelete, bool bAskIfSend)
@@ -172,12 +172,12 @@ namespace Mibelix.Syleno.Send
             return banken;
         }
 
-        /// <summary>Löscht die Aufträge, die gesendet wurden (Typ 1).</summary>
+        /// <summary>Löscht die Aufträge des Laufs (automatische Abrufe), gesendet oder nicht.</summary>
         private static void LoescheGesendete(List<int> ids)
         {
             foreach (int id in ids)
             {
-                Global.Db.Execute("DELETE FROM Aufträge WHERE ID = @p0 AND Typ = @p1", id, (int)DbDataType.AuftragSent);
+                Global.Db.Execute("DELETE FROM Aufträge WHERE ID = @p0", id);
             }
         }
 
