@@ -12,24 +12,8 @@ namespace MibelixSyleno.Tests
     /// <summary>
     /// Die Datenklassen (issue 6) auf einer Kopie von FixData/HbLeer9.new.
     /// </summary>
-    public class DatenTests : IDisposable
+    public class DatenTests : TestDatenbank
     {
-        private readonly string mDir = Path.Combine(Path.GetTempPath(), "DatenTests_" + Guid.NewGuid().ToString("N"));
-        private readonly Connection mDB;
-
-        public DatenTests()
-        {
-            Directory.CreateDirectory(mDir);
-            string sDb = Path.Combine(mDir, "Test.alfdb9");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), sDb);
-            mDB = clsSecure.OpenConnection(sDb);
-        }
-
-        public void Dispose()
-        {
-            mDB.Close();
-            Directory.Delete(mDir, true);
-        }
 
         private void Konto(int ID, int Nr, int BankID, int Typ, string Name, string Nummer, string Inhaber, string GVs)
         {

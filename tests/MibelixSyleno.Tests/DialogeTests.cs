@@ -14,24 +14,8 @@ namespace MibelixSyleno.Tests
     /// Die Logik unter den Dialogen des Hauptprogramms (Rechte, Kategorien, Regeln), jeder Test
     /// auf einer Kopie von FixData/HbLeer9.new.
     /// </summary>
-    public class DialogeTests : IDisposable
+    public class DialogeTests : TestDatenbank
     {
-        private readonly string mDir = Path.Combine(Path.GetTempPath(), "DialogeTests_" + Guid.NewGuid().ToString("N"));
-        private readonly Connection mDB;
-
-        public DialogeTests()
-        {
-            Directory.CreateDirectory(mDir);
-            string sDb = Path.Combine(mDir, "Test.alfdb9");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), sDb);
-            mDB = clsSecure.OpenConnection(sDb);
-        }
-
-        public void Dispose()
-        {
-            mDB.Close();
-            Directory.Delete(mDir, true);
-        }
 
         [Fact]
         public void Rechte_aus_frmRechte_gelten_nach_dem_Laden()

@@ -17,24 +17,8 @@ namespace MibelixSyleno.Tests
     /// die sie an die Datenbank stellen (im Wortlaut der Tabellen), und was sie ohne WPF brauchen:
     /// Spaltenlayouts, Gruppen, Farben, Salden, Druckbreiten.
     /// </summary>
-    public class GridsTests : IDisposable
+    public class GridsTests : TestDatenbank
     {
-        private readonly string mDir = Path.Combine(Path.GetTempPath(), "GridsTests_" + Guid.NewGuid().ToString("N"));
-        private readonly Connection mDB;
-
-        public GridsTests()
-        {
-            Directory.CreateDirectory(mDir);
-            string sDb = Path.Combine(mDir, "Test.alfdb9");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), sDb);
-            mDB = clsSecure.OpenConnection(sDb);
-        }
-
-        public void Dispose()
-        {
-            mDB.Close();
-            Directory.Delete(mDir, true);
-        }
 
         private void Umsatz(int ID, int KontoID, string Datum, string Betrag, int Kategorie = 3, int Lese = 0, int Steuer = 0, int Edit = 0)
         {

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Option;
+using Mibelix.Syleno.Secure;
 
 namespace MibelixSyleno.Tests
 {
@@ -30,6 +32,29 @@ namespace MibelixSyleno.Tests
         internal static void Init()
         {
             RuntimeHelpers.RunClassConstructor(typeof(TestUmgebung).TypeHandle);
+        }
+    }
+
+    /// <summary>
+    /// Je Test eine eigene Kopie der leeren Datenbank FixData/HbLeer9.new (mDB, im Ordner mDir).
+    /// </summary>
+    public abstract class TestDatenbank : IDisposable
+    {
+        protected readonly string mDir = Path.Combine(Path.GetTempPath(), "SyleNoDb_" + Guid.NewGuid().ToString("N"));
+        protected readonly Connection mDB;
+
+        protected TestDatenbank()
+        {
+            Directory.CreateDirectory(mDir);
+            string sDb = Path.Combine(mDir, "Test.alfdb9");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), sDb);
+            mDB = clsSecure.OpenConnection(sDb);
+        }
+
+        public virtual void Dispose()
+        {
+            mDB.Close();
+            Directory.Delete(mDir, true);
         }
     }
 }

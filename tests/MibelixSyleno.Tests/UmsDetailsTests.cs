@@ -12,24 +12,8 @@ namespace MibelixSyleno.Tests
     /// Was frmUmsDetails liest und zurückschreibt (clsUmsDetails), auf einer Kopie von
     /// FixData/HbLeer9.new.
     /// </summary>
-    public class UmsDetailsTests : IDisposable
+    public class UmsDetailsTests : TestDatenbank
     {
-        private readonly string mDir = Path.Combine(Path.GetTempPath(), "UmsDetailsTests_" + Guid.NewGuid().ToString("N"));
-        private readonly Connection mDB;
-
-        public UmsDetailsTests()
-        {
-            Directory.CreateDirectory(mDir);
-            string sDb = Path.Combine(mDir, "Test.alfdb9");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), sDb);
-            mDB = clsSecure.OpenConnection(sDb);
-        }
-
-        public void Dispose()
-        {
-            mDB.Close();
-            Directory.Delete(mDir, true);
-        }
 
         [Fact]
         public void Splitbuchung_speichert_Teile_Kostenstelle_Notiz_und_Lesestatus()
