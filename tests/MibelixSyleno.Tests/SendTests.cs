@@ -186,27 +186,40 @@ namespace MibelixSyleno.Tests
         [Fact]
         public void Sammellastschrift_als_pain_008_001_08()
         {
-            MibelixSepa sepa = new MibelixSepa();
-            foreach ((string iban, string betrag, string mandat) in new[] { ("DE19990543211000000002", "10,00", "M-1"), ("DE89990543211000000003", "2,55", "M-2") })
+            KontoAnlegen();
+            mDb.Execute("UPDATE Konten SET Name = 'Verein' WHERE ID = 7");
+            mDb.Execute("INSERT INTO Sammelaufträge (ID, KontoID, Kennung, GläubigerID, AusfDatum, Sequenz, RefNr) VALUES (5, 7, 'HKDME', 'DE98ZZZ09999999999', '20250305', 'RCUR', 'REF-5')");
+            mDb.Execute("INSERT INTO SammelEinzel (ID, SammelID, Konto_Empf, BLZ_Empf, Name, Betrag, Währung, Vwz, MandatsRef, EndToEndId) VALUES "
+                + "(1, 5, 'DE19990543211000000002', 'GEGNDE90XXX', 'Mitglied Eins', '10,00', 'EUR', 'Beitrag %JAHR%', 'M-1' || char(9) || '20240101', 'E2E-1'), "
+                + "(2, 5, 'DE89990543211000000003', 'GEGNDE90XXX', 'Mitglied Zwei', '2,55', 'EUR', 'Beitrag', 'M-2' || char(9) || '20240102', 'E2E-2')");
+            SendGlobal.Konten = new Mibelix.Syleno.Procs.MibelixKonten(mDb);
+            try
             {
-                MibelixAuftrag a = new MibelixAuftrag { Kennung = "HKDME", AuftragGeber = "Verein", Empfaenger = "Mitglied", GläubigerID = "DE98ZZZ09999999999",
-                    Mandatsref = mandat, DtOfSgntr = "20240101", SequenceTyp = "RCUR", AusfDatum = "20250305" };
-                a.Konto.IBAN = "DE66990123451234567890";
-                a.GegenKonto.IBAN = iban;
-                a.Betrag.Wert = betrag;
-                sepa.Add(a);
+                XDocument x = XDocument.Parse(clsPainTest.GeneriereSepaXmlSammel(5, 7, "pain.008.001.08"));
+                XNamespace ns = "urn:iso:std:iso:20022:tech:xsd:pain.008.001.08";
+                XElement pmt = x.Root.Element(ns + "CstmrDrctDbtInitn").Element(ns + "PmtInf");
+                Assert.Equal("DD", pmt.Element(ns + "PmtMtd").Value);
+                Assert.Equal("2", pmt.Element(ns + "NbOfTxs").Value);
+                Assert.Equal("12.55", pmt.Element(ns + "CtrlSum").Value);
+                Assert.Equal("2025-03-05", pmt.Element(ns + "ReqdColltnDt").Value);
+                Assert.Equal("RCUR", pmt.Descendants(ns + "SeqTp").Single().Value);
+                Assert.Equal("DE66990123451234567890", pmt.Element(ns + "CdtrAcct").Descendants(ns + "IBAN").Single().Value);
+                Assert.Equal("DE98ZZZ09999999999", pmt.Element(ns + "CdtrSchmeId").Descendants(ns + "Id").Last().Value);
+                XElement[] tx = pmt.Elements(ns + "DrctDbtTxInf").ToArray();
+                Assert.Equal(new[] { "M-1", "M-2" }, tx.Select(t => t.Descendants(ns + "MndtId").Single().Value));
+                Assert.Equal(new[] { "2024-01-01", "2024-01-02" }, tx.Select(t => t.Descendants(ns + "DtOfSgntr").Single().Value));
+                Assert.Equal(new[] { "E2E-1", "E2E-2" }, tx.Select(t => t.Descendants(ns + "EndToEndId").Single().Value));
+                Assert.Equal(new[] { "DE19990543211000000002", "DE89990543211000000003" }, tx.Select(t => t.Element(ns + "DbtrAcct").Descendants(ns + "IBAN").Single().Value));
+                // Der Platzhalter %JAHR% im Verwendungszweck wird beim Senden ersetzt.
+                Assert.Equal("Beitrag " + DateTime.Today.Year, tx[0].Descendants(ns + "Ustrd").Single().Value);
+            }
+            finally
+            {
+                SendGlobal.Konten = null;
             }
 
-            XDocument x = XDocument.Parse(sepa.GenerateXMLSammel("pain.008.001.08", false));
-            XNamespace ns = "urn:iso:std:iso:20022:tech:xsd:pain.008.001.08";
-            XElement pmt = x.Root.Element(ns + "CstmrDrctDbtInitn").Element(ns + "PmtInf");
-            Assert.Equal("DD", pmt.Element(ns + "PmtMtd").Value);
-            Assert.Equal("2", pmt.Element(ns + "NbOfTxs").Value);
-            Assert.Equal("12.55", pmt.Element(ns + "CtrlSum").Value);
-            Assert.Equal("2025-03-05", pmt.Element(ns + "ReqdColltnDt").Value);
-            Assert.Equal("RCUR", pmt.Descendants(ns + "SeqTp").Single().Value);
-            Assert.Equal(new[] { "M-1", "M-2" }, pmt.Descendants(ns + "MndtId").Select(m => m.Value));
-            Assert.Equal("", sepa.GenerateXMLSammel("pain.008.001.08", true));
+            // Eine leere Sammlung ergibt keine Nachricht.
+            Assert.Equal("", new MibelixSepa().GenerateXMLSammel("pain.008.001.08", true));
         }
 
         [Fact]
@@ -249,6 +262,139 @@ namespace MibelixSyleno.Tests
             finally
             {
                 user.State = vorher;
+            }
+        }
+
+        /// <summary>Annas Girokonto als Konto 7 der Datenbank; der Kern fragt mit Auftrags-ID -7 (ohne Auftrag, Konto 7).</summary>
+        private void KontoAnlegen()
+        {
+            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoNummer, BLZ_Konto, IBAN, BIC, KontoWährung) VALUES (7, 1, '1234567890', '99012345', 'DE66990123451234567890', 'STNDDE90XXX', 'EUR')");
+        }
+
+        private string[] Umsaetze()
+        {
+            using (RecordSet u = new RecordSet("SELECT * FROM Umsätze ORDER BY Buchungsdatum, ID", mDb))
+            {
+                return Enumerable.Range(0, u.RecordCount).Select(i =>
+                {
+                    string t = u.GetLong("KontoID") + ";" + u.GetValue("Buchungsdatum") + ";" + u.GetValue("Betrag") + ";" + u.GetValue("Name") + ";" + u.GetValue("Vwz");
+                    u.MoveNext();
+                    return t;
+                }).ToArray();
+            }
+        }
+
+        private static readonly string[] AnnasBuchungen =
+        {
+            "7;20250102;2350,00;Arbeitgeber GmbH;Gehalt Januar 2025",
+            "7;20250103;-850,00;Hausverwaltung Nord;Miete Januar Whg. 3",
+            "7;20250110;-45,90;Stadtwerke Musterstadt;Abschlag Strom Kd-Nr 4711",
+            "7;20250115;-62,49;Lebensmittel Markt;Einkauf vom 14.01.",
+        };
+
+        [Fact]
+        public void Saldo_und_MT940_Umsaetze_in_die_Datenbank_lesen()
+        {
+            KontoAnlegen();
+            MibelixHbci hb = Kern();
+            Assert.True(hb.Init(true));
+            Assert.Equal(1, hb.Saldo.SetItSEPA(-7, "1234567890", "99012345", "EUR", "DE66990123451234567890", "STNDDE90XXX", ""));
+            Assert.Equal(2, hb.Umsatz.SetItSEPA(-7, "1234567890", "99012345", "EUR", "DE66990123451234567890", "STNDDE90XXX", "", false));
+            hb.Send();
+
+            bool fehler = false;
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0", mDb))
+            {
+                Assert.True(clsResult.RequestAntwortAuswerten(1, rs, ref fehler));
+                Assert.True(clsResult.RequestAntwortAuswerten(2, rs, ref fehler));
+            }
+            Assert.False(fehler);
+            using (RecordSet k = new RecordSet("SELECT * FROM Konten WHERE ID = 7", mDb))
+            {
+                // Anfangssaldo 1500 und die vier Buchungen der Stand-in-Bank.
+                Assert.Equal("2891,61", k.GetValue("Saldo"));
+                Assert.Equal(DateTime.Today.ToString("yyyyMMdd"), k.GetValue("SaldoDatum"));
+                Assert.Equal(DateTime.Today.ToString("yyyyMMdd"), k.GetValue("SaldoAbruf"));
+            }
+            Assert.Equal(AnnasBuchungen, Umsaetze());
+
+            // Ein zweiter Abruf bringt dieselben Buchungen und legt keine doppelt an.
+            hb = Kern();
+            Assert.True(hb.Init(true));
+            Assert.Equal(1, hb.Umsatz.SetItSEPA(-7, "1234567890", "99012345", "EUR", "DE66990123451234567890", "STNDDE90XXX", "", false));
+            hb.Send();
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0", mDb))
+            {
+                Assert.True(clsResult.RequestAntwortAuswerten(1, rs, ref fehler));
+            }
+            Assert.Equal(AnnasBuchungen, Umsaetze());
+        }
+
+        [Fact]
+        public void CAMT_Umsaetze_in_die_Datenbank_lesen()
+        {
+            KontoAnlegen();
+            MibelixHbci hb = Kern();
+            Assert.True(hb.Init(true));
+            Assert.Equal(1, hb.Umsatz.SetItSEPA(-7, "1234567890", "99012345", "EUR", "DE66990123451234567890", "STNDDE90XXX", "", true));
+            hb.Send();
+            Assert.Equal("HKCAZ", hb.Request[1].Kennung);
+
+            bool fehler = false;
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0", mDb))
+            {
+                Assert.True(clsResult.RequestAntwortAuswerten(1, rs, ref fehler));
+            }
+            Assert.False(fehler);
+            Assert.Equal(AnnasBuchungen, Umsaetze());
+            using (RecordSet k = new RecordSet("SELECT * FROM Konten WHERE ID = 7", mDb))
+            {
+                Assert.Equal(DateTime.Today.ToString("yyyyMMdd"), k.GetValue("UmsStand"));
+            }
+        }
+
+        [Fact]
+        public void Neue_Konten_aus_der_UPD_werden_angelegt()
+        {
+            mDb.Execute("INSERT INTO BankDaten (ID, Bankleitzahl, BankName, Benutzerkennung) VALUES (3, '99012345', 'Stand-in-Bank', 'anna1')");
+            MibelixHbci hb = Kern();
+            Assert.True(hb.Init(true));
+            SendGlobal.BankId = 3;
+            try
+            {
+                Assert.True(clsParamsNeu.NeueUPD(hb.Dialog));
+                using (RecordSet k = new RecordSet("SELECT * FROM Konten ORDER BY KontoNummer", mDb))
+                {
+                    Assert.Equal(2, k.RecordCount);
+                    Assert.Equal("1234567890", k.GetValue("KontoNummer"));
+                    Assert.Equal("99012345", k.GetValue("BLZ_Konto"));
+                    Assert.Equal("DE66990123451234567890", k.GetValue("IBAN"));
+                    Assert.Equal("Anna Beispiel", k.GetValue("Name"));
+                    Assert.Equal("Girokonto", k.GetValue("Kontoproduktbezeichnung"));
+                    Assert.Equal("EUR", k.GetValue("KontoWährung"));
+                    Assert.Equal(3, k.GetLong("BankID"));
+                    Assert.Equal(1, k.GetLong("KontoTyp"));
+                    Assert.Equal(-1, k.GetLong("OnlineKonto"));
+                    Assert.Contains("HKSAL", k.GetValue("GVs"));
+                    k.MoveNext();
+                    Assert.Equal("1234567891", k.GetValue("KontoNummer"));
+                    Assert.Equal("Tagesgeld", k.GetValue("Kontoproduktbezeichnung"));
+                }
+                using (RecordSet b = new RecordSet("SELECT * FROM BankDaten WHERE ID = 3", mDb))
+                {
+                    Assert.Equal("anna1", b.GetValue("KundenID"));
+                }
+
+                // Dieselbe UPD noch einmal: nichts Neues, die Konten bleiben einmal da.
+                Assert.False(clsParamsNeu.NeueUPD(hb.Dialog));
+                using (RecordSet k = new RecordSet("SELECT * FROM Konten", mDb))
+                {
+                    Assert.Equal(2, k.RecordCount);
+                }
+            }
+            finally
+            {
+                SendGlobal.BankId = 0;
             }
         }
     }

@@ -248,7 +248,9 @@ namespace Mibelix.Syleno.Send
             {
             // Any failure shows a message and reports no new accounts, so no new-accounts dialog
             // appears.
-            MibelixOption.MsgBox("Fehler beim Lesen der Konto-Daten:" + Environment.NewLine + e.Message, "Send.HbNeueUPD");
+            Log.Add("Send.HbNeueUPD: " + e);
+            // Warnung (not MsgBox): NeueUPD names no WPF type and runs without WPF (tests).
+            MibelixOption.Warnung("Fehler beim Lesen der Konto-Daten:" + Environment.NewLine + e.Message, "Send.HbNeueUPD");
             return false;
             }
          }
@@ -441,7 +443,7 @@ namespace Mibelix.Syleno.Send
             {
             // An error only logs and shows a message; the UPD may then be partly adjusted.
             Log.Add("CheckDoubleKto: " + e.ToString());
-            MibelixOption.MsgBox("Fehler beim Prüfen der Konto-Daten:" + Environment.NewLine + e.Message, "Send.CheckDoubleKto");
+            MibelixOption.Warnung("Fehler beim Prüfen der Konto-Daten:" + Environment.NewLine + e.Message, "Send.CheckDoubleKto");
             }
          }
 
