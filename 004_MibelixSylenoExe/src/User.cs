@@ -762,6 +762,11 @@ namespace Mibelix.Syleno.Exe
 
                 // -------------------------------------------------
 
+                // The licence payment and the sending find the database here; a restricted profile
+                // gets its rights from it.
+                Comm.Database.Db = Db;
+                MibelixOption.Rechte.Laden(Db, UserList.ActiveUser != null && UserList.ActiveUser.Eingeschr ? UserName : "");
+
                 CheckManualBackup();
 
                 if (Global.pageAusw != null)

@@ -12,6 +12,12 @@ namespace Mibelix.Syleno.Hbci
     /// </summary>
     public class MibelixHbciAuftrag
     {
+        /// <summary>Aufträge.Status eines offenen Auftrags: Sign = zum Senden markiert.</summary>
+        public enum eStatus
+        {
+            Sign = 1,
+        }
+
         private readonly List<MibelixStatusSegment> m_StatusSegmente = new List<MibelixStatusSegment>();
         private readonly List<MibelixSegment> m_AntwortSegmente = new List<MibelixSegment>();
         private MibelixAuftrag m_AuftragsDaten = new MibelixAuftrag();

@@ -114,8 +114,8 @@ namespace Mibelix.Syleno.Send
          {
          // The connection window is optional; without it, messages still reach the buffer and the
          // file.
-         if(Global.frmConn != null)
-            Global.frmConn.AppendText(text);
+         if(MibelixOption.Oberflaeche)
+            Fenster.AppendText(text);
          mOut.Append(DateTime.Now.ToString() + ": " + text + Environment.NewLine);
          if (!string.IsNullOrEmpty(Global.LogFileName)) 
             {
@@ -134,15 +134,15 @@ namespace Mibelix.Syleno.Send
 
       public static void Refresh()
          {
-         if(Global.frmConn != null)
-            Global.frmConn.Refresh();
+         if(MibelixOption.Oberflaeche)
+            Fenster.Refresh();
          }
       // ___________________________________________________________++ Log.Aktion ++__|
 
       public static void Aktion(string text)
          {
-         if(Global.frmConn != null)
-            Global.frmConn.SetAktionText(text);
+         if(MibelixOption.Oberflaeche)
+            Fenster.SetAktionText(text);
          }
       // ___________________________________________________________++ Log.NextBank ++__|
 
@@ -160,16 +160,16 @@ namespace Mibelix.Syleno.Send
 
       public static void SetTextLastRow(string text)
          {
-         if(Global.frmConn != null)
-            Global.frmConn.SetTextLastRow(text);
+         if(MibelixOption.Oberflaeche)
+            Fenster.SetTextLastRow(text);
          mOut.Append(DateTime.Now.ToString() + ": " + text + Environment.NewLine);
          }
       // ___________________________________________________________++ Log.Status ++__|
 
       public static void Status(string text)
          {
-         if(Global.frmConn != null)
-            Global.frmConn.SetStatusText(text);
+         if(MibelixOption.Oberflaeche)
+            Fenster.SetStatusText(text);
          }
       // ___________________________________________________________++ Log.HbciLogAdd ++__|
 
@@ -251,4 +251,37 @@ namespace Mibelix.Syleno.Send
          Out("Aufträge an " + sStr + " senden");
          }
       }
-   }
+   
+   /// <summary>
+   /// Die Ausgaben ins Verbindungsfenster (WPF). Log ruft sie nur mit Oberfläche auf
+   /// (MibelixOption.Oberflaeche), so nennen Log und seine Aufrufer den Fenstertyp nicht und laufen
+   /// ohne WPF (Tests).
+   /// </summary>
+   static class Fenster
+      {
+      public static void AppendText(string text)
+         {
+         if(Global.frmConn != null) Global.frmConn.AppendText(text);
+         }
+
+      public static void Refresh()
+         {
+         if(Global.frmConn != null) Global.frmConn.Refresh();
+         }
+
+      public static void SetAktionText(string text)
+         {
+         if(Global.frmConn != null) Global.frmConn.SetAktionText(text);
+         }
+
+      public static void SetTextLastRow(string text)
+         {
+         if(Global.frmConn != null) Global.frmConn.SetTextLastRow(text);
+         }
+
+      public static void SetStatusText(string text)
+         {
+         if(Global.frmConn != null) Global.frmConn.SetStatusText(text);
+         }
+      }
+}

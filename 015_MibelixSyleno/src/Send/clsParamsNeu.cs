@@ -248,7 +248,9 @@ namespace Mibelix.Syleno.Send
             {
             // Any failure shows a message and reports no new accounts, so no new-accounts dialog
             // appears.
-            MibelixOption.MsgBox("Fehler beim Lesen der Konto-Daten:" + Environment.NewLine + e.Message, "Send.HbNeueUPD");
+            Log.Add("Send.HbNeueUPD: " + e);
+            // Warnung (not MsgBox): NeueUPD names no WPF type and runs without WPF (tests).
+            MibelixOption.Warnung("Fehler beim Lesen der Konto-Daten:" + Environment.NewLine + e.Message, "Send.HbNeueUPD");
             return false;
             }
          }
@@ -441,13 +443,14 @@ namespace Mibelix.Syleno.Send
             {
             // An error only logs and shows a message; the UPD may then be partly adjusted.
             Log.Add("CheckDoubleKto: " + e.ToString());
-            MibelixOption.MsgBox("Fehler beim Prüfen der Konto-Daten:" + Environment.NewLine + e.Message, "Send.CheckDoubleKto");
+            MibelixOption.Warnung("Fehler beim Prüfen der Konto-Daten:" + Environment.NewLine + e.Message, "Send.CheckDoubleKto");
             }
          }
 
       public static void zeigeNeueKonten(int bankFlags, MibelixDialogBase dlg)
       {
-         frmKontoNeu f1 = new frmKontoNeu(bankFlags, dlg);
+         // Die vollständigeren Neu-Fenster: Send.frmKontoNeu (alter Kern) ginge hier vor using Send.Neu.
+         Neu.frmKontoNeu f1 = new Neu.frmKontoNeu(bankFlags, dlg);
          f1.ShowDialog();
 
       }
@@ -591,7 +594,7 @@ namespace Mibelix.Syleno.Send
 
       private static bool GetTANVerf(MibelixZugang zugang, MibelixBPD bpd, clsBank bank, bool firstInit = false)
       {
-         frmTANVerf f1 = new frmTANVerf(bpd, zugang, bank, firstInit);
+         Neu.frmTANVerf f1 = new Neu.frmTANVerf(bpd, zugang, bank, firstInit);
          f1.ShowDialog();
 
          return f1.Result;

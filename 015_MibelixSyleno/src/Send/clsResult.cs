@@ -11,6 +11,9 @@ using MibelixHbSegment9;
 
 namespace Mibelix.Syleno.Send
 {
+	// The data writers (ResultSAL/KAZ/CAZ/KKU/BUM/BAZ/WPD, CheckUmsSaldo, WriteUngebuchteUms) report
+	// through MibelixOption.Warnung (log; a message box only with the UI) instead of MessageBox, so
+	// they name no WPF type and run without WPF (tests).
 	static partial class clsResult
 	{
 		/// <summary>
@@ -287,7 +290,7 @@ namespace Mibelix.Syleno.Send
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(ex.Message, "ResultWPD");
+				MibelixOption.Warnung(ex.Message, "ResultWPD");
 				Log.Add("ResultWPD: Exception: " + ex);
 			}
 		}
@@ -483,7 +486,7 @@ namespace Mibelix.Syleno.Send
 					}
 					else
 					{
-						MessageBox.Show("Umsätze: Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultKAZ");
+						MibelixOption.Warnung("Umsätze: Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultKAZ");
 					}
 				}
 			}
@@ -548,7 +551,7 @@ namespace Mibelix.Syleno.Send
 						}
 						else
 						{
-							MessageBox.Show("Umsätze: Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultCAZ");
+							MibelixOption.Warnung("Umsätze: Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultCAZ");
 						}
 					}
 				}
@@ -569,7 +572,7 @@ namespace Mibelix.Syleno.Send
 			catch(Exception e)
 			{
 				Log.Add("ResultCAZ: Exception = " + e.ToString());
-				MessageBox.Show(e.ToString(), "ResultCAZ");
+				MibelixOption.Warnung(e.ToString(), "ResultCAZ");
 			}
 		}
 
@@ -606,7 +609,7 @@ namespace Mibelix.Syleno.Send
 			}
 			catch(Exception ex)
 			{
-				MessageBox.Show(ex.ToString(), "Send.CheckUmsSaldo");
+				MibelixOption.Warnung(ex.ToString(), "Send.CheckUmsSaldo");
 			}
 		}
 
@@ -690,7 +693,7 @@ namespace Mibelix.Syleno.Send
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(ex.ToString(), "WriteUngebuchteUms");
+				MibelixOption.Warnung(ex.ToString(), "WriteUngebuchteUms");
 			}
 		}
 
@@ -724,7 +727,7 @@ namespace Mibelix.Syleno.Send
 					pWriteUmsToDb(KontoID, "");
 				}
 			}
-			else MessageBox.Show("Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultKKU");
+			else MibelixOption.Warnung("Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultKKU");
 		}
 
 		private static void ResultBUM(int ReqNr, int KontoID, HbStatus Status)
@@ -758,7 +761,7 @@ namespace Mibelix.Syleno.Send
 					pWriteUmsToDb(KontoID, SaldoWert);
 				}
 			}
-			else MessageBox.Show("Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultBUM");
+			else MibelixOption.Warnung("Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultBUM");
 		}
 
 		/// <summary>
@@ -961,7 +964,7 @@ namespace Mibelix.Syleno.Send
 						}
 					}
 				}
-				else MibelixOption.MsgBox("Saldo: Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultSAL");
+				else MibelixOption.Warnung("Saldo: Konto nicht gefunden: ID = " + KontoID.ToString(), "ResultSAL");
 			}
 		}
 
@@ -1223,7 +1226,7 @@ namespace Mibelix.Syleno.Send
 			catch (Exception e)
 			{
 				Log.Add("Error: " + e.ToString());
-				MessageBox.Show(e.Message, "Result BAZ");
+				MibelixOption.Warnung(e.Message, "Result BAZ");
 			}
 		}
 

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using System.Windows;
+using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.Parser;
 using Mibelix.Syleno.Procs;
@@ -163,7 +163,9 @@ namespace Mibelix.Syleno.Send.Classes
             {
 
                 Log.Add(ex.ToString());
-                MessageBox.Show(ex.ToString(), "GeneriereSepaXMLSammel", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                // Warnung (log; a message box only with the UI) instead of MessageBox, so the batch
+                // XML is built without WPF (tests).
+                MibelixOption.Warnung(ex.ToString(), "GeneriereSepaXMLSammel");
                 return "";
             }
         }
