@@ -184,7 +184,11 @@ namespace Mibelix.Syleno.Exe
                 case "HbciSync":
                 case "HbciTanMedien":
                 case "HbciTSY":
-                case "HbciPIN": clsSend.Admin(key, User.AktivKonto); break;
+                case "HbciPIN":
+                case "HbciBPD":
+                case "HbciMediumPIN":
+                case "HbciIniBrief":
+                case "LastWiderspruch": clsSend.Admin(key, User.AktivKonto); break;
                 case "EbicsPIN": if (User.AktivKonto != null) clsEbics.ChangePIN(User.AktivKonto.BankID); break;
                 case "EbicsIni": if (User.AktivKonto != null) clsEbics.PrintIniBrief(User.AktivKonto.BankID); break;
                 case "EbicsKeys": if (User.AktivKonto != null) clsEbics.UpgradeKeys(User.AktivKonto.BankID); break;

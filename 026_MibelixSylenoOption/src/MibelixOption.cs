@@ -77,7 +77,7 @@ namespace Mibelix.Syleno.Option
         public static string GetFullPath(string sRoot, string sPath)
         {
             if (String.IsNullOrEmpty(sPath)) return "";
-            return Path.GetFullPath(sPath, Path.GetFullPath(sRoot));
+            return String.IsNullOrEmpty(sRoot) ? Path.GetFullPath(sPath) : Path.GetFullPath(sPath, Path.GetFullPath(sRoot));
         }
 
         /// <summary>

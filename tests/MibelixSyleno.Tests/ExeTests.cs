@@ -8,7 +8,7 @@ namespace MibelixSyleno.Tests
 {
     /// <summary>
     /// Logik des Hauptprogramms (004): Vier-Augen-Prinzip, erlaubte EBICS-Aufträge eines Kontos,
-    /// doppelte Sammelbuchungen.
+    /// Zahlungen und Buchungen, doppelte Sammelbuchungen.
     /// </summary>
     [Collection("User")]
     public class ExeTests : TestDatenbank
@@ -94,6 +94,40 @@ namespace MibelixSyleno.Tests
                 rs.MoveNext();
                 Assert.Equal(2, rs.GetLong("KontoID"));
                 Assert.Equal(100, MibelixProcs.BetragWert(rs.GetValue("Betrag")));
+            }
+        }
+
+        [Fact]
+        public void Gegenbuchung_auf_Offline_Konto_verknuepft_beide_und_fuehrt_den_Saldo_fort()
+        {
+            mDB.Execute("INSERT INTO Konten (ID, Nr, KontoName, Saldo) VALUES (2, 2, 'Kasse', '50,00')");
+            mDB.Execute("INSERT INTO Umsätze (ID, KontoID, BuchungsID, Name, Betrag, Buchungsdatum, SaldoVor, SaldoNach) "
+                + "VALUES (1, 2, '2027010100000001', 'Einzahlung', '50,00', '20270101', '0,00', '50,00')");
+            mDB.Execute("INSERT INTO Umsätze (ID, KontoID, Name, KontoNummer, BLZ_Konto, Betrag, Buchungsdatum) "
+                + "VALUES (7, 1, 'Bargeld', 'DE66990123451234567890', 'STNDDE90XXX', '-200,00', '20270105')");
+
+            clsZahlung.Gegenbuchung(mDB, 7, 2);
+            clsZahlung.EmpfaengerAusUmsatz(mDB, 7);
+            clsZahlung.EmpfaengerAusUmsatz(mDB, 7);
+
+            using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 2 ORDER BY BuchungsID", mDB))
+            {
+                Assert.Equal(2, rs.RecordCount);
+                rs.MoveNext();
+                Assert.Equal(200, MibelixProcs.BetragWert(rs.GetValue("Betrag")));
+                Assert.Equal(250, MibelixProcs.BetragWert(rs.GetValue("SaldoNach")));
+                Assert.Equal("20270105", rs.GetValue("AuswDatum"));
+                Assert.Equal(7, rs.GetLong("UmbID"));
+                Assert.Equal(rs.GetLong("ID"), mDB.GetMax("UmbID", "Umsätze"));
+            }
+            using (RecordSet rs = new RecordSet("SELECT Saldo FROM Konten WHERE ID = 2", mDB))
+            {
+                Assert.Equal(250, MibelixProcs.BetragWert(rs.GetValue("Saldo")));
+            }
+            using (RecordSet rs = new RecordSet("SELECT * FROM Empfänger", mDB))
+            {
+                Assert.Equal(1, rs.RecordCount);
+                Assert.Equal("DE66990123451234567890", rs.GetValue("KontoNummer"));
             }
         }
 

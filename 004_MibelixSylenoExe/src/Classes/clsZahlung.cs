@@ -110,17 +110,72 @@ namespace Mibelix.Syleno.Exe
                 ziel = konten.FirstOrDefault(k => k.IBAN.Replace(" ", "").ToUpperInvariant() == iban && k.KontoID != konto.KontoID);
                 if (ziel == null) return "Bitte geben Sie die IBAN eines Ihrer anderen Konten an.";
             }
-            BucheUmsatz(db, konto, sArt == "OffEin" ? betrag : -betrag, sName, sVwz, datum);
-            if (ziel != null) BucheUmsatz(db, ziel, betrag, konto.ToString(), sVwz, datum);
+            int id = BucheUmsatz(db, konto.KontoID, sArt == "OffEin" ? betrag : -betrag, sName, sVwz, datum, 0);
+            if (ziel != null) Verknuepfe(db, id, BucheUmsatz(db, ziel.KontoID, betrag, konto.ToString(), sVwz, datum, id));
             return "";
         }
 
-        private static void BucheUmsatz(Connection db, KontoDaten konto, double betrag, string sName, string sVwz, DateTime datum)
+        /// <summary>
+        /// Die Gegenbuchung eines Umsatzes auf einem Offline-Konto (Menü der Umsatzliste "umb:KontoID");
+        /// beide Umsätze verweisen über UmbID aufeinander.
+        /// </summary>
+        public static void Gegenbuchung(Connection db, int iUmsID, int iKontoID)
+        {
+            double betrag;
+            string sName, sVwz, sDatum;
+            using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE ID = @p0", db, iUmsID))
+            {
+                if (rs.EOF) return;
+                betrag = MibelixProcs.BetragWert(rs.GetValue("Betrag"));
+                sName = rs.GetValue("Name");
+                sVwz = rs.GetValue("Vwz");
+                sDatum = rs.GetValue("Buchungsdatum");
+            }
+            Verknuepfe(db, iUmsID, BucheUmsatz(db, iKontoID, -betrag, sName, sVwz, MibelixProcs.ConvHbci2Date(sDatum), iUmsID));
+        }
+
+        /// <summary>
+        /// Übernimmt Name und Bankverbindung eines Umsatzes als Empfänger, wenn es ihn mit dieser
+        /// Kontonummer noch nicht gibt.
+        /// </summary>
+        public static void EmpfaengerAusUmsatz(Connection db, int iUmsID)
+        {
+            using (RecordSet rs = new RecordSet("SELECT Name, KontoNummer, BLZ_Konto FROM Umsätze WHERE ID = @p0", db, iUmsID))
+            {
+                if (rs.EOF || rs.GetValue("Name").Trim() == "") return;
+                using (RecordSet e = new RecordSet("SELECT ID FROM Empfänger WHERE Name = @p0 AND KontoNummer = @p1", db, rs.GetValue("Name").Trim(), rs.GetValue("KontoNummer")))
+                {
+                    if (!e.EOF) return;
+                }
+                db.Execute("INSERT INTO Empfänger (ID, Name, KontoNummer, Bankleitzahl, Datum) VALUES (@p0, @p1, @p2, @p3, @p4)",
+                    db.GetMax("ID", "Empfänger") + 1, rs.GetValue("Name").Trim(), rs.GetValue("KontoNummer"), rs.GetValue("BLZ_Konto"), MibelixProcs.TodayHbci());
+            }
+        }
+
+        private static void Verknuepfe(Connection db, int iUmsID, int iUmbID)
+        {
+            db.Execute("UPDATE Umsätze SET UmbID = @p0 WHERE ID = @p1", iUmbID, iUmsID);
+        }
+
+        /// <summary>
+        /// Bucht einen Umsatz (gelesen, für die Auswertung aktiv) und rechnet die Salden des Kontos ab
+        /// seinem Datum neu; der Saldo des Kontos ändert sich um den Betrag. Gibt die ID zurück.
+        /// </summary>
+        private static int BucheUmsatz(Connection db, int iKontoID, double betrag, string sName, string sVwz, DateTime datum, int iUmbID)
         {
             string d = MibelixProcs.ConvDate2Hbci(datum);
-            db.Execute("INSERT INTO Umsätze (KontoID, Name, Vwz, Betrag, Währung, Buchungsdatum, Wertstellungsdatum, Einnahme, LeseStatus) "
-                + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
-                konto.KontoID, sName.Trim(), sVwz.Trim(), MibelixProcs.Betrag2String(betrag), "EUR", d, d, betrag > 0 ? 1 : 0, 1);
+            int id = db.GetMax("ID", "Umsätze") + 1;
+            db.Execute("INSERT INTO Umsätze (ID, KontoID, BuchungsID, UmbID, Name, Vwz, Betrag, Währung, Buchungsdatum, Wertstellungsdatum, AuswDatum, Einnahme, LeseStatus) "
+                + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p8, @p8, @p9, @p10)",
+                id, iKontoID, d + id.ToString("D8"), iUmbID, sName.Trim(), sVwz.Trim(), MibelixProcs.Betrag2String(betrag), "EUR", d, betrag > 0 ? 1 : 0, 1);
+            MibelixProcs.UmsBerechneSaldoAb(iKontoID, db, d);
+            double saldo;
+            using (RecordSet rs = new RecordSet("SELECT Saldo FROM Konten WHERE ID = @p0", db, iKontoID))
+            {
+                saldo = rs.EOF ? 0 : MibelixProcs.BetragWert(rs.GetValue("Saldo"));
+            }
+            db.Execute("UPDATE Konten SET Saldo = @p0 WHERE ID = @p1", MibelixProcs.Betrag2String(saldo + betrag), iKontoID);
+            return id;
         }
     }
 }

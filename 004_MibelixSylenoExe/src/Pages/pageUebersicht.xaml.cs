@@ -141,11 +141,36 @@ namespace Mibelix.Syleno.Exe.Pages
             Hinweise.Text = hinweise.Count == 0 ? "Keine neuen Hinweise." : String.Join(Environment.NewLine, hinweise);
         }
 
+        /// <summary>
+        /// Klicks und Menüpunkte der Kontenübersicht: Umsätze zeigen, Abrufe (Konto, alle, Gruppe,
+        /// die zum Abruf markierten), Zahlung oder Ein-/Auszahlung, Kontoeinstellungen, Export.
+        /// </summary>
         private void Konten_GridClicked(string key, int ID)
         {
-            if (key != "ums" || ID <= 0) return;
-            User.SetzeAktivesKonto(ID);
-            clsPages.Zeige(MibelixOption.mibelixPages.pgUmsaetze);
+            IEnumerable<KontoDaten> markierte = User.Konten.Items.Where(k => (k.KontoFlags & 32) == 0);
+            switch (key)
+            {
+                case "ums":
+                case "umsanzeigen":
+                    if (ID <= 0) return;
+                    User.SetzeAktivesKonto(ID);
+                    clsPages.Zeige(MibelixOption.mibelixPages.pgUmsaetze);
+                    break;
+                case "abruf": clsSend.Abruf("ReadKonto", ID); break;
+                case "abrufalle": clsSend.Abruf("ReadAll", 0); break;
+                case "abrufallemarkierte": clsSend.Abruf(markierte.Select(k => k.KontoID)); break;
+                case "abrufgruppe": clsSend.Abruf(User.Konten.Items.Where(k => k.Gruppe == ID).Select(k => k.KontoID)); break;
+                case "abrufgruppemarkierte": clsSend.Abruf(markierte.Where(k => k.Gruppe == ID).Select(k => k.KontoID)); break;
+                case "zahlung":
+                case "Einz":
+                case "Ausz":
+                    User.SetzeAktivesKonto(ID);
+                    Zahlung_Click(key == "zahlung" ? "Ueb" : key == "Einz" ? "OffEin" : "OffAus");
+                    break;
+                case "abfrage":
+                case "verwalt": clsForms.ShowKontoAbfrage(ID); break;
+                case "export": Konten.ExportCSV(); break;
+            }
         }
 
         private void Konten_GridDblClicked(string key, int ID)

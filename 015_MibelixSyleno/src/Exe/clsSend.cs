@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using Mibelix.Syleno.Comm;
 using Mibelix.Syleno.Db;
@@ -64,7 +65,22 @@ namespace Mibelix.Syleno.Exe
             if (Abrufe.LegeAn(Database.Db, alle ? 0 : kontoId, false, auszug) > 0) HbDoSend(true, true, false);
         }
 
-        /// <summary>Verwaltung des Zugangs eines Kontos: HbciSync, HbciTanMedien, HbciTSY, HbciPIN.</summary>
+        /// <summary>
+        /// Saldo und Umsätze der Konten kontoIds in einem Senden (eine Gruppe oder die zum Abruf
+        /// markierten Konten der Kontenübersicht).
+        /// </summary>
+        public static void Abruf(IEnumerable<int> kontoIds)
+        {
+            if (!Database.Login()) return;
+            int n = 0;
+            foreach (int id in kontoIds) if (id > 0) n += Abrufe.LegeAn(Database.Db, id, false, false);
+            if (n > 0) HbDoSend(true, true, false);
+        }
+
+        /// <summary>
+        /// Verwaltung des Zugangs eines Kontos: HbciSync, HbciTanMedien, HbciTSY, HbciPIN, HbciBPD,
+        /// HbciMediumPIN, HbciIniBrief; LastWiderspruch holt die Lastschriften zum Widerspruch.
+        /// </summary>
         public static void Admin(string key, KontoDaten konto)
         {
             if (konto == null || !Database.Login()) return;
@@ -84,6 +100,18 @@ namespace Mibelix.Syleno.Exe
                     break;
                 case "HbciPIN":
                     send.HbciChangeOnlinePin(konto.BankID, db, owner, out string neuePin);
+                    break;
+                case "HbciBPD":
+                    send.HoleBPD(konto.BankID, db, owner);
+                    break;
+                case "HbciMediumPIN":
+                    send.HbciChangeMediumPin(konto.BankID, db);
+                    break;
+                case "HbciIniBrief":
+                    send.HbciIniBrief(konto.BankID, db);
+                    break;
+                case "LastWiderspruch":
+                    new MibelixLastWiderspruch().BestandHolen(konto.BankID, konto.KontoID, db, new MibelixKonten(db), owner, false);
                     break;
             }
         }
