@@ -1,12 +1,25 @@
+using System;
 using System.IO;
 using Mibelix.Syleno.Comm;
 using Mibelix.Syleno.Option;
+using clsFreischalt = Mibelix.Syleno.Send.clsFreischalt;
 using Xunit;
 
 namespace MibelixSyleno.Tests
 {
-    public class LizenzTests
+    /// <summary>Die Lizenz ist eine für den ganzen Prozess: diese Tests laufen allein.</summary>
+    [CollectionDefinition("Lizenz", DisableParallelization = true)]
+    public class LizenzCollection { }
+
+    [Collection("Lizenz")]
+    public class LizenzTests : IDisposable
     {
+        /// <summary>Nach jedem Test gilt wieder eine neue Installation im Test.</summary>
+        public void Dispose()
+        {
+            NeueInstallation();
+        }
+
         private static MibelixComm NeueInstallation()
         {
             File.Delete(MibelixOption.Paths.AllUser + LicFile.LICFILE);
@@ -61,6 +74,16 @@ namespace MibelixSyleno.Tests
             LicFile lic = new LicFile(comm.LicenseFile);
             Assert.Equal(mibelixCommState.Professional, lic.User.Version);
             Assert.Equal(mibelixCommState.TestStarted, lic.User.State);
+        }
+
+        [Fact]
+        public void Senden_nur_in_der_Testzeit_oder_mit_freigeschalteter_Version()
+        {
+            UserDaten user = NeueInstallation().User;
+            user.State = mibelixCommState.TestStarted;
+            Assert.True(clsFreischalt.CheckBasisVersion());
+            user.State = mibelixCommState.csUserDialogClosed;
+            Assert.False(clsFreischalt.CheckBasisVersion());
         }
     }
 }

@@ -22,8 +22,8 @@ namespace MibelixSyleno.Tests
 {
     /// <summary>
     /// Part 015 ohne Fenster: der alte Kern (stubs/TorroTo) gegen die Stand-in-Bank mit der
-    /// Auswertung in clsResult, die SEPA-Nachrichten, die Termine der MultiPay-Zahlungen, die
-    /// Lizenzprüfung beim Senden. Jeder Test hat seine Kopie von HbLeer9.new und der Bankdaten.
+    /// Auswertung in clsResult, die SEPA-Nachrichten, die Termine der MultiPay-Zahlungen.
+    /// Jeder Test hat seine Kopie von HbLeer9.new und der Bankdaten.
     /// </summary>
     [Collection("FinTS-Bank")]
     public class SendTests : IDisposable
@@ -244,24 +244,6 @@ namespace MibelixSyleno.Tests
                     rs.MoveNext();
                     return t;
                 }));
-            }
-        }
-
-        [Fact]
-        public void Senden_nur_in_der_Testzeit_oder_mit_freigeschalteter_Version()
-        {
-            UserDaten user = Mibelix.Syleno.Comm.Global.Lizenz.User;
-            mibelixCommState vorher = user.State;
-            try
-            {
-                user.State = mibelixCommState.TestStarted;
-                Assert.True(clsFreischalt.CheckBasisVersion());
-                user.State = mibelixCommState.csUserDialogClosed;
-                Assert.False(clsFreischalt.CheckBasisVersion());
-            }
-            finally
-            {
-                user.State = vorher;
             }
         }
 
