@@ -65,7 +65,7 @@ namespace Mibelix.Syleno.Update
     {
       // Opens the address in the default browser. Handled stops the hyperlink from navigating
       // itself.
-      Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+      Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
       e.Handled = true;
     }
     

@@ -57,9 +57,20 @@ namespace Mibelix.Syleno.Update
       if (clsCheckSignature.Check(mUpgrade.UpdatePath + mUpgrade.FileName) == true)
       {
         Log.Add("Starte Upgrade " + mUpgrade.FileName);
-        // This is set before Close so StartWizard returns true after ShowDialog.
-        mWiz.UpgradeStarted = true;
-        Process.Start(new ProcessStartInfo(mUpgrade.UpdatePath + mUpgrade.FileName));
+        try
+        {
+          // Through the shell, so an installer that asks for elevation can start.
+          Process.Start(new ProcessStartInfo(mUpgrade.UpdatePath + mUpgrade.FileName) { UseShellExecute = true });
+          // Set only once the installer started, before Close, so StartWizard returns true after
+          // ShowDialog.
+          mWiz.UpgradeStarted = true;
+        }
+        catch (Exception _ex)
+        {
+          // E.g. the elevation was refused: the program keeps running.
+          Log.Add("Upgrade nicht gestartet: " + _ex.Message);
+          MessageBox.Show("Fehler beim Start von\n" + mUpgrade.UpdatePath + mUpgrade.FileName + "\n" + _ex.Message, "Update");
+        }
       }
       mWiz.Close();
     }
