@@ -38,13 +38,15 @@ namespace Mibelix.Syleno.Option
         }
 
         /// <summary>
-        /// Schreibt die beiden Ordner in die Paths.ini und übernimmt sie.
+        /// Schreibt die beiden Ordner in die Paths.ini und übernimmt sie. In der USB-Version
+        /// steht ein Ordner im Root relativ dazu, so startet der Stick auch unter einem anderen
+        /// Laufwerk.
         /// </summary>
         public void SetPaths(string sAllUser, string sCurUser)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(IniFile));
-            clsINIFile.WriteIniValue(IniFile, "Paths", "AllUser", sAllUser);
-            clsINIFile.WriteIniValue(IniFile, "Paths", "CurUser", sCurUser);
+            clsINIFile.WriteIniValue(IniFile, "Paths", "AllUser", IsUSB ? MibelixOption.GetRelativePath(sAllUser, Root) : sAllUser);
+            clsINIFile.WriteIniValue(IniFile, "Paths", "CurUser", IsUSB ? MibelixOption.GetRelativePath(sCurUser, Root) : sCurUser);
             AllUser = Ordner(sAllUser, Environment.SpecialFolder.CommonApplicationData);
             CurUser = Ordner(sCurUser, Environment.SpecialFolder.ApplicationData);
         }

@@ -67,6 +67,20 @@ namespace MibelixSyleno.Tests
         }
 
         [Fact]
+        public void USB_Ordner_bleiben_in_Paths_ini_relativ()
+        {
+            // Wie ConvertTo8: die vollen Ordner aus GetSetting zurück in die Paths.ini des Sticks.
+            MibelixPaths p = new MibelixPaths();
+            p.SetPaths(MibelixOption.GetSetting(MibelixOption.mibelixSettings.MibelixSettingAllDir), MibelixOption.GetSetting(MibelixOption.mibelixSettings.MibelixSettingCurDir));
+
+            Assert.False(Path.IsPathRooted(clsINIFile.ReadIniValue(p.IniFile, "Paths", "AllUser")));
+            Assert.False(Path.IsPathRooted(clsINIFile.ReadIniValue(p.IniFile, "Paths", "CurUser")));
+            MibelixPaths neu = new MibelixPaths();
+            Assert.Equal(MibelixOption.Paths.AllUser, neu.AllUser);
+            Assert.Equal(MibelixOption.Paths.CurUser, neu.CurUser);
+        }
+
+        [Fact]
         public void Ini_Wert_geschrieben_und_gelesen()
         {
             MibelixOption.WriteIni("CT-StandardReader", "Driver", "ctpcsc32", true);
