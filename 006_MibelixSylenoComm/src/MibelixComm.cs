@@ -20,6 +20,7 @@ namespace Mibelix.Syleno.Comm
     {
         public LicFile mLicFile;
         public clsCommError Error = new clsCommError();
+        private UserDaten mOhneVersion;
         private object mOwner;
         private bool mbCancel;
 
@@ -33,10 +34,12 @@ namespace Mibelix.Syleno.Comm
             {
                 Error.Code = 999;
                 Error.Text = ex.Message;
+                // Lizenzdaten nicht lesbar (z.B. beschädigte Lizenzdatei): keine Version, kein neuer Test
+                mOhneVersion = new UserDaten { State = mibelixCommState.csNone };
             }
         }
 
-        public UserDaten User { get { return mLicFile == null ? null : mLicFile.User; } }
+        public UserDaten User { get { return mLicFile == null ? mOhneVersion : mLicFile.User; } }
 
         public string LicenseFile { get { return mLicFile == null ? "" : mLicFile.FileName; } }
 
@@ -45,7 +48,8 @@ namespace Mibelix.Syleno.Comm
             get
             {
                 if (User == null) return "";
-                if (User.State == mibelixCommState.TestStarted) return "Test der " + User.VersionName(User.AktiveVersion);
+                if (User.State == mibelixCommState.TestStarted)
+                    return User.AktiveVersion == mibelixCommState.csNone ? "Test abgelaufen" : "Test der " + User.VersionName(User.AktiveVersion);
                 return User.VersionName(User.State);
             }
         }

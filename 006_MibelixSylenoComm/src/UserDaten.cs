@@ -66,8 +66,8 @@ namespace Mibelix.Syleno.Comm
         public mibelixCommState State = mibelixCommState.TestStarted;
 
         /// <summary>
-        /// Die Version, deren Funktionen gelten: die freigeschaltete, im Test die gewählte
-        /// Test-Version (ohne Wahl die volle).
+        /// Die Version, deren Funktionen gelten: die freigeschaltete, im Test bis zu seinem Ende
+        /// (Global.BetaAblaufDatum) die Test-Version, danach keine.
         /// </summary>
         [XmlIgnore]
         public mibelixCommState AktiveVersion
@@ -75,9 +75,18 @@ namespace Mibelix.Syleno.Comm
             get
             {
                 if (State >= mibelixCommState.Einzelnutzer && State < mibelixCommState.csUserErledigt) return State;
-                if (State != mibelixCommState.TestStarted) return mibelixCommState.csNone;
-                return TestVer >= mibelixCommState.Einzelnutzer ? TestVer : mibelixCommState.RegSpezial;
+                if (State != mibelixCommState.TestStarted || Global.BetaAblaufDatum < DateTime.Today) return mibelixCommState.csNone;
+                return TestVersion;
             }
+        }
+
+        /// <summary>
+        /// Die gewählte Test-Version (ohne Wahl die volle).
+        /// </summary>
+        [XmlIgnore]
+        public mibelixCommState TestVersion
+        {
+            get { return TestVer >= mibelixCommState.Einzelnutzer ? TestVer : mibelixCommState.RegSpezial; }
         }
 
         public string VersionName(mibelixCommState state)

@@ -27,7 +27,7 @@ namespace Mibelix.Syleno.Comm
             na.Init();
             wiz.AddPage("Nicht enthalten", na, "");
             if (mUser.State == mibelixCommState.TestStarted)
-                wiz.AddPage("Test-Version", new pageBeta(this, mUser, comm, true, funct), "");
+                wiz.AddPage("Test-Version", new pageBeta(this, mUser, comm, Global.BetaAblaufDatum >= DateTime.Today, funct), "");
             else
                 SetKaufTabs();
             wiz.BtnCloseClicked += (s, e) => Close();

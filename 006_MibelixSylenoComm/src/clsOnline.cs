@@ -18,7 +18,7 @@ namespace Mibelix.Syleno.Comm
         {
             UserDaten user = comm.User;
             if (user == null) return false;
-            mibelixCommState version = user.AktiveVersion;
+            mibelixCommState version = user.State == mibelixCommState.TestStarted ? user.TestVersion : user.AktiveVersion;
             string checkSum = LicFile.GetSysCheckSum(user.EMail);
             Antwort a = String.IsNullOrEmpty(sCode)
                 ? Server.Freischalten(user.EMail, checkSum, (int)version, bZahlung)

@@ -59,7 +59,7 @@ namespace Mibelix.Syleno.Login
             MibelixComm comm = Comm.Global.Lizenz;
             UserDaten user = comm.User;
             CommRegOK = user != null && user.State >= mibelixCommState.Einzelnutzer && user.State < mibelixCommState.csUserErledigt;
-            if (user == null) CommRegDaten = MibelixOption.PROGRAMMNAME + ": Lizenzdaten nicht lesbar " + comm.Error.Text;
+            if (comm.Error.Code == 999) CommRegDaten = MibelixOption.PROGRAMMNAME + ": Lizenzdaten nicht lesbar " + comm.Error.Text;
             else if (CommRegOK) CommRegDaten = MibelixOption.PROGRAMMNAME + " " + comm.StatusText + ", registriert für " + (user.Vorname + " " + user.Nachname).Trim();
             else CommRegDaten = MibelixOption.PROGRAMMNAME + " " + comm.StatusText;
         }

@@ -85,5 +85,36 @@ namespace MibelixSyleno.Tests
             user.State = mibelixCommState.csUserDialogClosed;
             Assert.False(clsFreischalt.CheckBasisVersion());
         }
+
+        [Fact]
+        public void Abgelaufener_Test_verweigert_Funktion_und_Senden()
+        {
+            NeueInstallation();
+            DateTime ende = Global.BetaAblaufDatum;
+            try
+            {
+                Global.BetaAblaufDatum = DateTime.Today.AddDays(-1);
+                Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.umsexport, false));
+                Assert.False(clsFreischalt.CheckBasisVersion());
+            }
+            finally
+            {
+                Global.BetaAblaufDatum = ende;
+            }
+        }
+
+        [Fact]
+        public void Beschaedigte_Lizenzdatei_gibt_keine_Funktion()
+        {
+            string datei = NeueInstallation().LicenseFile;
+            File.WriteAllText(datei, "<UserDaten><Vorname>");
+            MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.mibelixCommAccount);
+
+            MibelixComm comm = Global.Lizenz;
+            Assert.Equal(999, comm.Error.Code);
+            Assert.NotEqual(mibelixCommState.TestStarted, comm.User.State);
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.umsexport, false));
+            Assert.False(clsFreischalt.CheckBasisVersion());
+        }
     }
 }

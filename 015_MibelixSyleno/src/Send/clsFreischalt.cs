@@ -33,13 +33,13 @@ namespace Mibelix.Syleno.Send
         public static bool CommConnect;
 
         /// <summary>
-        /// Senden ist nur in der Testzeit (TestStarted) oder mit einer freigeschalteten Version
-        /// (Einzelnutzer und höher) erlaubt; sonst false mit Hinweis.
+        /// Senden ist nur in der Testzeit (bis Comm.Global.BetaAblaufDatum) oder mit einer
+        /// freigeschalteten Version (Einzelnutzer und höher) erlaubt; sonst false mit Hinweis.
         /// </summary>
         public static bool CheckBasisVersion()
         {
             UserDaten user = Comm.Global.Lizenz.User;
-            if (user != null && (user.State == mibelixCommState.TestStarted || user.AktiveVersion >= mibelixCommState.Einzelnutzer))
+            if (user != null && user.AktiveVersion >= mibelixCommState.Einzelnutzer)
                 return true;
             Log.Add("Senden nicht möglich: keine Testversion und keine freigeschaltete Version");
             MibelixOption.Warnung("Aufträge können nur mit der Testversion oder einer freigeschalteten Version gesendet werden.", "Lizenz");
