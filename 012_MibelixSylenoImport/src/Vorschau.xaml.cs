@@ -61,7 +61,8 @@ namespace Mibelix.Syleno.Import
         /// Zeigt die Vorschau und schreibt die Listen (Empfänger, Mandate, Kategorien, Offene
         /// Posten, Depot), die Depotumsätze sowie die Umsätze aus MT940 mit dem Konto aus der Datei; fehlt eines
         /// ihrer Konten, fällt diese Option weg (gbOptionRemoved) und die Seite Optionen schreibt
-        /// sie in das gewählte Konto.
+        /// sie in das gewählte Konto. Ein gespeicherter Zahlungsimport mit XMLPassThrough legt
+        /// hier seine Sammelaufträge an.
         /// </summary>
         public bool Write()
         {
@@ -84,6 +85,12 @@ namespace Mibelix.Syleno.Import
                         clsImport.SchreibeUmsaetze(Global.gDB, KontoID, true);
                     else
                         Global.gbOptionRemoved = true;
+                }
+                else if (Global.gImport == Global.eImport.Zahlung && Global.gOptions.XMLPassThrough && (Global.IsAutoImport || Global.gfrmImport.s.IsGespImport))
+                {
+                    // Ein gespeicherter Import mit unveränderter Weitergabe: GespImport.DoImport
+                    // schreibt dafür keine Optionen, so legt ihn dieser Schritt an wie die Seite Optionen.
+                    Global.gfrmImport.o.Write(false);
                 }
             }
             catch (System.Exception ex)

@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using Mibelix.Syleno.Db;
+using Mibelix.Syleno.Exe.Classes;
 using Mibelix.Syleno.Parser;
 using Mibelix.Syleno.Procs;
 
@@ -273,7 +274,8 @@ namespace Mibelix.Syleno.Import
         /// Legt Global.gAuftraege als offene Aufträge an: einzeln, als Sammelauftrag je Konto und
         /// Art, oder (XML mit XMLPassThrough) jede Datei unverändert als Sammelauftrag. iTyp: 0
         /// SEPA (Lastschrift CORE), 1 Echtzeit (Lastschrift B2B). bLastCSV: die Zeilen einer
-        /// CSV-Datei sind Lastschriften. sAusfDatum (JJJJMMTT) gilt für alle. Danach wird eine
+        /// CSV-Datei sind Lastschriften. sAusfDatum (JJJJMMTT) gilt, wo die Datei kein späteres
+        /// nennt; eine Lastschrift ohne Gläubiger-ID bekommt die eigene. Danach wird eine
         /// XML-Datei nach den Optionen kopiert und gelöscht.
         /// </summary>
         public static int SchreibeAuftraege(Connection db, int KontoID, bool bAutoKonto, bool bSammel, bool bLastCSV, int iTyp, string sAusfDatum, string sKopiePfad, List<string> lDateien)
@@ -305,6 +307,15 @@ namespace Mibelix.Syleno.Import
                 for (int iListe = 0; iListe < 2; iListe++)
                 {
                     bool bLast = iListe == 1;
+                    if (bLast)
+                    {
+                        clsGlaeubigerID gid = new clsGlaeubigerID();
+                        gid.Load(db);
+                        foreach (MibelixAuftrag a in aListen[iListe])
+                        {
+                            if (a.GläubigerID == "") a.GläubigerID = gid.ID;
+                        }
+                    }
                     if (!bSammel)
                     {
                         foreach (MibelixAuftrag a in aListen[iListe])
@@ -337,6 +348,7 @@ namespace Mibelix.Syleno.Import
         {
             int idSammel = db.GetMax("ID", "Sammelaufträge") + 1;
             MibelixAuftrag a0 = l[0];
+            foreach (MibelixAuftrag a in l) sAusfDatum = AusfDatum(a, sAusfDatum);
             db.Execute("INSERT INTO Sammelaufträge (ID, KontoID, Typ, Status, Anzahl, Kennung, Name, Währung, Betrag, AusfDatum, GläubigerID, Sequenz, Datum, Zeit) " +
                 "VALUES (@p0, @p1, 0, 0, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
                 idSammel, KontoID, l.Count, sKennung, "Import " + sName, a0.Betrag.Waehrung, Summe(l), sAusfDatum, a0.GläubigerID, a0.SequenceTyp,
@@ -348,7 +360,7 @@ namespace Mibelix.Syleno.Import
                 db.Execute("INSERT INTO SammelEinzel (ID, SammelID, Kennung, BLZ_Empf, Konto_Empf, Name, Währung, Betrag, Vwz, TextSchl, Mandatsref, EndToEndId) " +
                     "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
                     id, idSammel, sEinzel, a.GegenKonto.BIC, a.GegenKonto.IBAN, a.Name, a.Betrag.Waehrung, a.Betrag.Wert, a.Verwendungszweck,
-                    a.PurposeCode, a.Mandatsref, a.EndToEndID);
+                    a.PurposeCode, Mandat(a), a.EndToEndID);
             }
             // Der Auftrag des Sammelauftrags, wie clsSammel.AuftragEinfügen ihn anlegt
             MibelixAuftrag sammel = new MibelixAuftrag();
@@ -366,7 +378,24 @@ namespace Mibelix.Syleno.Import
             db.Execute("INSERT INTO Aufträge (ID, KontoID, Typ, Status, SammelID, Turnus, Kennung, EmpfKonto, EmpfBLZ, Betrag, Währung, Name, Vwz, AusfDatum, " +
                 "TextSchl, GläubigerID, Mandatsref, EndToEndId, Datum, Zeit) VALUES (@p0, @p1, 0, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18)",
                 id, KontoID, Global.AuftragOffen, SammelID, iTurnus, sKennung, a.GegenKonto.IBAN, a.GegenKonto.BIC, a.Betrag.Wert, a.Betrag.Waehrung != "" ? a.Betrag.Waehrung : "EUR",
-                a.Name, a.Verwendungszweck, sAusfDatum, a.PurposeCode, a.GläubigerID, a.Mandatsref, a.EndToEndID, MibelixProcs.TodayHbci(), MibelixProcs.NowHbci());
+                a.Name, a.Verwendungszweck, AusfDatum(a, sAusfDatum), a.PurposeCode, a.GläubigerID, Mandat(a), a.EndToEndID, MibelixProcs.TodayHbci(), MibelixProcs.NowHbci());
+        }
+
+        /// <summary>
+        /// Das Ausführungsdatum der Datei, wo es nach sAusfDatum (dem der Seite Optionen) liegt.
+        /// </summary>
+        private static string AusfDatum(MibelixAuftrag a, string sAusfDatum)
+        {
+            return string.CompareOrdinal(a.AusfDatum, sAusfDatum) > 0 ? a.AusfDatum : sAusfDatum;
+        }
+
+        /// <summary>
+        /// Die Mandatsdaten einer Lastschrift, wie die Sender sie lesen: Referenz, Datum der
+        /// Unterschrift und Sequenz, durch Tab getrennt; "" ohne Mandat.
+        /// </summary>
+        private static string Mandat(MibelixAuftrag a)
+        {
+            return a.Mandatsref == "" ? "" : a.Mandatsref + "\t" + a.DtOfSgntr + "\t" + a.SequenceTyp;
         }
 
         /// <summary>

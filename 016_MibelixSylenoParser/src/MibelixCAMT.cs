@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Xml;
+using Mibelix.Syleno.Procs;
 
 namespace Mibelix.Syleno.Parser
 {
     /// <summary>
     /// Liest Umsätze im ISO-20022-Format camt.052/053/054 (ein oder mehrere XML-Dokumente
-    /// hintereinander, je mit "&lt;?xml"): je Auszug (Rpt, Stmt, Ntfctn) das Konto und der
-    /// Schlusssaldo, je Buchung (Ntry) Betrag, Daten, Gegenseite, Verwendungszweck und Referenzen.
+    /// hintereinander, je mit "&lt;?xml"): je Auszug (Rpt, Stmt, Ntfctn) das Konto und die
+    /// Salden, je Buchung (Ntry) Betrag, Daten, Gegenseite, Verwendungszweck und Referenzen.
     /// Die Namensräume der Versionen werden übergangen.
     /// </summary>
     public class MibelixCAMT
@@ -53,19 +54,37 @@ namespace Mibelix.Syleno.Parser
             {
                 Umsaetze.Add(LeseBuchung(ntry, konto));
             }
-            // Schlusssaldo (CLBD, bei camt.052 auch ITBD) für jeden Umsatz des Auszugs
+            // Mit Schlusssaldo (CLBD, bei camt.052 auch ITBD) trägt jeder Umsatz des Auszugs den
+            // Saldo nach ihm, vom Anfangssaldo (OPBD, PRCD) aus gezählt; ohne diesen vom
+            // Schlusssaldo zurück. Das Datum ist das des Schlusssaldos.
+            XmlNode schluss = null;
+            double? dAnfang = null;
             foreach (XmlNode bal in Knoten(auszug, "Bal"))
             {
                 string sArt = Wert(bal, "Tp/CdOrPrtry/Cd");
-                if (sArt != "CLBD" && sArt != "ITBD") continue;
-                for (int i = iStart; i < Umsaetze.Count; i++)
-                {
-                    Umsaetze[i].SchlussSaldo.Kennung = Wert(bal, "CdtDbtInd") == "DBIT" ? "D" : "C";
-                    Umsaetze[i].SchlussSaldo.Waehrung = Attribut(bal, "Amt", "Ccy");
-                    Umsaetze[i].SchlussSaldo.Wert = MibelixMT940.Betrag(Wert(bal, "Amt"));
-                    Umsaetze[i].SaldoDatum = Datum(bal, "Dt");
-                }
+                if (sArt == "OPBD" || sArt == "PRCD") dAnfang = Saldo(bal);
+                if (sArt == "CLBD" || sArt == "ITBD") schluss = bal;
             }
+            if (schluss == null) return;
+            double dSaldo = dAnfang ?? Saldo(schluss);
+            if (dAnfang == null)
+            {
+                for (int i = iStart; i < Umsaetze.Count; i++) dSaldo -= MibelixProcs.BetragWert(Umsaetze[i].Betrag.Wert);
+            }
+            for (int i = iStart; i < Umsaetze.Count; i++)
+            {
+                dSaldo = Math.Round(dSaldo + MibelixProcs.BetragWert(Umsaetze[i].Betrag.Wert), 2);
+                Umsaetze[i].SchlussSaldo.Kennung = dSaldo < 0 ? "D" : "C";
+                Umsaetze[i].SchlussSaldo.Waehrung = Attribut(schluss, "Amt", "Ccy");
+                Umsaetze[i].SchlussSaldo.Wert = MibelixProcs.Betrag2String(Math.Abs(dSaldo));
+                Umsaetze[i].SaldoDatum = Datum(schluss, "Dt");
+            }
+        }
+
+        private static double Saldo(XmlNode bal)
+        {
+            double d = MibelixProcs.BetragWert(Wert(bal, "Amt"));
+            return Wert(bal, "CdtDbtInd") == "DBIT" ? -d : d;
         }
 
         private static MibelixUmsatz LeseBuchung(XmlNode ntry, MibelixKonto konto)
@@ -73,7 +92,9 @@ namespace Mibelix.Syleno.Parser
             MibelixUmsatz u = new MibelixUmsatz();
             bool bSoll = Wert(ntry, "CdtDbtInd") == "DBIT";
             bool bStorno = Wert(ntry, "RvslInd").ToLowerInvariant() == "true";
-            u.Betrag.Kennung = (bStorno ? "R" : "") + (bSoll ? "D" : "C");
+            // CdtDbtInd ist die Richtung der Buchung selbst, auch beim Storno: DBIT storniert eine
+            // Gutschrift (RC), CRDT eine Belastung (RD).
+            u.Betrag.Kennung = bStorno ? (bSoll ? "RC" : "RD") : (bSoll ? "D" : "C");
             u.Betrag.Waehrung = Attribut(ntry, "Amt", "Ccy");
             u.Betrag.Wert = MibelixMT940.Betrag(Wert(ntry, "Amt"));
             u.Buchungsdatum = Datum(ntry, "BookgDt");

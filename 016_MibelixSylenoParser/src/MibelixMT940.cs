@@ -24,6 +24,8 @@ namespace Mibelix.Syleno.Parser
         private MibelixKonto mKonto = new MibelixKonto();
         private string mWaehrung = "";
         private int mAuszugStart;
+        /// <summary>Der Saldo, vom Anfangssaldo an um jeden Umsatz fortgezählt.</summary>
+        private double mSaldo;
 
         public MibelixMT940(string sMT940)
         {
@@ -84,7 +86,11 @@ namespace Mibelix.Syleno.Parser
                 case "60F":
                 case "60M":
                     Match ms = rxSaldo.Match(sInhalt.Trim());
-                    if (ms.Success) mWaehrung = ms.Groups[3].Value;
+                    if (ms.Success)
+                    {
+                        mWaehrung = ms.Groups[3].Value;
+                        mSaldo = (ms.Groups[1].Value == "D" ? -1 : 1) * MibelixProcs.BetragWert(ms.Groups[4].Value);
+                    }
                     else Logger.WriteLog("MT940: Anfangssaldo nicht lesbar: " + sInhalt, true);
                     break;
                 case "34F":
@@ -105,12 +111,14 @@ namespace Mibelix.Syleno.Parser
                         Logger.WriteLog("MT940: Schlusssaldo nicht lesbar: " + sInhalt, true);
                         break;
                     }
-                    // Der Schlusssaldo gilt für jeden Umsatz seines Auszugs; der letzte trägt ihn so.
+                    // Jeder Umsatz des Auszugs trägt den Saldo nach ihm, vom Anfangssaldo aus gezählt;
+                    // der letzte so den Schlusssaldo.
                     for (int i = mAuszugStart; i < Umsaetze.Count; i++)
                     {
-                        Umsaetze[i].SchlussSaldo.Kennung = me.Groups[1].Value;
+                        mSaldo = Math.Round(mSaldo + MibelixProcs.BetragWert(Umsaetze[i].Betrag.Wert), 2);
+                        Umsaetze[i].SchlussSaldo.Kennung = mSaldo < 0 ? "D" : "C";
                         Umsaetze[i].SchlussSaldo.Waehrung = me.Groups[3].Value;
-                        Umsaetze[i].SchlussSaldo.Wert = Betrag(me.Groups[4].Value);
+                        Umsaetze[i].SchlussSaldo.Wert = MibelixProcs.Betrag2String(Math.Abs(mSaldo));
                         Umsaetze[i].SaldoDatum = Datum(me.Groups[2].Value);
                     }
                     mAuszugStart = Umsaetze.Count;

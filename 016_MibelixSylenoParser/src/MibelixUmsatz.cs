@@ -41,7 +41,7 @@ namespace Mibelix.Syleno.Parser
         public MibelixTextListe VWZ { get; } = new MibelixTextListe();
         /// <summary>Eigenes Konto, wie die Datei es nennt (MT940 :25:, CAMT Acct, OFX).</summary>
         public MibelixKonto Konto { get; } = new MibelixKonto();
-        /// <summary>Saldo am Ende der Lieferung (Auszug), in der ihr Umsatz steht.</summary>
+        /// <summary>Saldo nach dem Umsatz; beim letzten seines Auszugs der Schlusssaldo.</summary>
         public MibelixBetrag SchlussSaldo { get; } = new MibelixBetrag();
         /// <summary>Datum des Schlusssaldos.</summary>
         public string SaldoDatum { get; set; } = "";

@@ -239,16 +239,48 @@ namespace MibelixSyleno.Tests
             Assert.Equal("2", Wert("SELECT COUNT(*) AS n FROM Umsätze WHERE KontoID = 5", "n"));
         }
 
-        [Fact]
-        public void Gespeicherter_Zahlungsimport_SEPA_XML_legt_Auftraege_an_und_loescht_die_Datei()
+        /// <summary>
+        /// Eine SEPA-Datei mit zwei Überweisungen (10,00 und 20,50) zum 01.03.2024.
+        /// </summary>
+        private string Ueberweisungen()
         {
             string sZahlung = "<CdtTrfTxInf><PmtId><EndToEndId>R-{0}</EndToEndId></PmtId><Amt><InstdAmt Ccy=\"EUR\">{1}</InstdAmt></Amt>" +
                 "<CdtrAgt><FinInstnId><BICFI>GENODEF1XXX</BICFI></FinInstnId></CdtrAgt><Cdtr><Nm>Lieferant {0}</Nm></Cdtr>" +
                 "<CdtrAcct><Id><IBAN>DE0212030000000020205{0}</IBAN></Id></CdtrAcct><RmtInf><Ustrd>Rechnung {0}</Ustrd></RmtInf></CdtTrfTxInf>";
-            string sDatei = Datei("zahlungen.xml", "<?xml version=\"1.0\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.09\"><CstmrCdtTrfInitn>" +
+            return Datei("zahlungen.xml", "<?xml version=\"1.0\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.09\"><CstmrCdtTrfInitn>" +
                 "<GrpHdr><MsgId>M1</MsgId></GrpHdr><PmtInf><PmtMtd>TRF</PmtMtd><ReqdExctnDt><Dt>2024-03-01</Dt></ReqdExctnDt><Dbtr><Nm>Max Muster</Nm></Dbtr>" +
                 "<DbtrAcct><Id><IBAN>DE02999999990001234567</IBAN></Id></DbtrAcct>" + string.Format(sZahlung, 1, "10.00") + string.Format(sZahlung, 2, "20.50") +
                 "</PmtInf></CstmrCdtTrfInitn></Document>");
+        }
+
+        /// <summary>
+        /// Eine SEPA-Datei mit zwei Lastschriften (12,00 und 8,00, Mandate MAND-1/2 vom
+        /// 15.01.2023, RCUR) zum 05.03.2024.
+        /// </summary>
+        private string Lastschriften()
+        {
+            string sLast = "<DrctDbtTxInf><PmtId><EndToEndId>NOTPROVIDED</EndToEndId></PmtId><InstdAmt Ccy=\"EUR\">{1}</InstdAmt>" +
+                "<DrctDbtTx><MndtRltdInf><MndtId>MAND-{0}</MndtId><DtOfSgntr>2023-01-15</DtOfSgntr></MndtRltdInf></DrctDbtTx>" +
+                "<Dbtr><Nm>Kunde {0}</Nm></Dbtr><DbtrAcct><Id><IBAN>DE0212030000000020205{0}</IBAN></Id></DbtrAcct><RmtInf><Ustrd>Beitrag</Ustrd></RmtInf></DrctDbtTxInf>";
+            return Datei("lastschriften.xml", "<?xml version=\"1.0\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.008.001.08\"><CstmrDrctDbtInitn>" +
+                "<PmtInf><PmtMtd>DD</PmtMtd><PmtTpInf><SeqTp>RCUR</SeqTp></PmtTpInf><ReqdColltnDt>2024-03-05</ReqdColltnDt><Cdtr><Nm>Verein</Nm></Cdtr>" +
+                "<CdtrAcct><Id><IBAN>DE02999999990001234567</IBAN></Id></CdtrAcct><CdtrSchmeId><Id><PrvtId><Othr><Id>DE98ZZZ09999999999</Id></Othr></PrvtId></Id></CdtrSchmeId>" +
+                string.Format(sLast, 1, "12.00") + string.Format(sLast, 2, "8.00") + "</PmtInf></CstmrDrctDbtInitn></Document>");
+        }
+
+        /// <summary>
+        /// Eine CSV-Datei mit Zahlungen in den Spalten der Zuordnung (Name, IBAN, BIC, Betrag,
+        /// Verwendungszweck, Ausführungsdatum, Mandatsreferenz, Mandatsdatum, EndToEndId).
+        /// </summary>
+        private string ZahlungenCSV(params string[] aZeilen)
+        {
+            return Datei("zahlungen.csv", "Name;IBAN;BIC;Betrag;Zweck;Ausführung;Mandat;Mandatsdatum;E2E\r\n" + string.Join("\r\n", aZeilen) + "\r\n");
+        }
+
+        [Fact]
+        public void Gespeicherter_Zahlungsimport_SEPA_XML_legt_Auftraege_an_und_loescht_die_Datei()
+        {
+            string sDatei = Ueberweisungen();
             mDB.Execute("INSERT INTO Daten (ID, Typ, Daten) VALUES (1, 120, @p0)", "ERP\t3\t5\t7\0XML\t" + sDatei + "\t0\t0\t0\t0\t1\t0\t\t0\t1\t0");
             Assert.Equal(new List<int> { 1 }, clsImport.AutoImporte(mDB));
 
@@ -278,13 +310,7 @@ namespace MibelixSyleno.Tests
         [Fact]
         public void Lastschriften_als_Sammelauftrag()
         {
-            string sLast = "<DrctDbtTxInf><PmtId><EndToEndId>NOTPROVIDED</EndToEndId></PmtId><InstdAmt Ccy=\"EUR\">{1}</InstdAmt>" +
-                "<DrctDbtTx><MndtRltdInf><MndtId>MAND-{0}</MndtId><DtOfSgntr>2023-01-15</DtOfSgntr></MndtRltdInf></DrctDbtTx>" +
-                "<Dbtr><Nm>Kunde {0}</Nm></Dbtr><DbtrAcct><Id><IBAN>DE0212030000000020205{0}</IBAN></Id></DbtrAcct><RmtInf><Ustrd>Beitrag</Ustrd></RmtInf></DrctDbtTxInf>";
-            string sDatei = Datei("lastschriften.xml", "<?xml version=\"1.0\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.008.001.08\"><CstmrDrctDbtInitn>" +
-                "<PmtInf><PmtMtd>DD</PmtMtd><PmtTpInf><SeqTp>RCUR</SeqTp></PmtTpInf><ReqdColltnDt>2024-03-05</ReqdColltnDt><Cdtr><Nm>Verein</Nm></Cdtr>" +
-                "<CdtrAcct><Id><IBAN>DE02999999990001234567</IBAN></Id></CdtrAcct><CdtrSchmeId><Id><PrvtId><Othr><Id>DE98ZZZ09999999999</Id></Othr></PrvtId></Id></CdtrSchmeId>" +
-                string.Format(sLast, 1, "12.00") + string.Format(sLast, 2, "8.00") + "</PmtInf></CstmrDrctDbtInitn></Document>");
+            string sDatei = Lastschriften();
             Laden("Verein\t3\t0\t7\0XML\t" + sDatei + "\t0\t0\t1\t0\t0\t0\t\t1\t0\t0");
 
             Assert.True(clsImport.Lesen(new List<string> { sDatei }, null));
@@ -297,6 +323,120 @@ namespace MibelixSyleno.Tests
             Assert.Equal("2", Wert("SELECT COUNT(*) AS n FROM SammelEinzel WHERE Mandatsref LIKE 'MAND-%'", "n"));
             Assert.Equal("HKDME", Wert("SELECT * FROM Aufträge WHERE SammelID = 1", "Kennung"));
             Assert.Equal("5", Wert("SELECT * FROM Aufträge WHERE SammelID = 1", "KontoID"));
+        }
+
+        [Fact]
+        public void Gespeicherter_Zahlungsimport_gibt_die_Datei_unveraendert_als_Sammelauftrag_weiter()
+        {
+            string sDatei = Ueberweisungen();
+            string sXml = File.ReadAllText(sDatei);
+            mDB.Execute("INSERT INTO Daten (ID, Typ, Daten) VALUES (1, 120, @p0)", "ERP\t3\t5\t7\0XML\t" + sDatei + "\t1\t0\t0\t1\t1\t0\t\t0\t1\t0");
+            Assert.Equal(new List<int> { 1 }, clsImport.AutoImporte(mDB));
+
+            string[] aTemp = Laden(Wert("SELECT * FROM Daten WHERE ID = 1", "Daten"));
+            Global.gOptions.XMLPassThrough = aTemp[8] == "1";
+            Global.gOptions.XMLDelete = aTemp[9] == "1";
+            Assert.True(clsImport.Lesen(new List<string> { sDatei }, null));
+            Assert.Equal(2, clsImport.SchreibeAuftraege(mDB, 5, false, aTemp[12] == "1", aTemp[13] == "0", MibelixProcs.StringToInt(aTemp[14]), "20240201", aTemp[11], new List<string> { sDatei }));
+
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge", mDB))
+            {
+                Assert.Equal(1, rs.RecordCount);
+                Assert.Equal(1, rs.GetLong("SendDirekt"));
+                Assert.Equal("HKCCM", rs.GetValue("Kennung"));
+                Assert.Equal("30,50", rs.GetValue("Betrag"));
+                Assert.Equal("20240301", rs.GetValue("AusfDatum"));
+                Assert.Equal("urn:iso:std:iso:20022:tech:xsd:pain.001.001.09", rs.GetValue("AuftragsID"));
+                Assert.Equal(sXml, rs.GetValue("Memo"));
+            }
+            Assert.False(File.Exists(sDatei));
+            Assert.Empty(clsImport.AutoImporte(mDB));
+        }
+
+        [Fact]
+        public void Lastschriften_tragen_Mandatsdatum_und_Sequenz_wie_die_Sender_sie_lesen()
+        {
+            string sDatei = Lastschriften();
+            Laden("Verein\t3\t5\t7\0XML\t" + sDatei + "\t0\t0\t0\t0\t0\t0\t\t0\t0\t0");
+            Assert.True(clsImport.Lesen(new List<string> { sDatei }, null));
+            clsImport.SchreibeAuftraege(mDB, 5, false, false, false, 0, "20240305", "", new List<string> { sDatei });
+            clsImport.SchreibeAuftraege(mDB, 5, false, true, false, 0, "20240305", "", new List<string> { sDatei });
+
+            foreach (string sSql in new[] { "SELECT * FROM Aufträge WHERE Name = 'Kunde 1'", "SELECT * FROM SammelEinzel WHERE Name = 'Kunde 2'" })
+            {
+                MibelixHbParser9.clsAuftragsDaten d = new MibelixHbParser9.clsAuftragsDaten();
+                Mibelix.Syleno.Send.clsSepa.SEPASetzeMandatsDaten(d, Wert(sSql, "Mandatsref"));
+                Assert.StartsWith("MAND-", d.MandatsRef);
+                Assert.Equal("20230115", d.DtOfSgntr);
+                Assert.Equal("RCUR", d.SequenceTyp);
+            }
+        }
+
+        [Fact]
+        public void Zahlungen_nehmen_das_spaetere_Ausfuehrungsdatum_der_Datei()
+        {
+            string sDatei = ZahlungenCSV("Lieferant 1;DE02120300000000202051;;10,00;R1;15.03.2024;;;", "Lieferant 2;DE02120300000000202052;;20,00;R2;01.02.2024;;;");
+            Laden("CSV\t3\t5\t1\0CSV\t" + sDatei + "\t1\t0\t0\t0\t0\t0\t\t0\t1\t0");
+            Assert.True(clsImport.Lesen(new List<string> { sDatei }, new clsProfil(Global.eImport.Zahlung)));
+            clsImport.SchreibeAuftraege(mDB, 5, false, false, false, 0, "20240301", "", new List<string> { sDatei });
+            clsImport.SchreibeAuftraege(mDB, 5, false, true, false, 0, "20240301", "", new List<string> { sDatei });
+
+            Assert.Equal("20240315", Wert("SELECT * FROM Aufträge WHERE Name = 'Lieferant 1'", "AusfDatum"));
+            Assert.Equal("20240301", Wert("SELECT * FROM Aufträge WHERE Name = 'Lieferant 2'", "AusfDatum"));
+            Assert.Equal("20240315", Wert("SELECT * FROM Sammelaufträge", "AusfDatum"));
+        }
+
+        [Fact]
+        public void CSV_Lastschriften_bekommen_die_eigene_Glaeubiger_ID()
+        {
+            mDB.Execute("INSERT INTO Daten (ID, Typ, Daten) VALUES (1, @p0, 'DE98ZZZ09999999999')", (int)Mibelix.Syleno.Exe.clsDb.mibelixTabelleID.tbDatenGID);
+            string sDatei = ZahlungenCSV("Kunde 1;DE02120300000000202051;;12,00;Beitrag;;M-1;15.01.2023;");
+            Laden("CSV\t3\t5\t1\0CSV\t" + sDatei + "\t1\t0\t0\t0\t0\t0\t\t0\t0\t0");
+            Assert.True(clsImport.Lesen(new List<string> { sDatei }, new clsProfil(Global.eImport.Zahlung)));
+            clsImport.SchreibeAuftraege(mDB, 5, false, false, true, 0, "20240301", "", new List<string> { sDatei });
+
+            Assert.Equal("HKDSE", Wert("SELECT * FROM Aufträge", "Kennung"));
+            Assert.Equal("DE98ZZZ09999999999", Wert("SELECT * FROM Aufträge", "GläubigerID"));
+        }
+
+        [Fact]
+        public void CAMT_Storno_behaelt_die_Richtung_der_Buchung()
+        {
+            string sNtry = "<Ntry><Amt Ccy=\"EUR\">{0}</Amt><CdtDbtInd>{1}</CdtDbtInd><RvslInd>true</RvslInd><BookgDt><Dt>2024-02-0{2}</Dt></BookgDt></Ntry>";
+            string sDatei = Datei("storno.xml", "<?xml version=\"1.0\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:camt.053.001.02\"><BkToCstmrStmt><Stmt>" +
+                "<Acct><Id><IBAN>DE02999999990001234567</IBAN></Id></Acct>" + string.Format(sNtry, "10.00", "CRDT", 1) + string.Format(sNtry, "4.00", "DBIT", 2) +
+                "</Stmt></BkToCstmrStmt></Document>");
+            Laden("CAMT\t0\t5\t8\0CAMT\t" + sDatei + "\t1\t0\t0\t0\t\t\t\t\t");
+
+            Assert.True(clsImport.Lesen(new List<string> { sDatei }, null));
+            Assert.Equal(2, clsImport.SchreibeUmsaetze(mDB, 5, false));
+            Assert.Equal("10,00", Wert("SELECT * FROM Umsätze WHERE Buchungsdatum = '20240201'", "Betrag"));
+            Assert.Equal("1", Wert("SELECT * FROM Umsätze WHERE Buchungsdatum = '20240201'", "Einnahme"));
+            Assert.Equal("-4,00", Wert("SELECT * FROM Umsätze WHERE Buchungsdatum = '20240202'", "Betrag"));
+        }
+
+        [Fact]
+        public void MT940_und_CAMT_tragen_den_Saldo_nach_jedem_Umsatz()
+        {
+            string sDatei = Datei("auszug.sta", MT940);
+            Laden("MT940\t0\t5\t4\0MT940\t" + sDatei + "\t1\t0\t0\t0\t\t\t\t\t");
+            Assert.True(clsImport.Lesen(new List<string> { sDatei }, null));
+            clsImport.SchreibeUmsaetze(mDB, 5, false);
+
+            string sBal = "<Bal><Tp><CdOrPrtry><Cd>{0}</Cd></CdOrPrtry></Tp><Amt Ccy=\"EUR\">{1}</Amt><CdtDbtInd>CRDT</CdtDbtInd><Dt><Dt>2024-02-02</Dt></Dt></Bal>";
+            string sNtry = "<Ntry><Amt Ccy=\"EUR\">{0}</Amt><CdtDbtInd>{1}</CdtDbtInd><BookgDt><Dt>2024-02-0{2}</Dt></BookgDt></Ntry>";
+            sDatei = Datei("auszug.xml", "<?xml version=\"1.0\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:camt.053.001.02\"><BkToCstmrStmt><Stmt>" +
+                "<Acct><Id><IBAN>DE02999999990001234567</IBAN></Id></Acct>" + string.Format(sBal, "OPBD", "200.00") + string.Format(sBal, "CLBD", "230.00") +
+                string.Format(sNtry, "50.00", "CRDT", 1) + string.Format(sNtry, "20.00", "DBIT", 2) + "</Stmt></BkToCstmrStmt></Document>");
+            Laden("CAMT\t0\t5\t8\0CAMT\t" + sDatei + "\t1\t0\t0\t0\t\t\t\t\t");
+            Assert.True(clsImport.Lesen(new List<string> { sDatei }, null));
+            clsImport.SchreibeUmsaetze(mDB, 5, false);
+
+            string sSql = "SELECT * FROM Umsätze WHERE Betrag = '{0}'";
+            Assert.Equal("987,66", Wert(string.Format(sSql, "-12,34"), "SaldoNach"));
+            Assert.Equal("1087,66", Wert(string.Format(sSql, "100,00"), "SaldoNach"));
+            Assert.Equal("250,00", Wert(string.Format(sSql, "50,00"), "SaldoNach"));
+            Assert.Equal("230,00", Wert(string.Format(sSql, "-20,00"), "SaldoNach"));
         }
 
         [Fact]
