@@ -679,7 +679,9 @@ namespace Mibelix.Syleno.NetClient
                 Log.Add("    Send");
 
                 EbicsTransportWin32 transport = new EbicsTransportWin32();
-                // DownloadBankKeys sends the HPB order itself; only its result, keys and trace count.
+                contact.Send(aHPB, secMedium, transport);
+                // The order sent above is replaced by the one returned from DownloadBankKeys. From
+                // here on, only the downloaded order's result, keys and trace count.
                 aHPB = contact.DownloadBankKeys(secMedium, transport);
 
                 Log.Add("Trace:");

@@ -169,17 +169,34 @@ namespace Mibelix.Syleno.NetClient
         /// <summary>Holt die Aufträge, die auf weitere Unterschriften warten (HVU), und zeigt sie.</summary>
         public static bool GetAndShowVEU(int BankID, EbicsContact contact, IEbicsSecurityMedium secMedium)
         {
-            Log.ShowProgress("VEU-Übersicht abrufen (HVU)");
-            EbicsOrder hvu = Senden(contact, new EbicsOrder("HVU"), secMedium);
+            EbicsOrder hvu = EbicsSendHVU(contact, secMedium, out string liste);
             if (!hvu.Success)
             {
                 clsResult.EbicsShowResults(hvu);
                 return false;
             }
-            XElement daten = XElement.Parse(Encoding.UTF8.GetString(hvu.ResultData));
-            string liste = string.Join(Environment.NewLine, daten.Elements("Order").Select(o => (string)o.Attribute("Type") + " " + (string)o.Attribute("ID")));
             MessageBox.Show(liste == "" ? "Es warten keine Aufträge auf Unterschriften." : liste, "EBICS VEU");
             return true;
+        }
+
+        /// <summary>
+        /// Die VEU-Übersicht (HVU): je wartendem Auftrag eine Zeile mit Auftragsart, Auftragsnummer,
+        /// Teilnehmer, Datum und Unterschriften; "" wenn keiner wartet.
+        /// </summary>
+        public static EbicsOrder EbicsSendHVU(EbicsContact contact, IEbicsSecurityMedium secMedium, out string liste)
+        {
+            Log.ShowProgress("VEU-Übersicht abrufen (HVU)");
+            EbicsOrder hvu = Senden(contact, new EbicsOrder("HVU"), secMedium);
+            liste = "";
+            if (hvu.Success)
+            {
+                XElement daten = XElement.Parse(Encoding.UTF8.GetString(hvu.ResultData));
+                liste = string.Join(Environment.NewLine, daten.Elements("Order").Select(o => (string)o.Attribute("Type") + " " + (string)o.Attribute("ID")
+                    + "  " + (string)o.Attribute("UserID") + "  " + (string)o.Attribute("Date") + "  Unterschriften "
+                    + (string)o.Attribute("SignaturesDone") + " von " + (string)o.Attribute("SignaturesRequired")));
+                Log.Add(liste);
+            }
+            return hvu;
         }
 
         /// <summary>VEU-Übersicht des Zugangs BankID.</summary>

@@ -7,7 +7,9 @@
 // request is authenticated with the subscriber's X002 key, uploaded orders are signed with the
 // A005 key, and the bank authenticates its answers with its own X002 key (fetched by HPB).
 // Orders: HPB, HPD, HKD/HTD (customer and accounts), PTK (the bank's log of EBICS orders for a
-// date range), CCT/CDD/CD1/CDB (pain.001/pain.008, booked like the FinTS orders), HCS (new keys).
+// date range), CCT/CDD/CD1/CDB (pain.001/pain.008, booked like the FinTS orders), HCS (new keys),
+// HVU (the customer's orders waiting for a second signature: a subscriber whose orders need two
+// signatures gets them kept in the data file, not booked).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,12 +32,14 @@ namespace Bank
         public string HostId { get; set; }
         public List<EbicsTeilnehmer> Teilnehmer { get; set; } = new List<EbicsTeilnehmer>();
         public List<EbicsProtokollEintrag> Protokoll { get; set; } = new List<EbicsProtokollEintrag>();
+        /// <summary>Uploaded orders waiting for a further signature (VEU), listed by HVU.</summary>
+        public List<EbicsVeuAuftrag> Wartend { get; set; } = new List<EbicsVeuAuftrag>();
     }
 
     /// <summary>
     /// An EBICS subscriber: its IDs, the customer (Kunde.Benutzerkennung) whose accounts it uses,
-    /// the order types it may send, its public keys by version once sent (INI/HIA), and the
-    /// counter of its order numbers.
+    /// the order types it may send, its public keys by version once sent (INI/HIA), the counter
+    /// of its order numbers, and how many signatures its uploads need (more than one: they wait).
     /// </summary>
     public class EbicsTeilnehmer
     {
@@ -45,6 +49,7 @@ namespace Bank
         public List<string> Auftragsarten { get; set; } = new List<string>();
         public Dictionary<string, string> Schluessel { get; set; } = new Dictionary<string, string>();
         public int AuftragsNr { get; set; }
+        public int Unterschriften { get; set; } = 1;
 
         public bool Bereit
         {
@@ -61,6 +66,19 @@ namespace Bank
         public string AuftragsId { get; set; }
         public string Code { get; set; }
         public string Text { get; set; }
+    }
+
+    /// <summary>An uploaded order waiting for further signatures: who sent it, its data (base64), the signatures it has and needs.</summary>
+    public class EbicsVeuAuftrag
+    {
+        public DateTime Zeit { get; set; }
+        public string PartnerId { get; set; }
+        public string UserId { get; set; }
+        public string Auftragsart { get; set; }
+        public string AuftragsId { get; set; }
+        public string Daten { get; set; }
+        public int Unterschriften { get; set; }
+        public int Benoetigt { get; set; }
     }
 
     internal static class Ebics
@@ -225,6 +243,12 @@ namespace Bank
                         a.Daten = Encoding.UTF8.GetBytes(string.Join("\r\n", zeilen) + "\r\n");
                     }
                     break;
+                case "HVU":
+                    a.Daten = Bytes(new XElement("HVU", bank.Ebics.Wartend.Where(w => w.PartnerId == t.PartnerId).Select(w => new XElement("Order",
+                        new XAttribute("Type", w.Auftragsart), new XAttribute("ID", w.AuftragsId), new XAttribute("UserID", w.UserId),
+                        new XAttribute("Date", w.Zeit.ToString("yyyy-MM-dd")), new XAttribute("SignaturesDone", w.Unterschriften),
+                        new XAttribute("SignaturesRequired", w.Benoetigt)))));
+                    break;
                 case "HCS":
                     Dictionary<string, string> neu = Schluessel(daten);
                     if (signatur == null || !Pruefe(t.Schluessel["A005"], daten, signatur))
@@ -252,6 +276,11 @@ namespace Bank
                     else if (daten == null || signatur == null || !Pruefe(t.Schluessel["A005"], daten, signatur))
                     {
                         a.Fehler("091301", "[EBICS_SIGNATURE_VERIFICATION_FAILED] Unterschrift ungültig", true);
+                    }
+                    else if (t.Unterschriften > 1)
+                    {
+                        bank.Ebics.Wartend.Add(new EbicsVeuAuftrag { Zeit = DateTime.Now, PartnerId = t.PartnerId, UserId = t.UserId, Auftragsart = art,
+                            AuftragsId = a.AuftragsId, Daten = b64, Unterschriften = 1, Benoetigt = t.Unterschriften });
                     }
                     else
                     {

@@ -24,6 +24,7 @@ namespace MibelixSyleno.Tests
         private readonly string mBankDatei;
         private readonly Connection mDB;
         private readonly int mBankID;
+        private readonly int mPort;
 
         public string FolderPath => mDir;
 
@@ -34,7 +35,7 @@ namespace MibelixSyleno.Tests
             File.Copy(Path.Combine(AppContext.BaseDirectory, "bank.json"), mBankDatei);
             TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
             frei.Start();
-            int port = ((IPEndPoint)frei.LocalEndpoint).Port;
+            int port = mPort = ((IPEndPoint)frei.LocalEndpoint).Port;
             frei.Stop();
             mBank.Start(port, mBankDatei);
 
@@ -42,12 +43,18 @@ namespace MibelixSyleno.Tests
             File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), sDb);
             mDB = clsSecure.OpenConnection(sDb);
             new MibelixNet(mDB);
+            mBankID = Einrichten("ANNA1");
+        }
 
-            EbicsContact neu = new EbicsContact { ContactName = "Stand-in-Bank", Url = "http://127.0.0.1:" + port + "/ebics",
-                HostID = "STANDIN1", PartnerID = "KANNA1", UserID = "ANNA1" };
+        /// <summary>Sets up the subscriber of customer KANNA1 as the stand-in wizard does it (INI, HIA) and stores it as MibelixNet.Einr stores it.</summary>
+        private int Einrichten(string UserID)
+        {
+            EbicsContact neu = new EbicsContact { ContactName = "Stand-in-Bank", Url = "http://127.0.0.1:" + mPort + "/ebics",
+                HostID = "STANDIN1", PartnerID = "KANNA1", UserID = UserID };
             EbicsContact contact = new EbicsWizard(this, null, null).Einrichten(neu, PIN, hpb => false);
-            mBankID = clsDb.EbicsSaveContactToDB(contact);
-            mDB.Execute("UPDATE BankDaten SET PIN = @p0 WHERE ID = @p1", PIN, mBankID);
+            int bankID = clsDb.EbicsSaveContactToDB(contact);
+            mDB.Execute("UPDATE BankDaten SET PIN = @p0 WHERE ID = @p1", PIN, bankID);
+            return bankID;
         }
 
         public void Dispose()
@@ -58,9 +65,9 @@ namespace MibelixSyleno.Tests
         }
 
         /// <summary>Fetches the bank keys the way MibelixNet.EbicsGetBankKeys does (its message boxes aside) and saves the contact.</summary>
-        private int BankschluesselHolen()
+        private int BankschluesselHolen(int BankID = 0)
         {
-            clsBankDaten bank = new clsBankDaten { BankID = mBankID };
+            clsBankDaten bank = new clsBankDaten { BankID = BankID == 0 ? mBankID : BankID };
             EbicsContact contact = clsEbics.EbicsLeseKontakt(bank);
             IEbicsSecurityMedium secMedium = clsEbics.EbicsGetSecMedium(contact, bank);
             EbicsOrderHPB aHPB = contact.DownloadBankKeys(secMedium, new EbicsTransportWin32());
@@ -71,20 +78,20 @@ namespace MibelixSyleno.Tests
         }
 
         /// <summary>Bank keys, then the accounts (HKD) as MibelixNet.AsyncGetKeysAndSync fetches them.</summary>
-        private void Synchronisieren()
+        private void Synchronisieren(int BankID = 0)
         {
-            BankschluesselHolen();
-            clsBankDaten bank = new clsBankDaten { BankID = mBankID };
+            BankID = BankschluesselHolen(BankID);
+            clsBankDaten bank = new clsBankDaten { BankID = BankID };
             EbicsContact contact = clsEbics.EbicsLeseKontakt(bank);
             IEbicsSecurityMedium secMedium = clsEbics.EbicsGetSecMedium(contact, bank);
-            Assert.True(clsEbicsSend.EbicsSendHKD(mBankID, contact, secMedium));
+            Assert.True(clsEbicsSend.EbicsSendHKD(BankID, contact, secMedium));
             secMedium.Release();
         }
 
-        private int Auftrag(string Kennung, string Signatur)
+        private int Auftrag(string Kennung, string Signatur, int BankID = 0)
         {
             int konto;
-            using (RecordSet rs = new RecordSet("SELECT ID FROM Konten WHERE IBAN = 'DE66990123451234567890'", mDB))
+            using (RecordSet rs = new RecordSet("SELECT ID FROM Konten WHERE IBAN = 'DE66990123451234567890' AND BankID = @p0", mDB, BankID == 0 ? mBankID : BankID))
             {
                 konto = rs.GetLong("ID");
             }
@@ -96,10 +103,10 @@ namespace MibelixSyleno.Tests
         }
 
         /// <summary>Sends the marked orders (Status 1) of the EBICS accounts as MibelixNet.Send groups them.</summary>
-        private bool Senden()
+        private bool Senden(int BankID = 0)
         {
-            clsBankDaten bank = new clsBankDaten { BankID = mBankID, Modus = Mibelix.Syleno.Procs.HbSecModus.EBICS };
-            bank.Konten.AddRange(new clsKonten(mDB, false, false));
+            clsBankDaten bank = new clsBankDaten { BankID = BankID == 0 ? mBankID : BankID, Modus = Mibelix.Syleno.Procs.HbSecModus.EBICS };
+            bank.Konten.AddRange(new clsKonten(mDB, false, false).Where(k => k.BankID == bank.BankID));
             return clsEbicsSend.EbicsSendOrders(bank, 1, new clsBanken { bank });
         }
 
@@ -194,6 +201,28 @@ namespace MibelixSyleno.Tests
             Assert.True(clsEbicsSend.EbicsSendPTK(mBankID, contact, secMedium));
             Assert.Equal("", clsEbicsSend.Protokoll);
             secMedium.Release();
+        }
+
+        [Fact]
+        public void VEU_Uebersicht_zeigt_Auftraege_die_auf_die_zweite_Unterschrift_warten()
+        {
+            BankschluesselHolen();
+            int anna2 = Einrichten("ANNA2");
+            Synchronisieren(anna2);
+            int wartend = Auftrag("HKCCS", "", anna2);
+            Assert.True(Senden(anna2));
+            string auftragsNr = Zeile(wartend).GetValue("ErrText").Replace("EBICS-Auftragsnummer ", "");
+
+            clsBankDaten bank = new clsBankDaten { BankID = mBankID };
+            EbicsContact contact = clsEbics.EbicsLeseKontakt(bank);
+            IEbicsSecurityMedium secMedium = clsEbics.EbicsGetSecMedium(contact, bank);
+            Assert.True(clsEbicsSend.EbicsSendHVU(contact, secMedium, out string liste).Success);
+            secMedium.Release();
+
+            Assert.Equal("CCT " + auftragsNr + "  ANNA2  " + DateTime.Today.ToString("yyyy-MM-dd") + "  Unterschriften 1 von 2", liste);
+            // Waiting for its second signature, the transfer is not booked yet.
+            Bank.BankDaten daten = Bank.BankDaten.Laden(mBankDatei);
+            Assert.DoesNotContain(daten.KontoMitIban("DE71990123459876543210").Buchungen, b => b.Vwz == "Rechnung " + wartend);
         }
     }
 }
