@@ -5,9 +5,12 @@ using System.Net;
 using System.Net.Sockets;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.NetClient;
+using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Secure;
 using Subsembly.EBICS;
 using Xunit;
+using clsZahlung = Mibelix.Syleno.Exe.clsZahlung;
+using User = Mibelix.Syleno.Exe.User;
 
 namespace MibelixSyleno.Tests
 {
@@ -16,6 +19,7 @@ namespace MibelixSyleno.Tests
     /// data file and of FixData/HbLeer9.new. The subscriber KANNA1/ANNA1 is set up as the
     /// stand-in wizard does it (INI, HIA), and stored as MibelixNet.Einr stores it.
     /// </summary>
+    [Collection("FinTS-Bank")]
     public class EbicsTests : IDisposable, IEbicsContactFolder
     {
         private const string PIN = "12345";
@@ -155,32 +159,47 @@ namespace MibelixSyleno.Tests
             Assert.Contains(bank.KontoMitIban("DE66990123451234567890").Buchungen, b => b.Betrag == -12.50m && b.Name == "Bernd Muster");
         }
 
+        /// <summary>A transfer entered on the payment page (clsZahlung) by the logged-in user of 004's User.</summary>
+        private int Zahlung(string UserName)
+        {
+            User.UserName = UserName;
+            KontoDaten giro = new MibelixKonten(mDB).Items.First(k => k.BankID == mBankID && k.IBAN == "DE66990123451234567890");
+            Assert.Equal("", clsZahlung.Speichere(mDB, "Ueb", giro, "Bernd Muster", "DE71990123459876543210", "STNDDE90XXX", "12,50", "Rechnung " + UserName,
+                null, 0, "", "", new[] { giro }));
+            return mDB.GetMax("ID", "Aufträge");
+        }
+
         [Fact]
         public void Vier_Augen_Prinzip_haelt_eigene_Auftraege_zurueck()
         {
             Synchronisieren();
-            int eigener = Auftrag("HKCCS", "UserBuch~Anna\t");
-            int fremder = Auftrag("HKCCS", "UserBuch~Bernd\t");
-            UserSave.Is4AugenPrinzip = true;
-            UserSave.SaveSend = true;
-            UserSave.Name = "Anna";
+            // The rule on, as User.LoadUserSaveFlags sets it without a Daten row of Typ 40.
+            User.Is4AugenPrinzip = User.SaveBuch = User.SaveSend = true;
             try
             {
+                int fremder = Zahlung("Bernd");
+                int eigener = Zahlung("Anna");
+                // What Exe.clsSend.HbDoSend hands to MibelixSend.Send and 015's clsEbics on to MibelixNet.
+                UserSave.Is4AugenPrinzip = User.Is4AugenPrinzip;
+                UserSave.SaveSend = User.SaveSend;
+                UserSave.Name = User.UserName;
                 Assert.True(Senden());
+
+                RecordSet rs = Zeile(eigener);
+                Assert.Equal(0, rs.GetLong("Typ"));
+                Assert.Equal(1, rs.GetLong("Status"));
+                rs = Zeile(fremder);
+                Assert.Equal(clsEbicsSend.StatusGesendet, rs.GetLong("Status"));
+                Assert.Equal("UserBuch~Bernd\tUserSend~Anna\t", rs.GetValue("Signatur"));
             }
             finally
             {
+                User.Is4AugenPrinzip = User.SaveBuch = User.SaveSend = false;
+                User.UserName = null;
                 UserSave.Is4AugenPrinzip = false;
                 UserSave.SaveSend = false;
                 UserSave.Name = "";
             }
-
-            RecordSet rs = Zeile(eigener);
-            Assert.Equal(0, rs.GetLong("Typ"));
-            Assert.Equal(1, rs.GetLong("Status"));
-            rs = Zeile(fremder);
-            Assert.Equal(clsEbicsSend.StatusGesendet, rs.GetLong("Status"));
-            Assert.Equal("UserBuch~Bernd\tUserSend~Anna\t", rs.GetValue("Signatur"));
         }
 
         [Fact]

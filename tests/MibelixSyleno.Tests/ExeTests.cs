@@ -10,7 +10,7 @@ namespace MibelixSyleno.Tests
     /// Logik des Hauptprogramms (004): Vier-Augen-Prinzip, erlaubte EBICS-Aufträge eines Kontos,
     /// Zahlungen und Buchungen, doppelte Sammelbuchungen.
     /// </summary>
-    [Collection("User")]
+    [Collection("FinTS-Bank")]
     public class ExeTests : TestDatenbank
     {
         public override void Dispose()

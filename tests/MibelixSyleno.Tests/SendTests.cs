@@ -247,6 +247,33 @@ namespace MibelixSyleno.Tests
             }
         }
 
+        [Fact]
+        public void PayPal_Auftrag_erreicht_MibelixNet_und_wird_abgelehnt()
+        {
+            mDb.Execute("INSERT INTO Konten (ID, Nr, KontoName, KontoNummer, KontoTyp, BankID) VALUES (3, 1, 'PayPal', 'anna@example.org', @p0, 0)",
+                (int)Mibelix.Syleno.Procs.mibelixKontoTyp.PayPal);
+            mDb.Execute("INSERT INTO Aufträge (ID, KontoID, Typ, Status, Kennung, Name, Betrag, Währung, VWZ) VALUES (1, 3, 0, 1, 'HKCCS', 'Bernd Muster', '12,50', 'EUR', 'Buch')");
+            SendGlobal.Konten = new Mibelix.Syleno.Procs.MibelixKonten(mDb);
+
+            // The send run's banks: the PayPal account is one, and SendeBanken hands it to MibelixNet (clsEbics.SendEbics).
+            SendGlobal.BankSend = clsSend.SammleBanken(1, out _);
+            clsEbics.CountEbicsAndPayPal();
+            Assert.Equal(1, clsEbics.PayPalCount);
+
+            // MibelixNet.Send groups the PayPal accounts and sends their orders through clsPayPal.
+            new Mibelix.Syleno.NetClient.MibelixNet(mDb);
+            Mibelix.Syleno.NetClient.clsBankDaten paypal = new Mibelix.Syleno.NetClient.clsBankDaten { Modus = Mibelix.Syleno.Procs.HbSecModus.HbPayPal };
+            paypal.Konten.AddRange(new Mibelix.Syleno.NetClient.clsKonten(mDb, false, false));
+            Assert.False(Mibelix.Syleno.NetClient.clsPayPal.PayPalSend(paypal, 1, new Mibelix.Syleno.NetClient.clsBanken { paypal }));
+
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", mDb))
+            {
+                Assert.Equal(0, rs.GetLong("Typ"));
+                Assert.Equal(3, rs.GetLong("Status"));
+                Assert.Equal(Mibelix.PayPal.Dienst.ABGELEHNT, rs.GetValue("ErrText"));
+            }
+        }
+
         /// <summary>Annas Girokonto als Konto 7 der Datenbank; der Kern fragt mit Auftrags-ID -7 (ohne Auftrag, Konto 7).</summary>
         private void KontoAnlegen()
         {

@@ -87,13 +87,13 @@ namespace Mibelix.Syleno.Exe
 
             string ausf = datum == null ? "" : MibelixProcs.ConvDate2Hbci(datum.Value);
             db.Execute("INSERT INTO Aufträge (KontoID, Typ, Status, Kennung, Name, EmpfKonto, EmpfBLZ, Betrag, Währung, Vwz, AusfDatum, "
-                + "DatumVon, Turnus, Zeiteinheit, AusfTag, Mandatsref, GläubigerID, Datum, Zeit) "
-                + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18)",
+                + "DatumVon, Turnus, Zeiteinheit, AusfTag, Mandatsref, GläubigerID, Datum, Zeit, Signatur) "
+                + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14, @p15, @p16, @p17, @p18, @p19)",
                 konto.KontoID, (int)AuftragsTypEnum.atOpen, (int)AuftragsStatusEnum.tsTaken, Kennung(sArt), sName.Trim(),
                 sIBAN.Replace(" ", "").ToUpperInvariant(), sBIC.Trim().ToUpperInvariant(), MibelixProcs.Betrag2String(betrag), "EUR", sVwz.Trim(),
                 sArt == "DA" ? "" : ausf, sArt == "DA" ? ausf : "", sArt == "DA" ? iTurnus : 0, sArt == "DA" ? "M" : "",
                 sArt == "DA" && datum != null ? datum.Value.Day : 0, sArt == "Last" ? sMandat.Trim() : "", sArt == "Last" ? sGlaeubigerID : "",
-                MibelixProcs.TodayHbci(), MibelixProcs.NowHbci());
+                MibelixProcs.TodayHbci(), MibelixProcs.NowHbci(), clsUserSave.AuftrSetSavedUser(User.UserName, "", User.SaveBuch, false));
             return "";
         }
 

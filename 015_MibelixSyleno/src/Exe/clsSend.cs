@@ -37,8 +37,9 @@ namespace Mibelix.Syleno.Exe
             Connection db = Database.Db;
             MibelixSend send = new MibelixSend();
             send.IsSqlServer = db.DBType == eDBType.SQL_Server;
+            send.Is4Augen = User.Is4AugenPrinzip;
             bool ok = send.Send(db, new MibelixKonten(db), Comm.Global.Lizenz, Application.Current == null ? null : Application.Current.MainWindow,
-                NurNeue, out bool bSent, out bool bNurAbruf, bDelete, bAskIfSend);
+                NurNeue, out bool bSent, out bool bNurAbruf, bDelete, bAskIfSend, User.UserId, User.SaveSend, User.UserName);
             Log.Add("HbDoSend: Ergebnis " + ok + ", gesendet " + bSent + ", nur Abruf " + bNurAbruf);
             return ok;
         }

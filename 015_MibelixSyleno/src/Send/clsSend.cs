@@ -129,9 +129,10 @@ namespace Mibelix.Syleno.Send
 
         /// <summary>
         /// Die Zugänge mit offenen Aufträgen des Status: je Konto die Zahl der Aufträge und der Abrufe.
-        /// Konten, die es nicht (mehr) gibt oder die nicht angezeigt werden, bleiben außen vor.
+        /// Konten, die es nicht (mehr) gibt oder die nicht angezeigt werden, bleiben außen vor; PayPal-
+        /// Konten (ohne BankDaten, BankID 0) bilden den Zugang "PayPal".
         /// </summary>
-        private static colBanken SammleBanken(int Status, out List<int> ids)
+        internal static colBanken SammleBanken(int Status, out List<int> ids)
         {
             colBanken banken = new colBanken();
             ids = new List<int>();
@@ -160,7 +161,12 @@ namespace Mibelix.Syleno.Send
                 if (bank == null)
                 {
                     bank = new clsBank { BankID = konto.BankID };
-                    if (!clsDbNeu.HbSetZugangByID(new MibelixZugang(), bank, false))
+                    if (konto.KontoTyp == mibelixKontoTyp.PayPal)
+                    {
+                        bank.Modus = HbSecModus.HbPayPal;
+                        bank.BankName = "PayPal";
+                    }
+                    else if (!clsDbNeu.HbSetZugangByID(new MibelixZugang(), bank, false))
                     {
                         Log.Add("SammleBanken: Zugang " + konto.BankID + " für Konto " + k.Key + " nicht vorhanden");
                         continue;

@@ -260,6 +260,8 @@ namespace Mibelix.Syleno.Send
                             MessageBox.Show("Für diesen Auftrag mit Kennung " + sKennung + " (" + HbciSegmente.GetSegmentText(sKennung) + ") und ID " + ID.ToString() + " ist das zugehörige Konto (mit ID " + KontoID.ToString() + ") nicht vorhanden oder aktuell nicht aktiv/sichtbar.", "FillRequests: Konto ungültig");
                         }
                     }
+                    // Nach dem Vier-Augen-Prinzip bleibt ein Auftrag, den der Benutzer selbst angelegt hat, liegen.
+                    if (cKonto != null && !UserSave.CanSendAuftrag(rsAufträge)) cKonto = null;
 
                     if (cKonto != null)
                     {
