@@ -189,6 +189,10 @@ namespace Mibelix.Syleno.Exe
                 case "HbciMediumPIN":
                 case "HbciIniBrief":
                 case "LastWiderspruch": clsSend.Admin(key, User.AktivKonto); break;
+                case "EbicsEinrichtung": if (clsEbics.EbicsAdmin(EbicsAdm.Einrichtung, 0)) clsAnzeige.AktualisiereAnzeige(true); break;
+                case "EbicsKeysSync": if (User.AktivKonto != null && clsEbics.EbicsAdmin(EbicsAdm.GetKeyAndSync, User.AktivKonto.BankID)) clsAnzeige.AktualisiereAnzeige(true); break;
+                case "EbicsBankKeys": if (User.AktivKonto != null) clsEbics.EbicsAdmin(EbicsAdm.BankKeys, User.AktivKonto.BankID); break;
+                case "EbicsSync": if (User.AktivKonto != null && clsEbics.EbicsAdmin(EbicsAdm.Sync, User.AktivKonto.BankID)) clsAnzeige.AktualisiereAnzeige(true); break;
                 case "EbicsPIN": if (User.AktivKonto != null) clsEbics.ChangePIN(User.AktivKonto.BankID); break;
                 case "EbicsIni": if (User.AktivKonto != null) clsEbics.PrintIniBrief(User.AktivKonto.BankID); break;
                 case "EbicsKeys": if (User.AktivKonto != null) clsEbics.UpgradeKeys(User.AktivKonto.BankID); break;
