@@ -5,9 +5,12 @@ using System.Net;
 using System.Net.Sockets;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.NetClient;
+using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Secure;
 using Subsembly.EBICS;
 using Xunit;
+using clsZahlung = Mibelix.Syleno.Exe.clsZahlung;
+using User = Mibelix.Syleno.Exe.User;
 
 namespace MibelixSyleno.Tests
 {
@@ -16,6 +19,7 @@ namespace MibelixSyleno.Tests
     /// data file and of FixData/HbLeer9.new. The subscriber KANNA1/ANNA1 is set up as the
     /// stand-in wizard does it (INI, HIA), and stored as MibelixNet.Einr stores it.
     /// </summary>
+    [Collection("FinTS-Bank")]
     public class EbicsTests : IDisposable, IEbicsContactFolder
     {
         private const string PIN = "12345";
@@ -24,6 +28,7 @@ namespace MibelixSyleno.Tests
         private readonly string mBankDatei;
         private readonly Connection mDB;
         private readonly int mBankID;
+        private readonly int mPort;
 
         public string FolderPath => mDir;
 
@@ -34,7 +39,7 @@ namespace MibelixSyleno.Tests
             File.Copy(Path.Combine(AppContext.BaseDirectory, "bank.json"), mBankDatei);
             TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
             frei.Start();
-            int port = ((IPEndPoint)frei.LocalEndpoint).Port;
+            int port = mPort = ((IPEndPoint)frei.LocalEndpoint).Port;
             frei.Stop();
             mBank.Start(port, mBankDatei);
 
@@ -42,12 +47,18 @@ namespace MibelixSyleno.Tests
             File.Copy(Path.Combine(AppContext.BaseDirectory, "FixData", "HbLeer9.new"), sDb);
             mDB = clsSecure.OpenConnection(sDb);
             new MibelixNet(mDB);
+            mBankID = Einrichten("ANNA1");
+        }
 
-            EbicsContact neu = new EbicsContact { ContactName = "Stand-in-Bank", Url = "http://127.0.0.1:" + port + "/ebics",
-                HostID = "STANDIN1", PartnerID = "KANNA1", UserID = "ANNA1" };
+        /// <summary>Sets up the subscriber of customer KANNA1 as the stand-in wizard does it (INI, HIA) and stores it as MibelixNet.Einr stores it.</summary>
+        private int Einrichten(string UserID)
+        {
+            EbicsContact neu = new EbicsContact { ContactName = "Stand-in-Bank", Url = "http://127.0.0.1:" + mPort + "/ebics",
+                HostID = "STANDIN1", PartnerID = "KANNA1", UserID = UserID };
             EbicsContact contact = new EbicsWizard(this, null, null).Einrichten(neu, PIN, hpb => false);
-            mBankID = clsDb.EbicsSaveContactToDB(contact);
-            mDB.Execute("UPDATE BankDaten SET PIN = @p0 WHERE ID = @p1", PIN, mBankID);
+            int bankID = clsDb.EbicsSaveContactToDB(contact);
+            mDB.Execute("UPDATE BankDaten SET PIN = @p0 WHERE ID = @p1", PIN, bankID);
+            return bankID;
         }
 
         public void Dispose()
@@ -58,9 +69,9 @@ namespace MibelixSyleno.Tests
         }
 
         /// <summary>Fetches the bank keys the way MibelixNet.EbicsGetBankKeys does (its message boxes aside) and saves the contact.</summary>
-        private int BankschluesselHolen()
+        private int BankschluesselHolen(int BankID = 0)
         {
-            clsBankDaten bank = new clsBankDaten { BankID = mBankID };
+            clsBankDaten bank = new clsBankDaten { BankID = BankID == 0 ? mBankID : BankID };
             EbicsContact contact = clsEbics.EbicsLeseKontakt(bank);
             IEbicsSecurityMedium secMedium = clsEbics.EbicsGetSecMedium(contact, bank);
             EbicsOrderHPB aHPB = contact.DownloadBankKeys(secMedium, new EbicsTransportWin32());
@@ -71,20 +82,20 @@ namespace MibelixSyleno.Tests
         }
 
         /// <summary>Bank keys, then the accounts (HKD) as MibelixNet.AsyncGetKeysAndSync fetches them.</summary>
-        private void Synchronisieren()
+        private void Synchronisieren(int BankID = 0)
         {
-            BankschluesselHolen();
-            clsBankDaten bank = new clsBankDaten { BankID = mBankID };
+            BankID = BankschluesselHolen(BankID);
+            clsBankDaten bank = new clsBankDaten { BankID = BankID };
             EbicsContact contact = clsEbics.EbicsLeseKontakt(bank);
             IEbicsSecurityMedium secMedium = clsEbics.EbicsGetSecMedium(contact, bank);
-            Assert.True(clsEbicsSend.EbicsSendHKD(mBankID, contact, secMedium));
+            Assert.True(clsEbicsSend.EbicsSendHKD(BankID, contact, secMedium));
             secMedium.Release();
         }
 
-        private int Auftrag(string Kennung, string Signatur)
+        private int Auftrag(string Kennung, string Signatur, int BankID = 0)
         {
             int konto;
-            using (RecordSet rs = new RecordSet("SELECT ID FROM Konten WHERE IBAN = 'DE66990123451234567890'", mDB))
+            using (RecordSet rs = new RecordSet("SELECT ID FROM Konten WHERE IBAN = 'DE66990123451234567890' AND BankID = @p0", mDB, BankID == 0 ? mBankID : BankID))
             {
                 konto = rs.GetLong("ID");
             }
@@ -96,10 +107,10 @@ namespace MibelixSyleno.Tests
         }
 
         /// <summary>Sends the marked orders (Status 1) of the EBICS accounts as MibelixNet.Send groups them.</summary>
-        private bool Senden()
+        private bool Senden(int BankID = 0)
         {
-            clsBankDaten bank = new clsBankDaten { BankID = mBankID, Modus = Mibelix.Syleno.Procs.HbSecModus.EBICS };
-            bank.Konten.AddRange(new clsKonten(mDB, false, false));
+            clsBankDaten bank = new clsBankDaten { BankID = BankID == 0 ? mBankID : BankID, Modus = Mibelix.Syleno.Procs.HbSecModus.EBICS };
+            bank.Konten.AddRange(new clsKonten(mDB, false, false).Where(k => k.BankID == bank.BankID));
             return clsEbicsSend.EbicsSendOrders(bank, 1, new clsBanken { bank });
         }
 
@@ -148,32 +159,47 @@ namespace MibelixSyleno.Tests
             Assert.Contains(bank.KontoMitIban("DE66990123451234567890").Buchungen, b => b.Betrag == -12.50m && b.Name == "Bernd Muster");
         }
 
+        /// <summary>A transfer entered on the payment page (clsZahlung) by the logged-in user of 004's User.</summary>
+        private int Zahlung(string UserName)
+        {
+            User.UserName = UserName;
+            KontoDaten giro = new MibelixKonten(mDB).Items.First(k => k.BankID == mBankID && k.IBAN == "DE66990123451234567890");
+            Assert.Equal("", clsZahlung.Speichere(mDB, "Ueb", giro, "Bernd Muster", "DE71990123459876543210", "STNDDE90XXX", "12,50", "Rechnung " + UserName,
+                null, 0, "", "", new[] { giro }));
+            return mDB.GetMax("ID", "Aufträge");
+        }
+
         [Fact]
         public void Vier_Augen_Prinzip_haelt_eigene_Auftraege_zurueck()
         {
             Synchronisieren();
-            int eigener = Auftrag("HKCCS", "UserBuch~Anna\t");
-            int fremder = Auftrag("HKCCS", "UserBuch~Bernd\t");
-            UserSave.Is4AugenPrinzip = true;
-            UserSave.SaveSend = true;
-            UserSave.Name = "Anna";
+            // The rule on, as User.LoadUserSaveFlags sets it without a Daten row of Typ 40.
+            User.Is4AugenPrinzip = User.SaveBuch = User.SaveSend = true;
             try
             {
+                int fremder = Zahlung("Bernd");
+                int eigener = Zahlung("Anna");
+                // What Exe.clsSend.HbDoSend hands to MibelixSend.Send and 015's clsEbics on to MibelixNet.
+                UserSave.Is4AugenPrinzip = User.Is4AugenPrinzip;
+                UserSave.SaveSend = User.SaveSend;
+                UserSave.Name = User.UserName;
                 Assert.True(Senden());
+
+                RecordSet rs = Zeile(eigener);
+                Assert.Equal(0, rs.GetLong("Typ"));
+                Assert.Equal(1, rs.GetLong("Status"));
+                rs = Zeile(fremder);
+                Assert.Equal(clsEbicsSend.StatusGesendet, rs.GetLong("Status"));
+                Assert.Equal("UserBuch~Bernd\tUserSend~Anna\t", rs.GetValue("Signatur"));
             }
             finally
             {
+                User.Is4AugenPrinzip = User.SaveBuch = User.SaveSend = false;
+                User.UserName = null;
                 UserSave.Is4AugenPrinzip = false;
                 UserSave.SaveSend = false;
                 UserSave.Name = "";
             }
-
-            RecordSet rs = Zeile(eigener);
-            Assert.Equal(0, rs.GetLong("Typ"));
-            Assert.Equal(1, rs.GetLong("Status"));
-            rs = Zeile(fremder);
-            Assert.Equal(clsEbicsSend.StatusGesendet, rs.GetLong("Status"));
-            Assert.Equal("UserBuch~Bernd\tUserSend~Anna\t", rs.GetValue("Signatur"));
         }
 
         [Fact]
@@ -194,6 +220,28 @@ namespace MibelixSyleno.Tests
             Assert.True(clsEbicsSend.EbicsSendPTK(mBankID, contact, secMedium));
             Assert.Equal("", clsEbicsSend.Protokoll);
             secMedium.Release();
+        }
+
+        [Fact]
+        public void VEU_Uebersicht_zeigt_Auftraege_die_auf_die_zweite_Unterschrift_warten()
+        {
+            BankschluesselHolen();
+            int anna2 = Einrichten("ANNA2");
+            Synchronisieren(anna2);
+            int wartend = Auftrag("HKCCS", "", anna2);
+            Assert.True(Senden(anna2));
+            string auftragsNr = Zeile(wartend).GetValue("ErrText").Replace("EBICS-Auftragsnummer ", "");
+
+            clsBankDaten bank = new clsBankDaten { BankID = mBankID };
+            EbicsContact contact = clsEbics.EbicsLeseKontakt(bank);
+            IEbicsSecurityMedium secMedium = clsEbics.EbicsGetSecMedium(contact, bank);
+            Assert.True(clsEbicsSend.EbicsSendHVU(contact, secMedium, out string liste).Success);
+            secMedium.Release();
+
+            Assert.Equal("CCT " + auftragsNr + "  ANNA2  " + DateTime.Today.ToString("yyyy-MM-dd") + "  Unterschriften 1 von 2", liste);
+            // Waiting for its second signature, the transfer is not booked yet.
+            Bank.BankDaten daten = Bank.BankDaten.Laden(mBankDatei);
+            Assert.DoesNotContain(daten.KontoMitIban("DE71990123459876543210").Buchungen, b => b.Vwz == "Rechnung " + wartend);
         }
     }
 }
