@@ -46,6 +46,8 @@ namespace Mibelix.Syleno.Hbci
 
             m_Auftraege.Add(auftrag);
             StartSend();
+            // Hat die Bank die neue PIN angenommen, gilt sie für den Zugang.
+            if (Status >= MibelixHbciStatus.Warning) Zugang.PIN = neuePin;
         }
 
 

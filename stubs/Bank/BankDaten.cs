@@ -112,7 +112,7 @@ namespace Bank
     /// One booking: negative amounts are debits. Name/Iban/Bic name the counterparty, Gvc is the
     /// German business transaction code written into MT940 :86: and camt.
     /// </summary>
-    public class Buchung
+    public partial class Buchung
     {
         public DateOnly Datum { get; set; }
         public DateOnly Valuta { get; set; }

@@ -14,9 +14,9 @@ namespace Bank
     internal partial class Bankrechner
     {
         /// <summary>Orders that need a TAN (HIPINS "J"); the others are carried out straight away.</summary>
-        private static readonly string[] TanPflichtig = { "HKCCS", "HKDSE", "HKDME", "HKPAE", "HKCDE", "HKCDN", "HKCDL" };
-        private static readonly string[] OhneTan = { "HKIDN", "HKSAL", "HKKAZ", "HKCAZ", "HKSPA", "HKTAB", "HKTSY", "HKCDB" };
-        private static readonly string[] KontoGvs = { "HKSAL", "HKKAZ", "HKCAZ", "HKSPA", "HKCCS", "HKDSE", "HKDME", "HKCDE", "HKCDN", "HKCDL", "HKCDB" };
+        private static readonly string[] TanPflichtig = { "HKCCS", "HKDSE", "HKDME", "HKPAE", "HKCDE", "HKCDN", "HKCDL", "HKDSW" };
+        private static readonly string[] OhneTan = { "HKIDN", "HKSAL", "HKKAZ", "HKCAZ", "HKSPA", "HKTAB", "HKTSY", "HKCDB", "HKDSB" };
+        private static readonly string[] KontoGvs = { "HKSAL", "HKKAZ", "HKCAZ", "HKSPA", "HKCCS", "HKDSE", "HKDME", "HKCDE", "HKCDN", "HKCDL", "HKCDB", "HKDSB", "HKDSW" };
         private const string AnonymeKennung = "9999999999";
         private const string TanVerfahren = "912";
         private const string Camt = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.02";
@@ -225,6 +225,8 @@ namespace Bank
             a.Seg("HICDNS", 1, bezug, allg);
             a.Seg("HICDLS", 1, bezug, allg);
             a.Seg("HICDBS", 1, bezug, allg);
+            a.Seg("HIDSBS", 1, bezug, allg);
+            a.Seg("HIDSWS", 1, bezug, allg);
             a.Seg("HITABS", 4, bezug, allg);
             a.Seg("HITSYS", 1, bezug, allg);
             // One two-step method: chipTAN manuell (HHD 1.4), process variant 2, TAN of six digits,
@@ -383,6 +385,10 @@ namespace Bank
                 case "HKCDL":
                 case "HKCDB":
                     Dauerauftrag(seg, bezug, k, a);
+                    break;
+                case "HKDSB":
+                case "HKDSW":
+                    Lastschrift(seg, bezug, k, a);
                     break;
                 case "HKPAE":
                     string neu = seg.Get(1);

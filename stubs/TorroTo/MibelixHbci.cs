@@ -2,8 +2,9 @@
 // rebuilt): the members part 015 calls. It carries the queued orders to the bank at the address
 // of Hb.User through the project's own FinTS classes (Mibelix.Syleno.Hbci, part 014): Init opens
 // a dialog (HKIDN/HKVVB) and ends it, Send sends the requests in a second dialog, each in its own
-// message with HKTAN process 4 where the bank wants a TAN. PIN and TAN are asked through the
-// callback, as the COM kernel did (Global.Callback).
+// message with HKTAN process 4 where the bank wants a TAN. PIN and TAN are asked, and the bank's
+// error messages of a failed dialog reported, through the callback, as the COM kernel did
+// (Global.Callback).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -419,6 +420,16 @@ namespace TorroTo
             HbciError.Error f = dlg.Error.GetLastError();
             if (f != null) Fehler.Setze(f.Code, f.Message);
             else if (dlg.Status < HbciStatus.Warning) Fehler.Setze(9000, "Der Dialog mit der Bank ist fehlgeschlagen.");
+            // Die Fehlermeldungen der Bank (ab 9000, z.B. 9942 PIN falsch) als Text an den Rückruf
+            // (Verbindungsfenster), wie der COM-Kern sie meldete.
+            if (dlg.Status < HbciStatus.Warning)
+            {
+                foreach (string m in dlg.Auftraege.SelectMany(a => a.StatusSegmente).SelectMany(s => s.StatusElemente)
+                    .Where(e => e.IntCode >= 9000).Select(e => e.Code + " " + e.Text).Distinct())
+                {
+                    Melde(CB_TYP_TEXT, 0, m);
+                }
+            }
             mLog.Append(dlg.GetLog());
             if (!string.IsNullOrEmpty(zugang.TanVerfErlaubt)) User.TANVerfErlaubt = zugang.TanVerfErlaubt;
             if (string.IsNullOrEmpty(User.TANVerfahren)) User.TANVerfahren = zugang.TANVerfahren ?? "";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -16,6 +17,7 @@ using Mibelix.Syleno.Send.Classes;
 using MibelixHbParser9;
 using TorroTo;
 using Xunit;
+using HbciElements = Mibelix.Syleno.Hbci.Elements;
 using SendGlobal = Mibelix.Syleno.Send.Global;
 
 namespace MibelixSyleno.Tests
@@ -78,11 +80,106 @@ namespace MibelixSyleno.Tests
             return hb;
         }
 
+        /// <summary>Die Texte, die der Kern über den Rückruf meldet (Art 1).</summary>
+        private readonly List<string> mTexte = new List<string>();
+
         private void Rueckruf(ref int art, ref int wert, ref string text)
         {
+            if (art == 1) mTexte.Add(text);
             if (art != 5) return;
-            long start = long.Parse(Regex.Match(text, @"Startcode (\d+)").Groups[1].Value);
-            SendGlobal.Hb.Request[SendGlobal.Hb.RequestSendNr()].TAN = BankDaten.Laden(mDaten).Kunden[0].TanMedien[0].Tan(start);
+            SendGlobal.Hb.Request[SendGlobal.Hb.RequestSendNr()].TAN = Tan(text);
+        }
+
+        /// <summary>Die TAN von Annas TAN-Generator zum Startcode der Challenge.</summary>
+        private string Tan(string challenge)
+        {
+            long start = long.Parse(Regex.Match(challenge, @"Startcode (\d+)").Groups[1].Value);
+            return BankDaten.Laden(mDaten).Kunden[0].TanMedien[0].Tan(start);
+        }
+
+        /// <summary>Annas Zugang als BankDaten 3 mit gespeicherter PIN, gelesen wie für die Dialoge des Kerns 014 (clsDbNeu).</summary>
+        private MibelixZugang ZugangAnlegen()
+        {
+            mDb.Execute("INSERT INTO BankDaten (ID, Bankleitzahl, BankName, Benutzerkennung, KundenID, PIN, Kommunikationsadresse, HBCIVersion, Sicherheitsmodus, TANVerfahren) "
+                + "VALUES (3, '99012345', 'Stand-in-Bank', 'anna1', 'anna1', '12345', @p0, 300, @p1, '912')", mBank.Url, (int)Mibelix.Syleno.Procs.HbSecModus.PinTan);
+            MibelixZugang zugang = new MibelixZugang();
+            try
+            {
+                Assert.True(clsDbNeu.HbSetZugangByID(zugang, new clsBank { BankID = 3 }, true));
+            }
+            finally
+            {
+                SendGlobal.BankId = 0;
+            }
+            return zugang;
+        }
+
+        [Fact]
+        public void Falsche_PIN_meldet_die_Nachricht_der_Bank()
+        {
+            MibelixHbci hb = Kern();
+            hb.User.PIN = "00000";
+            Assert.False(hb.Init(true));
+            Assert.Equal(9942, hb.Fehler.Code);
+            Assert.Contains("9942 PIN falsch.", mTexte);
+        }
+
+        [Fact]
+        public void Geaenderte_PIN_gilt_fuer_den_naechsten_Abruf()
+        {
+            // wie die Einrichtung: der erste Dialog bringt die BPD
+            Assert.True(Kern().Init(true));
+            MibelixZugang zugang = ZugangAnlegen();
+            MibelixDialogPinAendern dlg = new MibelixDialogPinAendern(zugang);
+            dlg.EnterTAN += (daten, tv, typ, challenge, hhd, karte, grafik) => Tan(challenge);
+            dlg.Send("67890");
+
+            Assert.Equal("67890", zugang.PIN);
+            MibelixHbci hb = Kern();
+            hb.User.PIN = zugang.PIN;
+            Assert.True(hb.Init(true));
+        }
+
+        [Fact]
+        public void Lastschrift_widersprechen_bucht_den_Betrag_zurueck()
+        {
+            KontoAnlegen();
+            MibelixHbci hb = Kern();
+            Assert.True(hb.Init(true));
+            MibelixKonto konto = new MibelixKonto { Nummer = "1234567890", BLZ = "99012345", IBAN = "DE66990123451234567890", BIC = "STNDDE90XXX" };
+            MibelixZugang zugang = ZugangAnlegen();
+            MibelixDialogLastWiderspruch lt = new MibelixDialogLastWiderspruch(zugang, konto);
+            lt.SendGetBestand();
+            Assert.True(lt.Status >= MibelixHbciStatus.Warning);
+            // wie frmBestandLast die Lastschriften liest und MakeHKDSW den Auftrag schreibt
+            MibelixSegment ls = lt.Auftraege[1].AntwortSegmente.Single(x => x.GetValue(HbciElements.RgltName) == "Stadtwerke Musterstadt");
+            Assert.Equal("N", ls.GetValue(HbciElements.EC));
+            mDb.Execute("INSERT INTO Aufträge (ID, Typ, Status, KontoID, Kennung, EmpfKonto, EmpfBLZ, Name, Betrag, Währung, VWZ, AuftragsID) VALUES (1, 0, 1, 7, 'HKDSW', @p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                ls.GetValue(HbciElements.Gegenkonto, SubElements.GegenktoKto), ls.GetValue(HbciElements.Gegenkonto, SubElements.GegenktoBlz), ls.GetValue(HbciElements.RgltName),
+                ls.GetValue(HbciElements.Betrag, SubElements.BetragWert), ls.GetValue(HbciElements.Betrag, SubElements.BetragWhg), ls.GetValue(HbciElements.Zweck), ls.GetValue(HbciElements.AutraegeId));
+
+            SendGlobal.Konten = new Mibelix.Syleno.Procs.MibelixKonten(mDb);
+            try
+            {
+                using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", mDb))
+                {
+                    Assert.Equal(1, typeof(clsSendHbci).GetMethod("FillHKDSW", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 3, 7, rs }));
+                }
+            }
+            finally
+            {
+                SendGlobal.Konten = null;
+            }
+            hb.Send();
+
+            Assert.Equal(HbStatus.HbSuccess, hb.Request[1].Status);
+            List<Buchung> buchungen = BankDaten.Laden(mDaten).KontoMitIban("DE66990123451234567890").Buchungen;
+            Buchung lastschrift = buchungen.Single(b => b.Name == "Stadtwerke Musterstadt" && b.Betrag < 0);
+            Assert.Equal(-lastschrift.Betrag, buchungen.Last().Betrag);
+            Assert.Equal(lastschrift.Name, buchungen.Last().Name);
+            lt = new MibelixDialogLastWiderspruch(zugang, konto);
+            lt.SendGetBestand();
+            Assert.Equal("J", lt.Auftraege[1].AntwortSegmente.Single(x => x.GetValue(HbciElements.RgltName) == "Stadtwerke Musterstadt").GetValue(HbciElements.EC));
         }
 
         [Fact]

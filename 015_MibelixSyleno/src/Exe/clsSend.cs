@@ -99,7 +99,9 @@ namespace Mibelix.Syleno.Exe
                     send.HbciAdmin(MibelixHbciAdmin.AdminModus.TanGenSync, konto.BankID, db, new MibelixKonten(db), owner);
                     break;
                 case "HbciPIN":
-                    send.HbciChangeOnlinePin(konto.BankID, db, owner, out string neuePin);
+                    // Eine gespeicherte PIN wird nach der Änderung, die die Bank angenommen hat, die neue.
+                    if (send.HbciChangeOnlinePin(konto.BankID, db, owner, out string neuePin))
+                        db.Execute("UPDATE BankDaten SET PIN = @p0 WHERE ID = @p1 AND PIN <> ''", neuePin, konto.BankID);
                     break;
                 case "HbciBPD":
                     send.HoleBPD(konto.BankID, db, owner);
@@ -111,7 +113,10 @@ namespace Mibelix.Syleno.Exe
                     send.HbciIniBrief(konto.BankID, db);
                     break;
                 case "LastWiderspruch":
-                    new MibelixLastWiderspruch().BestandHolen(konto.BankID, konto.KontoID, db, new MibelixKonten(db), owner, false);
+                    // frmBestandLast schreibt den Widerspruch auf das aktive Konto der Liste.
+                    MibelixKonten konten = new MibelixKonten(db);
+                    konten.AktivKontoID = konto.KontoID;
+                    new MibelixLastWiderspruch().BestandHolen(konto.BankID, konto.KontoID, db, konten, owner, false);
                     break;
             }
         }

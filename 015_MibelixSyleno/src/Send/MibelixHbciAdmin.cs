@@ -441,7 +441,8 @@ namespace Mibelix.Syleno.Send
 
             Log.Aktion("Online PIN-Änderung");
             Log.Add("DoHbciAdmin: SendPinAenderung");
-            Mibelix.Syleno.Hbci.MibelixZugang Zugang = new Mibelix.Syleno.Hbci.MibelixZugang();
+            // Der Zugang der Klasse: nach der Änderung liest MibelixSend die neue PIN daraus.
+            Zugang = new Mibelix.Syleno.Hbci.MibelixZugang();
             if (clsDbNeu.HbSetZugangByID(Zugang, Bank, true))
             {
                 

@@ -51,7 +51,7 @@ namespace Mibelix.Syleno.Send
                 Pumpe();
             }
             bool ok = SendeBanken(Status);
-            if (bDelete) LoescheGesendete(ids);
+            if (bDelete) LoescheGesendete(ids, Status);
             SendOver(ok);
             if (Global.SendFinished && bNurAbruf && Global.frmConn != null) Global.frmConn.DoClose();
             return ok;
@@ -172,12 +172,15 @@ namespace Mibelix.Syleno.Send
             return banken;
         }
 
-        /// <summary>Löscht die Aufträge des Laufs (automatische Abrufe), gesendet oder nicht.</summary>
-        private static void LoescheGesendete(List<int> ids)
+        /// <summary>
+        /// Löscht die Aufträge des Laufs (automatische Abrufe), gesendet oder abgelehnt; die nicht
+        /// gesendeten (noch offen mit dem Status des Laufs, z.B. nach falscher PIN) bleiben.
+        /// </summary>
+        private static void LoescheGesendete(List<int> ids, int Status)
         {
             foreach (int id in ids)
             {
-                Global.Db.Execute("DELETE FROM Aufträge WHERE ID = @p0", id);
+                Global.Db.Execute("DELETE FROM Aufträge WHERE ID = @p0 AND NOT (Typ = @p1 AND Status = @p2)", id, (int)DbDataType.Auftrag, Status);
             }
         }
 

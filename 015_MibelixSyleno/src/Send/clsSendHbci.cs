@@ -25,8 +25,8 @@ namespace Mibelix.Syleno.Send
     static class clsSendHbci
     {
         /// <summary>
-        /// Returns false only when the response evaluation reported errors or an exception was
-        /// caught. A login that cannot be selected, an init failure or an empty queue still returns
+        /// Returns false when the init failed, the response evaluation reported errors or an
+        /// exception was caught. A login that cannot be selected or an empty queue still returns
         /// true.
         /// </summary>
         public static bool Send(int Status, clsBank Bank)
@@ -143,6 +143,9 @@ namespace Mibelix.Syleno.Send
                         // needs a loaded BPD, so it is not used here.
                         Log.Add("Hb.Init = False");
                         Global.LastErrorCode = Global.Hb.Fehler.Code;
+                        // Nothing was sent (e.g. 9942, wrong PIN): the run has failed, and the orders
+                        // stay open.
+                        bError = true;
                         if (Global.LastErrorCode == 20912 || Global.LastErrorCode == 19999)
                         {
                             CheckNewUrl(Bank);
@@ -161,8 +164,8 @@ namespace Mibelix.Syleno.Send
                 
                 Log.HbciLogAdd();
 
-                // Reflects only the evaluation errors. Connection failures that were caught
-                // earlier through error codes do not make this false.
+                // Reflects the evaluation errors and a failed init. Connection failures of the
+                // send that were caught earlier through error codes do not make this false.
                 return !(bError);
             }
             catch (Exception ex)
