@@ -33,6 +33,7 @@ namespace Mibelix.Syleno.Archiv
         public static List<int>     gUmsCount;
         public static DateTime      gDatumBis;
         public static bool          gEntfern = false;
+        public static bool          gEntfernt = false;  // der Lauf hat Daten aus der Datenbank entfernt
         public static bool          gSichern = true;
         public static bool          IsSQLServer = false;
         public static string        gsInfo = "";
@@ -473,6 +474,7 @@ namespace Mibelix.Syleno.Archiv
                     // The delete runs on the source connection, outside the archive transaction,
                     // before the archive commit.
                     Global.gDB.Execute(sql2);
+                    Global.gEntfernt = true;
                 }
                 db.CommitTrans();
                 Global.gfrm.v.ShowProgress("Es wurden " + i.ToString() + " " + sTable + " archiviert");

@@ -88,6 +88,7 @@ namespace Mibelix.Syleno.Archiv
 
             Global.gfrm = this;
             Global.gResult = "";
+            Global.gEntfernt = false;
 
             // Without a database path from the caller, the user logs in to pick one. If the login
             // is cancelled, the wizard stays without a connection or pages.

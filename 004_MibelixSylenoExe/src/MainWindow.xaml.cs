@@ -117,6 +117,7 @@ namespace Mibelix.Syleno.Exe
         public void StarteImport()
         {
             new Import.Import(User.Db) { Owner = this }.ShowDialog();
+            User.DataChanged = true;
             clsAnzeige.AktualisiereAnzeige(true);
         }
 
@@ -167,6 +168,7 @@ namespace Mibelix.Syleno.Exe
                 case "Backup": DoBackup(eModus.Manuell); break;
                 case "Archiv": ZeigeArchiv(); break;
                 case "Import": StarteImport(); break;
+                case "Drucken": if (Global.CurrentPage != null) Global.CurrentPage.Drucken(); break;
                 case "Beenden": Close(); break;
 
                 case "Konto": clsForms.ShowKontoAbfrage(User.AktivKontoId); break;
@@ -224,6 +226,7 @@ namespace Mibelix.Syleno.Exe
         {
             Archiv.MibelixArchiv frm = new Archiv.MibelixArchiv(User.DbPath) { Owner = this };
             frm.ShowDialog();
+            if (Archiv.Global.gEntfernt) User.DataChanged = true;
             if (!String.IsNullOrEmpty(frm.Result))
             {
                 User.Logout(true);

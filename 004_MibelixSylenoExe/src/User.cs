@@ -408,8 +408,8 @@ namespace Mibelix.Syleno.Exe
             clsAutoImport.Stop();
 
             // Balances and the analysis session are saved only on a regular logout of real data. A
-            // silent logout or demo data skips both.
-            if (SaveSalden && !IsDemoDaten)
+            // silent logout or demo data skips both; an open archive gets no balances written.
+            if (SaveSalden && !IsDemoDaten && !Archiv)
             {
                 Log.Add("Logout: SaveSalden");
                 clsDepotSaldo.SaveSalden();

@@ -49,6 +49,7 @@ namespace Mibelix.Syleno.Exe
                 foreach (int id in lIDs)
                 {
                     bool bOk = frm.g.DoImport(id);
+                    if (bOk) User.DataChanged = true;
                     Log.Add("AutoImport " + id.ToString() + ": " + (bOk ? ImportGlobal.gsInfo : "fehlgeschlagen"));
                 }
             }

@@ -263,6 +263,7 @@ namespace Mibelix.Syleno.Grids
                                     MibelixProcs.UmsBerechneSaldoAb(iKontoID, mDB, "");
                                 }
                             }
+                            DatenGeaendert?.Invoke();
                             PopupClicked?.Invoke("delumb", GetSelectedIDs());
                             MessageBoxResult res13 = System.Windows.MessageBox.Show("Die Gegenbuchung wurde gelöscht.", "Gegenbuchung löschen", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         }
@@ -292,6 +293,7 @@ namespace Mibelix.Syleno.Grids
                         mDB.Execute("Update Umsätze set UmbID = 0 where ID = " + ums1.ID.ToString());
                         mRS.SetLong("UmbID", 0);
                         mRS.Update();
+                        DatenGeaendert?.Invoke();
                         MessageBoxResult res13 = System.Windows.MessageBox.Show("Die gegenbuchung wurde gelöscht", "Gegenbuchung löschen", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }
                 }
@@ -339,6 +341,7 @@ namespace Mibelix.Syleno.Grids
                         ums.IsNotEmpty = true;
                     }
                 }
+                DatenGeaendert?.Invoke();
             }
         }
 
@@ -458,6 +461,7 @@ namespace Mibelix.Syleno.Grids
                 {
                     editUms.Notiz = txtEdit.Text;
                     mDB.Execute("Update Umsätze set Notiz = '" + editUms.Notiz.Replace("'", "''") + "' where ID = " + editUms.ID.ToString());
+                    DatenGeaendert?.Invoke();
                     // Collects each distinct note text only once.
                     if(!lNotizen.Contains(editUms.Notiz)) lNotizen.Add(editUms.Notiz);
                 }

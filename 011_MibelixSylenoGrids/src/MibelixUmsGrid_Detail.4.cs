@@ -762,6 +762,7 @@ namespace Mibelix.Syleno.Grids
                         {
                             editUms.Notiz = notiz;
                             mDB.Execute("Update Umsätze set Notiz = '" + editUms.Notiz.Replace("'", "''") + "' where ID = " + editUms.ID.ToString());
+                            DatenGeaendert?.Invoke();
                         }
                     }
                 }
@@ -867,6 +868,7 @@ namespace Mibelix.Syleno.Grids
                     mDB.Execute("Update Umsätze set AuswDatum = '' where ID = " + ums.ID.ToString());
             }
             mDB.CommitTrans();
+            DatenGeaendert?.Invoke();
         }
 
         /// <summary>

@@ -113,6 +113,7 @@ namespace Mibelix.Syleno.Grids
                     UpdateKomplett(ums);
                 }
             }
+            DatenGeaendert?.Invoke();
             return bReg;
         }
         
@@ -175,6 +176,7 @@ namespace Mibelix.Syleno.Grids
                 mKostenstelle = ks.ID;
                 mDB.Execute("Update Umsätze set Kostenstelle = " + ks.ID.ToString() + " where ID = " + ums.ID.ToString());
             }
+            DatenGeaendert?.Invoke();
         }
 
         #region ---------------------------------------------  Popup
@@ -824,6 +826,7 @@ namespace Mibelix.Syleno.Grids
             }
 
             mDB.CommitTrans();
+            DatenGeaendert?.Invoke();
         }
 
 
@@ -886,6 +889,7 @@ namespace Mibelix.Syleno.Grids
                         _umsaetze.Remove(ums);
                     }
                     int iCount1 = aList.Count;
+                    DatenGeaendert?.Invoke();
                     RefreshUnread?.Invoke();
                     Mouse.OverrideCursor = null;
                     aGrid.Focus();

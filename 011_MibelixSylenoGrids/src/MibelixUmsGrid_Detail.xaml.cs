@@ -100,6 +100,11 @@ namespace Mibelix.Syleno.Grids
         public event RefreshUnreadEventHandler RefreshUnread;
         public event RefreshSumsEventHandler RefreshSums;
         public event RefreshKategorienEventHandler RefreshKats;
+        /// <summary>
+        /// Nach einer Änderung der Umsätze in der Datenbank (Kategorie, Notiz, Kostenstelle,
+        /// Markierung, Auswertung, Gegen- und Splitbuchungen, Löschen).
+        /// </summary>
+        public event Action DatenGeaendert;
         #endregion
 
         #region Mouse Events & Context Menu

@@ -34,6 +34,12 @@ namespace Mibelix.Syleno.Export
         private readonly Connection mDb;
         private readonly MibelixKategorien mKategorien;
 
+        static MibelixExport()
+        {
+            // ANSI ist Codepage 1252 (mit €), die .NET erst nach Anmeldung der Codepages kennt.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public MibelixExport(eExportParams Modus, Connection db)
         {
             mDb = db;
@@ -142,7 +148,7 @@ namespace Mibelix.Syleno.Export
                     rs.MoveNext();
                 }
             }
-            Encoding enc = MibelixOption.Flag.ExUTF8 ? new UTF8Encoding(true) : Encoding.Latin1;
+            Encoding enc = MibelixOption.Flag.ExUTF8 ? new UTF8Encoding(true) : Encoding.GetEncoding(1252);
             using (StreamWriter w = new StreamWriter(sDatei, false, enc))
             {
                 w.WriteLine(string.Join(sTrenn, "Konto", "Buchungsdatum", "Wertstellung", "Name", "Verwendungszweck", "Buchungstext",

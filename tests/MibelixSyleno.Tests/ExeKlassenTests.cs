@@ -137,5 +137,20 @@ namespace MibelixSyleno.Tests
             Assert.Equal(Anzahl("SELECT ID FROM Umsätze") + 1, aZeilen.Length);
             Assert.Contains(aZeilen, z => z.StartsWith("Girokonto;") && z.Contains(";-950,00;EUR;Wohnen:Miete"));
         }
+
+        [Fact]
+        public void Export_in_ANSI_schreibt_das_Eurozeichen()
+        {
+            mDb.Execute("INSERT INTO Umsätze (ID, KontoID, Buchungsdatum, Name, Vwz, Betrag, Währung) VALUES (1, 1, '20260105', 'Vermieter', 'Miete 950 €', '-950,00', 'EUR')");
+            MibelixOption.Flag.ExUTF8 = false;
+            MibelixOption.Setting.ExCSVPath = mDir;
+            MibelixOption.Setting.ExCSVFile = "Ansi.csv";
+
+            new MibelixExport(eExportParams.AutoEnd, mDb);
+
+            // ANSI ist Codepage 1252: "€" ist dort das Byte 0x80, kein "?".
+            string sText = System.Text.Encoding.GetEncoding(1252).GetString(File.ReadAllBytes(Path.Combine(mDir, "Ansi.csv")));
+            Assert.Contains(";Vermieter;Miete 950 €;", sText);
+        }
     }
 }

@@ -22,6 +22,9 @@ namespace Mibelix.Syleno.Exe.Pages
         {
         }
 
+        /// <summary>
+        /// Die Seite drucken (Datei > Drucken); Seiten ohne Druck tun nichts.
+        /// </summary>
         public virtual void Drucken()
         {
         }

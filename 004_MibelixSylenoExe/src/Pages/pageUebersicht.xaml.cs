@@ -6,6 +6,7 @@ using Mibelix.Syleno.Auswertung;
 using Mibelix.Syleno.Db;
 using Mibelix.Syleno.DockControls;
 using Mibelix.Syleno.Option;
+using Mibelix.Syleno.Print;
 using Mibelix.Syleno.Procs;
 using Mibelix.Syleno.Serialize;
 
@@ -51,6 +52,16 @@ namespace Mibelix.Syleno.Exe.Pages
         public override void KontoChanged()
         {
             Aktualisiere();
+        }
+
+        /// <summary>
+        /// Druckt die Kontenübersicht mit den im Druckdialog gewählten Spalten.
+        /// </summary>
+        public override void Drucken()
+        {
+            bool bHoch = true;
+            if (Konten.ZeigeDruckOptions(ref bHoch))
+                Konten.Druck(new DruckOptionen { Hochformat = bHoch }, new[] { "Kontenübersicht" }, null, clsDruck.GetFooter(), null);
         }
 
         /// <summary>

@@ -42,6 +42,16 @@ namespace Mibelix.Syleno.Exe.Pages
             Aktualisiere();
         }
 
+        /// <summary>
+        /// Druckt die Umsätze der Liste mit den im Druckdialog gewählten Spalten.
+        /// </summary>
+        public override void Drucken()
+        {
+            bool bHoch = true;
+            if (grdUms.ZeigeDruckOptions(ref bHoch))
+                grdUms.Druck(new DruckOptionen { Hochformat = bHoch, Zeitraum = bereich }, new[] { "Umsätze: " + tbKonto.Text }, null, clsDruck.GetFooter(), null);
+        }
+
         public override bool PageClosing()
         {
             grdUms.FinishEditing();
@@ -66,8 +76,20 @@ namespace Mibelix.Syleno.Exe.Pages
 
         private void grdUms_GridDblClicked(int Row, int ID)
         {
-            if (clsForms.ShowUmsDetails(null, ID, Row, 1)) Aktualisiere();
+            if (clsForms.ShowUmsDetails(null, ID, Row, 1))
+            {
+                User.DataChanged = true;
+                Aktualisiere();
+            }
             else grdUms.RefreshRow();
+        }
+
+        /// <summary>
+        /// Die Liste hat Umsätze in der Datenbank geändert: beim Beenden wird gesichert.
+        /// </summary>
+        private void grdUms_DatenGeaendert()
+        {
+            User.DataChanged = true;
         }
 
         /// <summary>
@@ -87,9 +109,7 @@ namespace Mibelix.Syleno.Exe.Pages
                     if (umsID != 0) grdUms_GridDblClicked(0, umsID);
                     return;
                 case "Drucken":
-                    bool bHoch = true;
-                    if (grdUms.ZeigeDruckOptions(ref bHoch))
-                        grdUms.Druck(new DruckOptionen { Hochformat = bHoch, Zeitraum = bereich }, new[] { "Umsätze: " + tbKonto.Text }, null, clsDruck.GetFooter(), null);
+                    Drucken();
                     return;
                 case "hkdsw":
                 case "hklsw":
@@ -104,8 +124,12 @@ namespace Mibelix.Syleno.Exe.Pages
                 case "Kategorien":
                     clsForms.ShowKatWindow();
                     break;
+                case "kostenstelle":
+                    clsForms.ShowKostenWindow();
+                    break;
                 case "Empf":
                     foreach (int id in IDs) clsZahlung.EmpfaengerAusUmsatz(User.Db, id);
+                    User.DataChanged = true;
                     return;
                 case "dateizu":
                     DateiZuordnen(umsID);
@@ -114,7 +138,11 @@ namespace Mibelix.Syleno.Exe.Pages
                     ZeigeGegenbuchung(umsID);
                     return;
                 default:
-                    if (key.StartsWith("umb:")) foreach (int id in IDs) clsZahlung.Gegenbuchung(User.Db, id, MibelixProcs.StringToInt(key.Substring(4)));
+                    if (key.StartsWith("umb:"))
+                    {
+                        foreach (int id in IDs) clsZahlung.Gegenbuchung(User.Db, id, MibelixProcs.StringToInt(key.Substring(4)));
+                        User.DataChanged = true;
+                    }
                     break;
             }
             Aktualisiere();
@@ -137,6 +165,7 @@ namespace Mibelix.Syleno.Exe.Pages
             string[] dateien = null;
             if (umsID == 0 || !MibelixFileDialog.OpenFileDialog("", "", "", "Alle Dateien (*.*)|*.*", clsUms.UmsBelegRootPath, ref datei, ref dateien)) return;
             User.Db.Execute("UPDATE Umsätze SET Datei = @p0 WHERE ID = @p1", datei, umsID);
+            User.DataChanged = true;
         }
 
         /// <summary>

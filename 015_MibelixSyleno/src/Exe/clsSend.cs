@@ -40,6 +40,8 @@ namespace Mibelix.Syleno.Exe
             bool ok = send.Send(db, new MibelixKonten(db), Comm.Global.Lizenz, Application.Current == null ? null : Application.Current.MainWindow,
                 NurNeue, out bool bSent, out bool bNurAbruf, bDelete, bAskIfSend);
             Log.Add("HbDoSend: Ergebnis " + ok + ", gesendet " + bSent + ", nur Abruf " + bNurAbruf);
+            // Antworten, Auftragsstatus und Sendeprotokoll stehen in der Datenbank: beim Beenden sichern.
+            User.DataChanged = true;
             return ok;
         }
 
@@ -114,6 +116,7 @@ namespace Mibelix.Syleno.Exe
                     new MibelixLastWiderspruch().BestandHolen(konto.BankID, konto.KontoID, db, new MibelixKonten(db), owner, false);
                     break;
             }
+            User.DataChanged = true;
         }
     }
 }
