@@ -41,6 +41,8 @@ namespace Mibelix.Syleno.Exe
             bool ok = send.Send(db, new MibelixKonten(db), Comm.Global.Lizenz, Application.Current == null ? null : Application.Current.MainWindow,
                 NurNeue, out bool bSent, out bool bNurAbruf, bDelete, bAskIfSend, User.UserId, User.SaveSend, User.UserName);
             Log.Add("HbDoSend: Ergebnis " + ok + ", gesendet " + bSent + ", nur Abruf " + bNurAbruf);
+            // Antworten, Auftragsstatus und Sendeprotokoll stehen in der Datenbank: beim Beenden sichern.
+            User.DataChanged = true;
             return ok;
         }
 
@@ -120,6 +122,7 @@ namespace Mibelix.Syleno.Exe
                     new MibelixLastWiderspruch().BestandHolen(konto.BankID, konto.KontoID, db, konten, owner, false);
                     break;
             }
+            User.DataChanged = true;
         }
     }
 }
