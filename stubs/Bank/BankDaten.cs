@@ -52,7 +52,7 @@ namespace Bank
         }
     }
 
-    public class Kunde
+    public partial class Kunde
     {
         public string Benutzerkennung { get; set; }
         public string KundenId { get; set; }

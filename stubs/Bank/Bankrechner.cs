@@ -3,6 +3,7 @@
 // answered the same way; an anonymous message (customer 9999999999) comes and goes without
 // HNVSK/HNVSD. TAN-bound orders go the two-step way: order + HKTAN process 4 gets HITAN with a
 // start code, HKTAN process 2 with the reference and the TAN in HNSHA carries the order out.
+// Messages signed and encrypted with a security medium (RDH/RAH) are handled in Sicherheitsmedium.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +35,8 @@ namespace Bank
             public Kunde Kunde;
             /// <summary>The PIN the dialog was opened with: a new PIN (HKPAE) counts from the next dialog on.</summary>
             public string Pin;
+            /// <summary>The signing key the dialog was opened with (RDH/RAH): a lock (HKSSP) counts from the next dialog on.</summary>
+            public string Signierschluessel;
             public readonly Dictionary<string, Offen> Offen = new Dictionary<string, Offen>();
         }
 
@@ -70,7 +73,9 @@ namespace Bank
                 {
                     return Fehler(kopf, hnvsk, "9110", "Nachricht fehlerhaft aufgebaut (Kopf, Ende oder Nachrichtengröße).");
                 }
-                List<Segment> innen = hnvsd != null ? FinTS.Parse(hnvsd.Get(1)) : aussen.Skip(1).Take(aussen.Count - 2).ToList();
+                string daten = hnvsd != null ? Entschluessele(hnvsk, hnvsd) : null;
+                if (hnvsd != null && daten == null) return Fehler(kopf, null, "9110", "Nachricht nicht entschlüsselbar.");
+                List<Segment> innen = hnvsd != null ? FinTS.Parse(daten) : aussen.Skip(1).Take(aussen.Count - 2).ToList();
                 return Verarbeite(kopf, hnvsk, innen);
             }
             catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is OverflowException || ex is IndexOutOfRangeException)
@@ -104,6 +109,7 @@ namespace Bank
 
             Antwort a = new Antwort();
             string tan = "";
+            bool medium = Medium(shk);
             if (!d.Anonym)
             {
                 if (shk == null || sha == null)
@@ -112,7 +118,15 @@ namespace Bank
                     return Fehler(kopf, hnvsk, "9110", "Signatur fehlt.", d.Id);
                 }
                 string pin = d.Pin ?? d.Kunde?.Pin;
-                if (d.Kunde == null || sha.Get(3, 0) != pin)
+                if (medium)
+                {
+                    if (!Signatur(d, innen, shk, sha, a))
+                    {
+                        dialoge.Remove(d.Id);
+                        return Nachricht(d.Id, kopf, null, a);
+                    }
+                }
+                else if (d.Kunde == null || sha.Get(3, 0) != pin)
                 {
                     dialoge.Remove(d.Id);
                     a.Meldung(0, "9942", "PIN falsch.");
@@ -151,12 +165,16 @@ namespace Bank
                     case "HKTAN":
                         Tan(seg, innen, d, tan, a);
                         break;
+                    case "HKSAK":
+                    case "HKSSP":
+                        Schluesselauftrag(seg, d, medium, a);
+                        break;
                     default:
                         if (d.Anonym)
                         {
                             a.Meldung(seg.Nr, "9010", "Geschäftsvorfall im anonymen Dialog nicht erlaubt.");
                         }
-                        else if (!TanPflichtig.Contains(seg.Kennung))
+                        else if (!TanPflichtig.Contains(seg.Kennung) || medium)
                         {
                             Ausfuehren(seg, seg.Nr, d.Kunde, a);
                         }
@@ -508,7 +526,11 @@ namespace Bank
             string nr = kopf?.Get(4) ?? "1";
             List<string> segmente = a.Segmente(2);
             string mitte = string.Concat(segmente);
-            if (hnvsk != null)
+            if (Medium(hnvsk))
+            {
+                mitte = Verschluessele(hnvsk, mitte);
+            }
+            else if (hnvsk != null)
             {
                 DateTime jetzt = DateTime.Now;
                 mitte = FinTS.Seg("HNVSK", 998, 3, 0, Deg(hnvsk, 1), "998", "1",

@@ -17,6 +17,9 @@ namespace Bank
     {
         public readonly List<List<string>> De = new List<List<string>>();
 
+        /// <summary>The segment as it stood in the message (for the signature of RDH/RAH messages).</summary>
+        public string Text;
+
         public string Kennung => Get(0, 0);
 
         public int Nr => int.TryParse(Get(0, 1), out int n) ? n : 0;
@@ -39,6 +42,7 @@ namespace Bank
             Segment seg = new Segment();
             List<string> de = new List<string>();
             StringBuilder sb = new StringBuilder();
+            int anfang = 0;
             for (int i = 0; i < msg.Length; i++)
             {
                 char c = msg[i];
@@ -67,6 +71,8 @@ namespace Bank
                     de = new List<string>();
                     if (c == '\'')
                     {
+                        seg.Text = msg.Substring(anfang, i + 1 - anfang);
+                        anfang = i + 1;
                         segmente.Add(seg);
                         seg = new Segment();
                     }

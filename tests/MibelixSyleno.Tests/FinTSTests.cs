@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Bank;
+using Mibelix.Syleno.Crypt;
 using Mibelix.Syleno.Hbci;
 using Mibelix.Syleno.Parser;
 using Mibelix.Syleno.Procs;
@@ -147,6 +148,51 @@ namespace MibelixSyleno.Tests
             Assert.Equal(-12.34m, soll.Betrag);
             Assert.Equal("Miete März", soll.Vwz);
             Assert.Equal(12.34m, bank.KontoMitIban("DE71990123459876543210").Buchungen.Last().Betrag);
+        }
+
+        [Fact]
+        public void Schluesseldatei_sendet_ihre_Schluessel_und_holt_signiert_den_Saldo()
+        {
+            MibelixZugang z = Zugang();
+            z.Modus = HbSecModus.RDH_10;
+            z.Medium = HbMedium.DateiSicherung;
+            z.Sicherheitsdatei = Path.Combine(mDir, "anna1.key");
+            // wie die Einrichtung (clsFirstInit.FirstInitDisk): neue Datei, Bankschlüssel, Schlüssel senden, Synchronisierung
+            MibelixSecMed datei = new MibelixSecMed();
+            datei.User.MediumPIN = z.PIN;
+            datei.User.Benutzerkennung = z.Benutzerkennung;
+            datei.User.DiskFileName = z.Sicherheitsdatei;
+            datei.User.BLZ = z.BLZ;
+            Assert.True(datei.Disk.NewDisk(false));
+            MibelixDialogBankKeys keys = new MibelixDialogBankKeys(z);
+            keys.Send();
+            Assert.True(keys.Status >= MibelixHbciStatus.Warning);
+            MibelixDialogSendKeys send = new MibelixDialogSendKeys(z, keys.SecMed);
+            send.Send();
+            Assert.True(send.Status >= MibelixHbciStatus.Warning, send.GetLog());
+            MibelixDialogSync sync = new MibelixDialogSync(z, keys.SecMed);
+            sync.Send();
+            Assert.Equal(MibelixHbciStatus.Completed, sync.Status);
+
+            MibelixDialogStandard dlg = new MibelixDialogStandard(z);
+            MibelixHbciAuftrag a = new MibelixHbciAuftrag();
+            a.Kennung = "HKSAL";
+            a.AuftragsDaten.Kennung = "HKSAL";
+            a.AuftragsDaten.Konto = new MibelixKonto { Name = "Anna Beispiel", Nummer = "1234567890", BLZ = "99012345", IBAN = "DE66990123451234567890", BIC = "STNDDE90XXX" };
+            dlg.Auftraege.Add(a);
+            dlg.Send();
+            Assert.True(dlg.Status >= MibelixHbciStatus.Warning, dlg.GetLog());
+            Assert.Equal(Convert.ToBase64String(keys.SecMed.secMedium.UserSign.PublicKey), BankDaten.Laden(mDaten).Kunden[0].Schluessel["S"]);
+            Assert.Single(a.AntwortSegmente, s => s.Kennung == "HISAL");
+
+            // gesperrte Schlüssel: die Bank antwortet unverschlüsselt mit 9330
+            MibelixDialogSchluesselSperren sperren = new MibelixDialogSchluesselSperren(z);
+            sperren.Send();
+            Assert.Equal(MibelixHbciStatus.Completed, sperren.Status);
+            MibelixDialogSync danach = new MibelixDialogSync(z);
+            danach.Send();
+            Assert.Equal(MibelixHbciStatus.Error, danach.Status);
+            Assert.True(danach.Error.Contains(9330), danach.GetLog());
         }
 
         [Fact]
