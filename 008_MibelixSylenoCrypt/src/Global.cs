@@ -122,7 +122,10 @@ namespace Mibelix.Syleno.Crypt
 
         public int WriteBankKeys(Mibelix.Syleno.Hbci.MibelixNachrichtBase msg)
         {
-            return Disk.WriteBankKeys(msg);
+            // Die Bankschlüssel aus HIISA übernimmt Disk; eine Chipkarte speichert sie auf der Karte.
+            int bits = Disk.WriteBankKeys(msg);
+            if (bits > 0 && User.Medium == Syleno.Misc.eMedium.Chipkarte) Chip.WriteBankKeys();
+            return bits;
         }
 
         public string Log

@@ -6,13 +6,15 @@ using Mibelix.Syleno.Option;
 namespace Mibelix.Syleno.Crypt
 {
     /// <summary>
-    /// Die Chipkarte als Sicherheitsmedium: Anmeldung an der Karte im Leser und der INI-Brief
+    /// Die Chipkarte als Sicherheitsmedium: Anmeldung an der Karte im Leser (liest ihre Schlüssel,
+    /// die der Bank und ihre Bankdaten), die Bankschlüssel auf die Karte schreiben und der INI-Brief
     /// ihrer Schlüssel.
     /// </summary>
     public class MibelixCryptCardBase
     {
         private readonly Syleno.Misc.MibelixUser mUser;
         private readonly Syleno.Chipcard.MibelixCardReader mReader;
+        private readonly Syleno.Chipcard.MibelixChipcard mChipcard;
         private readonly Syleno.Misc.SecMedium mMedium;
         private readonly StringBuilder mLog = new StringBuilder();
 
@@ -29,14 +31,24 @@ namespace Mibelix.Syleno.Crypt
         {
             mUser = user;
             mReader = reader;
+            mChipcard = chipcard;
             mMedium = secMedium;
         }
 
-        /// <summary>Meldet sich an der Karte an; false, wenn keine Karte im Leser steckt.</summary>
+        /// <summary>Meldet sich an der Karte an und liest sie; false, wenn keine Karte im Leser steckt.</summary>
         public bool Login(bool mitPin)
         {
             if (!mReader.IsCardInserted()) return Fehler(1, "Keine Chipkarte im Lesegerät.");
+            if (!mChipcard.Lies(mUser, mMedium)) return Fehler(4, "Die Chipkarte kann nicht gelesen werden.");
             mLog.AppendLine("Login: Karte " + mUser.Benutzerkennung + (mitPin ? " mit PIN" : ""));
+            return true;
+        }
+
+        /// <summary>Schreibt die Bankschlüssel des Mediums auf die Karte.</summary>
+        public bool WriteBankKeys()
+        {
+            if (!mChipcard.SchreibeBankschluessel(mMedium)) return Fehler(5, "Die Bankschlüssel können nicht auf die Chipkarte geschrieben werden.");
+            mLog.AppendLine("WriteBankKeys: Karte " + mUser.Benutzerkennung);
             return true;
         }
 

@@ -101,7 +101,7 @@ namespace Mibelix.Syleno.Hbci
 
         /// <summary>
         /// Lädt die gespeicherten BPD der Bank. Ein Dialog eines Zugangs mit Sicherheitsmedium,
-        /// dem keins mitgegeben wird, öffnet es selbst (Datei mit der PIN des Zugangs).
+        /// dem keins mitgegeben wird, öffnet es selbst (Datei mit der PIN des Zugangs, Chipkarte im Leser).
         /// </summary>
         public MibelixDialogBase(MibelixDialogTyp typ, MibelixZugang zugang, Syleno.Crypt.MibelixSecMed secMed)
         {
@@ -419,6 +419,7 @@ namespace Mibelix.Syleno.Hbci
             sm.User.HbciVersion = Zugang.HbciVersion;
             sm.User.Medium = Zugang.Medium == HbMedium.Chipkarte ? Misc.eMedium.Chipkarte : Misc.eMedium.Disk;
             if (sm.User.Medium == Misc.eMedium.Disk && File.Exists(sm.User.DiskFileName ?? "")) sm.Disk.ReadDisk();
+            if (sm.User.Medium == Misc.eMedium.Chipkarte) sm.Chip.Login(true);
             return sm;
         }
     }

@@ -3,10 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Bank;
 using Mibelix.Syleno.Crypt;
 using Mibelix.Syleno.Hbci;
+using Mibelix.Syleno.Option;
 using Mibelix.Syleno.Parser;
 using Mibelix.Syleno.Procs;
 using Xunit;
@@ -150,20 +152,13 @@ namespace MibelixSyleno.Tests
             Assert.Equal(12.34m, bank.KontoMitIban("DE71990123459876543210").Buchungen.Last().Betrag);
         }
 
-        [Fact]
-        public void Schluesseldatei_sendet_ihre_Schluessel_und_holt_signiert_den_Saldo()
+        /// <summary>
+        /// Wie die Einrichtung mit Sicherheitsmedium (clsFirstInit): Bankschlüssel holen, die eigenen
+        /// Schlüssel senden, synchronisieren; dann im signierten und verschlüsselten Dialog den Saldo
+        /// holen. Gibt das Sicherheitsmedium zurück.
+        /// </summary>
+        private MibelixSecMed EinrichtenUndSaldo(MibelixZugang z, MibelixKonto konto)
         {
-            MibelixZugang z = Zugang();
-            z.Modus = HbSecModus.RDH_10;
-            z.Medium = HbMedium.DateiSicherung;
-            z.Sicherheitsdatei = Path.Combine(mDir, "anna1.key");
-            // wie die Einrichtung (clsFirstInit.FirstInitDisk): neue Datei, Bankschlüssel, Schlüssel senden, Synchronisierung
-            MibelixSecMed datei = new MibelixSecMed();
-            datei.User.MediumPIN = z.PIN;
-            datei.User.Benutzerkennung = z.Benutzerkennung;
-            datei.User.DiskFileName = z.Sicherheitsdatei;
-            datei.User.BLZ = z.BLZ;
-            Assert.True(datei.Disk.NewDisk(false));
             MibelixDialogBankKeys keys = new MibelixDialogBankKeys(z);
             keys.Send();
             Assert.True(keys.Status >= MibelixHbciStatus.Warning);
@@ -178,12 +173,30 @@ namespace MibelixSyleno.Tests
             MibelixHbciAuftrag a = new MibelixHbciAuftrag();
             a.Kennung = "HKSAL";
             a.AuftragsDaten.Kennung = "HKSAL";
-            a.AuftragsDaten.Konto = new MibelixKonto { Name = "Anna Beispiel", Nummer = "1234567890", BLZ = "99012345", IBAN = "DE66990123451234567890", BIC = "STNDDE90XXX" };
+            a.AuftragsDaten.Konto = konto;
             dlg.Auftraege.Add(a);
             dlg.Send();
             Assert.True(dlg.Status >= MibelixHbciStatus.Warning, dlg.GetLog());
-            Assert.Equal(Convert.ToBase64String(keys.SecMed.secMedium.UserSign.PublicKey), BankDaten.Laden(mDaten).Kunden[0].Schluessel["S"]);
             Assert.Single(a.AntwortSegmente, s => s.Kennung == "HISAL");
+            return keys.SecMed;
+        }
+
+        [Fact]
+        public void Schluesseldatei_sendet_ihre_Schluessel_und_holt_signiert_den_Saldo()
+        {
+            MibelixZugang z = Zugang();
+            z.Modus = HbSecModus.RDH_10;
+            z.Medium = HbMedium.DateiSicherung;
+            z.Sicherheitsdatei = Path.Combine(mDir, "anna1.key");
+            MibelixSecMed datei = new MibelixSecMed();
+            datei.User.MediumPIN = z.PIN;
+            datei.User.Benutzerkennung = z.Benutzerkennung;
+            datei.User.DiskFileName = z.Sicherheitsdatei;
+            datei.User.BLZ = z.BLZ;
+            Assert.True(datei.Disk.NewDisk(false));
+
+            MibelixSecMed secMed = EinrichtenUndSaldo(z, new MibelixKonto { Name = "Anna Beispiel", Nummer = "1234567890", BLZ = "99012345", IBAN = "DE66990123451234567890", BIC = "STNDDE90XXX" });
+            Assert.Equal(Convert.ToBase64String(secMed.secMedium.UserSign.PublicKey), BankDaten.Laden(mDaten).Kunden[0].Schluessel["S"]);
 
             // gesperrte Schlüssel: die Bank antwortet unverschlüsselt mit 9330
             MibelixDialogSchluesselSperren sperren = new MibelixDialogSchluesselSperren(z);
@@ -193,6 +206,24 @@ namespace MibelixSyleno.Tests
             danach.Send();
             Assert.Equal(MibelixHbciStatus.Error, danach.Status);
             Assert.True(danach.Error.Contains(9330), danach.GetLog());
+        }
+
+        [Fact]
+        public void Chipkarte_signiert_mit_ihren_eigenen_Schluesseln()
+        {
+            string karte = Path.Combine(mDir, "Chipkarte.json");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Chipkarte.json"), karte);
+            MibelixOption.WriteIni("CT-StandardReader", "KarteGesteckt", "1", true);
+            MibelixOption.WriteIni("CT-StandardReader", "KarteDatei", karte, true);
+            MibelixZugang z = Zugang("");
+            z.Benutzerkennung = z.KundenID = "bernd2";
+            z.Modus = HbSecModus.RDH_10;
+            z.Medium = HbMedium.Chipkarte;
+
+            EinrichtenUndSaldo(z, new MibelixKonto { Name = "Bernd Muster", Nummer = "9876543210", BLZ = "99012345", IBAN = "DE71990123459876543210", BIC = "STNDDE90XXX" });
+            JsonElement gelesen = JsonDocument.Parse(File.ReadAllText(karte)).RootElement;
+            Assert.Equal(gelesen.GetProperty("userSign").GetProperty("publicKey").GetString(), BankDaten.Laden(mDaten).Kunden[1].Schluessel["S"]);
+            Assert.True(gelesen.TryGetProperty("bankCrypt", out _));
         }
 
         [Fact]
