@@ -6,7 +6,8 @@ using Xunit;
 
 namespace MibelixSyleno.Tests
 {
-    [Collection("SyleNoAll.ini")]
+    // SyleNoAll.ini schreiben auch die FinTS-Tests (Kartenleser): eine Sammlung, nicht parallel
+    [Collection("FinTS-Bank")]
     public class OptionTests
     {
         private readonly string mRoot = TestUmgebung.Root;

@@ -11,7 +11,8 @@ using Xunit;
 namespace MibelixSyleno.Tests
 {
     /// <summary>Screen scraping (039) auf der Web-Seite der Stand-in-Bank, eingetragen in SyleNoAll.ini [Screenscraping].</summary>
-    [Collection("SyleNoAll.ini")]
+    // SyleNoAll.ini schreiben auch die FinTS-Tests (Kartenleser): eine Sammlung, nicht parallel
+    [Collection("FinTS-Bank")]
     public class ScrapingTests : IDisposable
     {
         private readonly string mDir = Path.Combine(Path.GetTempPath(), "ScrapingTests_" + Guid.NewGuid().ToString("N"));

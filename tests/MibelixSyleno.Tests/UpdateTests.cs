@@ -16,7 +16,8 @@ namespace MibelixSyleno.Tests
     /// The update check and download against the stand-in update server (stubs/Updateserver),
     /// which serves a copy of its folder Dateien with the INI pointed at its port.
     /// </summary>
-    [Collection("SyleNoAll.ini")]
+    // SyleNoAll.ini schreiben auch die FinTS-Tests (Kartenleser): eine Sammlung, nicht parallel
+    [Collection("FinTS-Bank")]
     public class UpdateTests : IDisposable
     {
         private readonly string mDir = Path.Combine(Path.GetTempPath(), "UpdateTests_" + Guid.NewGuid().ToString("N"));
