@@ -1181,6 +1181,7 @@ namespace Mibelix.Syleno.Support
                         sReader = new StreamReader(sTemp, Encoding.UTF8);
 
                     if (sReader != null)
+                    using (sReader)
                     {
                         WriteText(Environment.NewLine + sTemp);
 
