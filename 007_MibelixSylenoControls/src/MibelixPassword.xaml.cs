@@ -80,8 +80,8 @@ namespace Mibelix.Syleno.Controls
             set {
                 try
                 {
-                    SetValue(CheckBoxCheckedProperty, value);
                     this.chkShowPass.IsChecked = value;
+                    SetValue(CheckBoxCheckedProperty, value);
                     // Called with null sender and args so the visible box is swapped and
                     // CheckBoxClicked fires, just as a user click would.
                     chkShowPass_Click(null, null);
@@ -245,7 +245,12 @@ namespace Mibelix.Syleno.Controls
             try
             {
                 Controls.MibelixPassword pass = obj as Controls.MibelixPassword;
-                pass.chkShowPass.IsChecked = (bool)e.NewValue; 
+                bool bNew = (bool)e.NewValue;
+                if (pass.chkShowPass.IsChecked != bNew)
+                {
+                    pass.chkShowPass.IsChecked = bNew;
+                    pass.chkShowPass_Click(null, null);
+                }
             }
             catch { }
         }
@@ -328,7 +333,14 @@ namespace Mibelix.Syleno.Controls
             {
                 // Only the visible box is upper-cased; the other is synced on the next toggle.
                 if (Pass1.Visibility == System.Windows.Visibility.Visible)
-                    this.Pass1.Password = this.Pass1.Password.ToUpper();
+                {
+                    string sUpper = this.Pass1.Password.ToUpper();
+                    if (sUpper != this.Pass1.Password)
+                    {
+                        this.Pass1.Password = sUpper;
+                        SetSelection(this.Pass1, sUpper.Length, 0);
+                    }
+                }
                 else
                 {
                     this.txtPass1.Text = this.txtPass1.Text.ToUpper();
