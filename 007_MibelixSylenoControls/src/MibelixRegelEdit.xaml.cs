@@ -135,7 +135,7 @@ namespace Mibelix.Syleno.Controls
         public bool ShowRegelCombo
         {
             // Reads the delete button, which is shown together with the rule combo.
-            get { return bntDelete.Visibility == System.Windows.Visibility.Collapsed; }
+            get { return bntDelete.Visibility == System.Windows.Visibility.Visible; }
             set
             {
                 lblRegel.Visibility = value ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
@@ -322,7 +322,7 @@ namespace Mibelix.Syleno.Controls
 
         private void btnL_Click(object sender, RoutedEventArgs e)
         {
-            txt.SelectionStart -= 1;
+            if (txt.SelectionStart > 0) txt.SelectionStart -= 1;
             txt.Focus();
             CheckLength();
         }
