@@ -36,7 +36,7 @@ namespace Mibelix.Syleno.DockControls {
                 Point currentPoint = e.GetPosition(container);
                 if (this.SplitterDirection == SplitterDirectionEnum.Horizontal) {
                     if (currentPoint.Y >= _originPoint.Y) {
-                        if (currentPoint.Y >= container.DesiredSize.Height - this.MinimumDistanceFromEdge)
+                        if (currentPoint.Y >= container.ActualHeight - this.MinimumDistanceFromEdge)
                             e.Handled = true;
                     }
                     else {
