@@ -80,6 +80,7 @@ namespace Mibelix.Syleno.Grids
         int mDDRow = -1;
         bool bDropped = true;
         int mDDID = -1; //ID des gezogenen Zeils
+        double mDoubledHeaderHeight = double.NaN;
 
         #region Events
 
@@ -97,9 +98,9 @@ namespace Mibelix.Syleno.Grids
             mLeft = 0;
             mKey = sKey;
 
-            // The column set is given by a saved layout, but AutoGenerateColumns is turned on
+            // The column set is given by a saved layout, so AutoGenerateColumns is turned off
             // here.
-            aGrid.AutoGenerateColumns = true;
+            aGrid.AutoGenerateColumns = false;
             GridTable gt = LoadColumns();
             if (gt != null)
             {
@@ -136,6 +137,7 @@ namespace Mibelix.Syleno.Grids
         public void Init(DataTable dt, bool Chart = false)
         {
 
+            PopupClick -= new PopupClickEvent(GridPopupClick);
             PopupClick += new PopupClickEvent(GridPopupClick);
             mbFormatGrid = true;
             mbInit = true;
@@ -351,6 +353,7 @@ namespace Mibelix.Syleno.Grids
                 Exop_Sum.CollapseOptions();
 
 
+            PopupClick -= new PopupClickEvent(GridPopupClick);
             PopupClick += new PopupClickEvent(GridPopupClick);
             Global.gModus = mod;
             mModus = mod;
@@ -745,9 +748,9 @@ namespace Mibelix.Syleno.Grids
 
             if (mbCBCol)
             {
-                // If sender is not a DataGridTextColumn, col is null here. In that case the combo
-                // box column is assumed to be a text column.
-                if (col.DisplayIndex == CBCol)
+                // If sender is not a DataGridTextColumn, col is null here. In that case the column
+                // is skipped, since the combo box column is a text column.
+                if (col != null && col.DisplayIndex == CBCol)
                 {
                     // The floating combo box is drawn over the cell, so it follows the width of
                     // its column.
@@ -761,7 +764,7 @@ namespace Mibelix.Syleno.Grids
 
                 if (Evt != null)
                 {
-                    Evt(col.DisplayIndex);
+                    Evt(((DataGridColumn)sender).DisplayIndex);
                 }
             }
 
@@ -852,6 +855,7 @@ namespace Mibelix.Syleno.Grids
             foreach (var column in aGrid.Columns)
             {
 
+                dpd.RemoveValueChanged(column, new EventHandler(ColumnWidthPropertyChanged));
                 dpd.AddValueChanged(column, new EventHandler(ColumnWidthPropertyChanged));
 
             }
@@ -1087,11 +1091,12 @@ namespace Mibelix.Syleno.Grids
 
                 mCol = null;
 
-                if (mModus == eModus.SendListe)
+                if (mModus == eModus.SendListe && mGrid.ColumnHeaderHeight != mDoubledHeaderHeight)
                 {
-                    // Doubles the current header height. Each rebuild in SendListe doubles it
-                    // again, for example 25 px becomes 50 px and then 100 px.
+                    // Doubles the current header height. A height that was already doubled here
+                    // is kept, so a rebuild in SendListe does not double it again.
                     mGrid.ColumnHeaderHeight = 2 * mGrid.ColumnHeaderHeight;
+                    mDoubledHeaderHeight = mGrid.ColumnHeaderHeight;
 
                 }
 
@@ -1638,10 +1643,20 @@ namespace Mibelix.Syleno.Grids
         private void MibelixGridBase_LostFocus(object sender, RoutedEventArgs e)
         {
 
-            // When focus leaves during an edit, GridAfterEdit is raised again with the last text
-            // that was committed. mbEdit is not reset, so every further LostFocus repeats this.
+            // When the editing text box loses focus, GridAfterEdit is raised with its current
+            // text if that differs from the old text. mbEdit is reset, so further focus losses
+            // do not repeat this.
             if (!mbEdit)
                 return;
+
+            TextBox t = e.OriginalSource as TextBox;
+            if (t == null)
+                return;
+
+            mbEdit = false;
+            if (t.Text == mEditTextOld)
+                return;
+            mEditText = t.Text;
 
             GridAfterEditEventHandler localAfterEdit = GridAfterEdit;
 
@@ -2232,10 +2247,10 @@ namespace Mibelix.Syleno.Grids
                 }
                 if (mGrid.SelectedItem != null)
                 {
-                    mDDID = GetRowData(mRow);
+                    mDDID = GetRowData(mDDRow);
                     // DoDragDrop blocks until the drop ends, so bDropped is set to false only
                     // after the drag has finished.
-                    if (DragDrop.DoDragDrop(mGrid, mGrid.SelectedItem, effects) != DragDropEffects.None)
+                    if (DragDrop.DoDragDrop(mGrid, mGrid.Items[mDDRow], effects) != DragDropEffects.None)
                     {
                         mGrid.SelectedItem = mGrid.Items[mRow];
                     }
