@@ -1779,9 +1779,9 @@ namespace Mibelix.Syleno.Grids
                     else
                     {
                         // The converted value used for the totals is written here, so a foreign
-                        // account shows its euro amount next to its original currency code.
+                        // account with a stored rate is labelled with EUR.
                         line = line + MibelixProcs.FormatBetragOut(cls.Saldo) + ";";
-                        line += cls.Währung;
+                        line += (cls.Währung != "EUR" && cls.Währung.Length == 3 && Serialiser.Kurs(cls.Währung) != 0) ? "EUR" : cls.Währung;
                     }
                     w.WriteLine(line);
                 }
