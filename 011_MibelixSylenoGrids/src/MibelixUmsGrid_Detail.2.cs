@@ -322,6 +322,7 @@ namespace Mibelix.Syleno.Grids
 			{
 				this.mbInit = true;
 				this.mAnzDetailRows = 0;
+				this.mCancelLoad = false;
 
 				bool bLoadColumns = mKey != sKey;
 
