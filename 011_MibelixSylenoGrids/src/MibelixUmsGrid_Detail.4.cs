@@ -595,7 +595,7 @@ namespace Mibelix.Syleno.Grids
                                     {
                                         if (lNotizen[i].ToLower().StartsWith(krit.ToLower()))
                                         {
-                                            dg.Text = alt + lNotizen[i].Substring(krit.Length);
+                                            dg.Text = krit + lNotizen[i].Substring(krit.Length);
                                             dg.SelectionStart = krit.Length;
                                             dg.SelectionLength = lNotizen[i].Length - krit.Length;
                                             e.Handled = true;
