@@ -487,14 +487,14 @@ namespace Mibelix.Syleno.Grids
         }
   
         // The list sa holds WHERE fragments joined with " AND "; Substring trims the trailing "AND
-        // " (4 chars), leaving one space before ORDER BY. If sa is empty the text ends in "where
-        // " and the query has no condition.
+        // " (4 chars), leaving one space before ORDER BY. If sa is empty "where " (6 chars) is
+        // trimmed instead and the query has no condition.
         string Quelle = "Select  * from Umsätze where ";
         foreach (string s in sa)
         {
           Quelle += s + " AND ";
         }
-        Quelle = Quelle.Substring(0, Quelle.Length - 4);
+        Quelle = Quelle.Substring(0, Quelle.Length - (sa.Count > 0 ? 4 : 6));
         Quelle += " order by KontoID, buchungsid";
 
         RS = new RecordSet(Quelle, mDB);
