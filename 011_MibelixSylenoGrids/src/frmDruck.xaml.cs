@@ -669,7 +669,6 @@ namespace Mibelix.Syleno.Grids
       {
         desc.AddValueChanged(dgc, ColumnWidthPropertyChanged);
       }
-      bDruckWidthChanged = false;
 
     }
 
