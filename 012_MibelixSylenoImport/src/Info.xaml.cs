@@ -48,8 +48,8 @@ namespace Mibelix.Syleno.Import
                 lblInfoTop.Text = Global.gsInfo;
                 MibelixOption.SetSetting(Global.gSylenoPathFlag, Global.gDateiname);
             }
-            // Weiter is disabled here on both paths.
-            Global.gfrmImport.wiz.EnableButton(Button.Weiter, false);
+            // Weiter stays enabled only in edit mode, where it saves the import.
+            Global.gfrmImport.wiz.EnableButton(Button.Weiter, Global.gbChangeGespImport);
             return true;
         }
 
