@@ -35,6 +35,7 @@ namespace Mibelix.Syleno.Login
             ShowUsers(fromDemo);
             Procs.CommRegState();
             lblHeader.Content = Procs.CommRegDaten;
+            this.Loaded += (s, e) => ShowSelectedUser();
 				}
 
 		private void ShowUsers(bool fromDemo)
