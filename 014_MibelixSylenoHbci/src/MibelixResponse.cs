@@ -630,7 +630,7 @@ namespace Mibelix.Syleno.Hbci
                     {
                         if (StatusSeg.Kennung == HbciSegmente.HIRMS)
                         {
-                            for (int ii = 0; ii < StatusSeg.Elemente.Count; ii++)
+                            for (int ii = 0; ii < StatusSeg.StatusElemente.Count; ii++)
                             {
                                 if (StatusSeg.StatusElemente[ii].ErrorElement == Elements.SystemID)
                                 {
