@@ -477,7 +477,8 @@ namespace Mibelix.Syleno.Send
 
             Global.NeuesProfil = Profil;
             Global.ProfilCardNr = ProfilCardNr;
-            // Global.Hb must already exist, because this method does not call InitHb itself.
+            // Hb is created here, so the order id can be set on it.
+            Global.InitHb();
             Global.Hb.Auftrag.Daten.AuftragsId = ProfilCardNr;
 
             Global.ShowNewConnWin(Global.eSendModus.HbciAdmin, false);
