@@ -73,8 +73,8 @@ namespace Mibelix.Syleno.Send
             Global.frmConn = null;
             Global.ClearGlobalObjects();
 
-            // Only true if the dialog finished with a status of Ok or better or DoAbruf got past
-            // parsing; an exception leaves the value from the window run.
+            // Only true if the dialog finished with a status of Ok or better; an exception leaves
+            // the value from the window run.
             return Global.Result;
         }
         /// <summary>
@@ -145,6 +145,8 @@ namespace Mibelix.Syleno.Send
                         // have to expect null, not an empty list.
                         if (a.AntwortSegmente.Count > 0)
                         {
+                            Umsaetze = null;
+                            UmsaetzeUngebucht = null;
                             foreach (MibelixSegment s in a.AntwortSegmente)
                             {
                                 if (s.Kennung == "HIKAZ")
@@ -152,14 +154,16 @@ namespace Mibelix.Syleno.Send
                                     // Gebuchte Umsätze (MT940) lesen
                                     string ums = s.GetBinaryString(Hbci.Elements.StatementOfAccount);
                                     MibelixMT940 m4 = new MibelixMT940(ums);
-                                    // If the bank sends several HIKAZ segments, each one replaces
-                                    // the lists, so only the last segment's transactions remain.
-                                    Umsaetze = m4.Umsaetze;
+                                    // If the bank sends several HIKAZ segments, their transactions
+                                    // are appended to the lists.
+                                    if (Umsaetze == null) Umsaetze = m4.Umsaetze;
+                                    else if (m4.Umsaetze != null) Umsaetze.AddRange(m4.Umsaetze);
 
                                     // Ungebuchte Umsätze (MT942) lesen
                                     string ums2 = s.GetBinaryString(Hbci.Elements.StatementOfRsrvdAccount);
                                     MibelixMT942 m2 = new MibelixMT942(ums2);
-                                    UmsaetzeUngebucht = m2.Umsaetze;
+                                    if (UmsaetzeUngebucht == null) UmsaetzeUngebucht = m2.Umsaetze;
+                                    else if (m2.Umsaetze != null) UmsaetzeUngebucht.AddRange(m2.Umsaetze);
                                 }
                             }
                         }
@@ -168,9 +172,9 @@ namespace Mibelix.Syleno.Send
                     }
                 }
 
-                // Set after parsing, so it also overrides a false written by Dlg_Finished; Result
-                // is true whenever no exception occurred.
-                Global.Result = true;
+                // Set after parsing from the dialog status; Result is true only if the dialog
+                // finished with a status of Warning or better, as in Dlg_Finished.
+                Global.Result = akt.Status >= MibelixHbciStatus.Warning;
 
             }
 
