@@ -204,12 +204,18 @@ namespace Mibelix.Syleno.Send.Neu
 
                 double left = this.Left;
                 // The dialog is moved off screen during the bank exchange and moved back
-                // afterwards. If SendHKTAB throws, the catch does not restore the position.
+                // afterwards, also when SendHKTAB throws.
                 this.Left = -10000;
 
-                Global.frmConn.DoShow();
-                MibelixHbciAdmin.SendHKTAB(mBank, mFirstInit, mZugang);
-                this.Left = left;
+                try
+                {
+                    Global.frmConn.DoShow();
+                    MibelixHbciAdmin.SendHKTAB(mBank, mFirstInit, mZugang);
+                }
+                finally
+                {
+                    this.Left = left;
+                }
 
                 // sTABName is copied even when the exchange failed, so the field can get an old or
                 // empty value.
