@@ -528,9 +528,10 @@ namespace Mibelix.Syleno.Send
                   "Möchten Sie die Datei verwenden und den Modus umstellen?",
                   "Datei-Modus", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
             {
-                // Only the bank row is updated. The parameter change does not reach
-                // Global.Hb.User.SecModus, which keeps the old mode for the current session.
+                // The bank row and Global.Hb.User.SecModus are both updated, so the current
+                // session uses the new mode as well.
                 Modus = DateiModus;
+                Global.Hb.User.SecModus = Modus;
                 rsBank.SetLong("Sicherheitsmodus", (int)Modus);
                 rsBank.Update();
                 return true;
