@@ -32,8 +32,8 @@ namespace Mibelix.Syleno.Send
                      }
                   }
                int flags = 0;
-               // With no bank, flags stay 0. Further down, bank.BankID is read without a null
-               // check.
+               // With no bank, flags stay 0. Further down, the bank rows are then not read or
+               // written.
                if(bank != null)
                   flags = bank.Flags;
                if(NeueUPD(dlg))
@@ -43,7 +43,7 @@ namespace Mibelix.Syleno.Send
                }
             }
          RecordSet rsBank = new RecordSet();
-         if(clsDb.SucheBankByID(bank.BankID,rsBank))
+         if(bank != null && clsDb.SucheBankByID(bank.BankID,rsBank))
             {
             string GVs = rsBank.GetValue("GVs");
             // An empty GVs column forces a write even when the BPD is unchanged, so the first
@@ -62,7 +62,7 @@ namespace Mibelix.Syleno.Send
                }
             rsBank.Close();
             }
-         else
+         else if(bank != null)
             {
             Log.Add("CheckParamUpdate: Bank not found! " + bank.BankID.ToString());
             }
@@ -71,7 +71,7 @@ namespace Mibelix.Syleno.Send
          // always the value.
          if(!bFirstInit)
             {
-            if(dlg.Zugang.IsPinTan)
+            if(dlg.Zugang.IsPinTan && bank != null)
                {
                CheckTANVerf(dlg.Zugang, dlg.Bpd, bank, bFirstInit);
                }
