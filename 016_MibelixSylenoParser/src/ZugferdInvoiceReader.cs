@@ -154,9 +154,11 @@ namespace Mibelix.Syleno.Parser
                 {
                     // The extension is matched anywhere in the path with IndexOf, not only at the
                     // end, and a match at position 0 is not counted.
-                    if (this.pdfFile.IndexOf(".pdf") > 0)
+                    if (this.pdfFile.IndexOf(".pdf", StringComparison.OrdinalIgnoreCase) > 0)
                     {
                         PdfReader reader = new PdfReader(this.pdfFile);
+                        try
+                        {
                         PdfDictionary catalog;
                         catalog = reader.Catalog;
                         PdfDictionary dictPdfEmbeddedFiles = catalog.GetAsDict(PdfName.Names);
@@ -204,8 +206,13 @@ namespace Mibelix.Syleno.Parser
                                 break;
                             }
                         }
+                        }
+                        finally
+                        {
+                            reader.Close();
+                        }
                     }
-                    else if (this.pdfFile.IndexOf(".xml") > 0)
+                    else if (this.pdfFile.IndexOf(".xml", StringComparison.OrdinalIgnoreCase) > 0)
                     {
                         using (StreamReader sr = new StreamReader(this.pdfFile))
                         {

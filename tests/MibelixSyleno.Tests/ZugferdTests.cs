@@ -60,6 +60,8 @@ namespace MibelixSyleno.Tests
         public void Rechnung_im_PDF_wird_Auftrag()
         {
             PruefeAuftrag(new ZugferdInvoiceReader(MachePdf("rechnung.pdf", Encoding.UTF8.GetBytes(RECHNUNG))).ZahlDaten);
+            // A file name in capitals, as Windows often gives it, is read the same way.
+            PruefeAuftrag(new ZugferdInvoiceReader(MachePdf("RECHNUNG.PDF", Encoding.UTF8.GetBytes(RECHNUNG))).ZahlDaten);
         }
 
         [Fact]
