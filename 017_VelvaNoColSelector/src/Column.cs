@@ -46,6 +46,7 @@ namespace VelvaNo.ColSelector
 			ColumnIdentifier = n.Attributes["column_identifier"].Value;
 			MinWidth = int.Parse(n.SelectSingleNode("./min_width").InnerText);
 			ReadOnly = bool.Parse(n.SelectSingleNode("./readonly").InnerText);
+			Text = n.SelectSingleNode("./text").InnerText;
 			IsPreselected = bool.Parse(n.SelectSingleNode("./is_preselected").InnerText);
 			FixedWidth = int.Parse(n.SelectSingleNode("./fixed_width").InnerText);
 			FixedButCanExtend = bool.Parse(n.SelectSingleNode("./fixed_but_can_extend").InnerText);
