@@ -88,6 +88,9 @@ namespace Mibelix.Syleno.Db
                 for (int i = 0; i < 15; i++) {
                     Db.Execute(Drop_Constraint_ZV[0]);
                 }
+                foreach (string s in Drop_Constraint) {
+                    Db.Execute(s);
+                }
                 
                 
 
