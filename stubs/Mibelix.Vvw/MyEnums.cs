@@ -1,6 +1,6 @@
 // Stand-in for the contract categories of the sister product MIBELIX-VVW (Mibelix.Vvw.Classes),
 // which is not part of this program. It holds only the members that
-// 023_MibelixSyleno/src/clsVertragsart.cs names; eNone is 0, the others follow in order.
+// clsVertragsart.cs names; eNone is 0, the others follow in order.
 namespace Mibelix.Vvw.Classes
 {
     public static class MyEnums

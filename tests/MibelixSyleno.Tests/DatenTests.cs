@@ -10,7 +10,7 @@ using Xunit;
 namespace MibelixSyleno.Tests
 {
     /// <summary>
-    /// Die Datenklassen (issue 6) auf einer Kopie von FixData/HbLeer9.new.
+    /// Die Datenklassen auf einer Kopie von FixData/HbLeer9.new.
     /// </summary>
     public class DatenTests : TestDatenbank
     {

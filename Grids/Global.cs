@@ -51,8 +51,8 @@ namespace Mibelix.Syleno.Grids
         /// <summary>Hintergrund ungelesener Umsätze.</summary>
         public static Brush scbUmsRead;
 
-        public static Uri uriPlus = new Uri("pack://application:,,,/MibelixSyleno;component/011_MibelixSylenoGrids/src/Images/plus.png");
-        public static Uri uriMinus = new Uri("pack://application:,,,/MibelixSyleno;component/011_MibelixSylenoGrids/src/Images/minus.png");
+        public static Uri uriPlus = new Uri("pack://application:,,,/MibelixSyleno;component/Grids/Images/plus.png");
+        public static Uri uriMinus = new Uri("pack://application:,,,/MibelixSyleno;component/Grids/Images/minus.png");
 
         private static GridCustom mGrdCustom;
         /// <summary>Schrift und Farben der Tabellen aus den Einstellungen des Benutzers.</summary>
