@@ -296,7 +296,7 @@ namespace Mibelix.Syleno.Archiv
                 RecordSet rsKto = new RecordSet("SELECT * FROM Konten", Global.gDB);
                 RecordSet rsSam = new RecordSet("SELECT * FROM SammelAufträge WHERE (Status = 1 OR Status = 4)", Global.gDB);
                 rsTo = new RecordSet("SELECT * FROM BankDaten", db);
-                RecordSet rsKtO = new RecordSet("SELECT * FROM Konten", db);
+                RecordSet rsKtoArchiv = new RecordSet("SELECT * FROM Konten", db);
                 RecordSet rsIx = new RecordSet();
                 // The highest Nr and ID in the archive are read before any insert. New account
                 // numbers and the info row's ID continue from these values.
@@ -326,21 +326,21 @@ namespace Mibelix.Syleno.Archiv
                 Global.SetProgress(10, "Konto-Daten kopieren");
                 foreach (int Kto in Global.gKontoIDs)
                 {
-                    rsKtO.Filter("ID = " + Kto.ToString());
-                    rsKtO.MoveFirst();
-                    if (rsKtO.EOF)
+                    rsKtoArchiv.Filter("ID = " + Kto.ToString());
+                    rsKtoArchiv.MoveFirst();
+                    if (rsKtoArchiv.EOF)
                     {
                         rsKto.Filter("ID = " + Kto.ToString());
                         rsKto.MoveFirst();
-                        rsKtO.AddNew();
-                        CopyRecordset(rsKto, rsKtO);
+                        rsKtoArchiv.AddNew();
+                        CopyRecordset(rsKto, rsKtoArchiv);
                         // Each newly added account gets the next free Nr in the archive, whatever
                         // number it had in the source.
-                        rsKtO.SetLong("Nr", ++iMaxKto);
+                        rsKtoArchiv.SetLong("Nr", ++iMaxKto);
                     }
                 }
 
-                rsKtO.Update();
+                rsKtoArchiv.Update();
                 db.CommitTrans();
                 rsTo = new RecordSet();
                 // The newest booking date already in the archive is the lower bound. Only rows
@@ -390,7 +390,7 @@ namespace Mibelix.Syleno.Archiv
                 Global.CloseProgress();
                 rsSam.Close();
                 rsKto.Close();
-                rsKtO.Close();
+                rsKtoArchiv.Close();
                 rsBnk.Close();
                 rsTo.Close();
                 db.Close();
