@@ -146,8 +146,8 @@ namespace Mibelix.Syleno.Auswertung
         {
             TextBlock tb = new TextBlock();
             tb.Text = s;
-            tb.FontFamily = AldaTraettings.FONT_FAMILY;
-            tb.FontSize = AldaTraettings.FONT_SIZE - 1;
+            tb.FontFamily = MibelixControlSettings.FONT_FAMILY;
+            tb.FontSize = MibelixControlSettings.FONT_SIZE - 1;
             tb.Foreground = Brushes.Black;
             Canvas.SetLeft(tb, x);
             Canvas.SetTop(tb, y);

@@ -7,9 +7,9 @@ namespace Mibelix.Syleno.Controls
         public MibelixButton()
             : base()
         {
-            // Shared font from AldaTraettings; width, margin and style are left to the caller.
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            // Shared font from MibelixControlSettings; width, margin and style are left to the caller.
+            this.FontSize = MibelixControlSettings.FONT_SIZE;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY;
             this.IsTabStop = true;
         }
     }

@@ -8,9 +8,9 @@ namespace Mibelix.Syleno.Controls
             : base()
         {
             // Same font and text colour as the radio buttons.
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
-            this.Foreground = AldaTraettings.Foreground;
+            this.FontSize = MibelixControlSettings.FONT_SIZE;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY;
+            this.Foreground = MibelixControlSettings.Foreground;
             this.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
             this.IsTabStop = true;
         }

@@ -7,8 +7,8 @@ namespace Mibelix.Syleno.Controls
         public MibelixComboBox()
             : base()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.FontSize = MibelixControlSettings.FONT_SIZE;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY;
             this.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
             this.IsTabStop = true;
         }

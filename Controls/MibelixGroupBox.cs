@@ -7,9 +7,9 @@ namespace Mibelix.Syleno.Controls
         public MibelixGroupBox()
             : base()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
-            this.Foreground = AldaTraettings.Foreground;
+            this.FontSize = MibelixControlSettings.FONT_SIZE;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY;
+            this.Foreground = MibelixControlSettings.Foreground;
         }
     }
 }

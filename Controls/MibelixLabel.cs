@@ -7,9 +7,9 @@ namespace Mibelix.Syleno.Controls
         public MibelixLabel()
             : base()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
-            this.Foreground = AldaTraettings.Foreground;
+            this.FontSize = MibelixControlSettings.FONT_SIZE;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY;
+            this.Foreground = MibelixControlSettings.Foreground;
             this.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
             // Starts with empty text, not null: callers read Content.ToString() before they
             // set a caption (MibelixRegelEdit's condition combo on construction).

@@ -9,8 +9,8 @@ namespace Mibelix.Syleno.Controls
         {
             // Values are set in the constructor as local values, so styles or themes cannot
             // override them.
-            FontSize = AldaTraettings.FONT_SIZE;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = MibelixControlSettings.FONT_SIZE;
+            FontFamily = MibelixControlSettings.FONT_FAMILY;
             // Tab focus is requested explicitly here.
             IsTabStop = true;
         }

@@ -9,8 +9,8 @@ namespace Mibelix.Syleno.Controls
             : base()
         {
             // Page-wide font so child controls inherit the shared family and size.
-            FontSize = AldaTraettings.FONT_SIZE;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = MibelixControlSettings.FONT_SIZE;
+            FontFamily = MibelixControlSettings.FONT_FAMILY;
 
         }
     }

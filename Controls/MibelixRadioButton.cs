@@ -7,15 +7,15 @@ namespace Mibelix.Syleno.Controls
         public MibelixRadioButton()
             : base()
         {
-            // Shared font, colours and style from AldaTraettings so all radio buttons look alike.
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            // Shared font, colours and style from MibelixControlSettings so all radio buttons look alike.
+            this.FontSize = MibelixControlSettings.FONT_SIZE;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY;
             this.IsTabStop = true;
             this.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
             this.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left;
-            this.Foreground = AldaTraettings.Foreground;
+            this.Foreground = MibelixControlSettings.Foreground;
             this.Background = System.Windows.Media.Brushes.Transparent;
-            this.BorderBrush = AldaTraettings.Foreground;
+            this.BorderBrush = MibelixControlSettings.Foreground;
 
             Style style = new Style();
             style.TargetType = typeof(System.Windows.Controls.RadioButton);

@@ -5,9 +5,9 @@ namespace Mibelix.Syleno.Controls
 
         public MibelixTabControl() : base ()
         {
-            // Font from AldaTraettings, so tabs match the other controls.
-            this.FontSize = AldaTraettings.FONT_SIZE ;
-            this.FontFamily = AldaTraettings.FONT_FAMILY ;
+            // Font from MibelixControlSettings, so tabs match the other controls.
+            this.FontSize = MibelixControlSettings.FONT_SIZE ;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY ;
             this.IsTabStop = true;
         }
     }

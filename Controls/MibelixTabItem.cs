@@ -6,8 +6,8 @@ namespace Mibelix.Syleno.Controls
             : base()
         {
             // Same shared font as the tab control.
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.FontSize = MibelixControlSettings.FONT_SIZE;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY;
             this.IsTabStop = true;
         } 
     }

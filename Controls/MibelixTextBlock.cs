@@ -9,8 +9,8 @@ namespace Mibelix.Syleno.Controls
         public MibelixTextBlock()
             : base()
         {
-            FontSize = AldaTraettings.FONT_SIZE;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = MibelixControlSettings.FONT_SIZE;
+            FontFamily = MibelixControlSettings.FONT_FAMILY;
 
             // Style based on "TextBlockStyle" when found; the font set above stays as local
             // values.
@@ -18,7 +18,7 @@ namespace Mibelix.Syleno.Controls
             style.TargetType = typeof(TextBlock);
             style.BasedOn = this.TryFindResource("TextBlockStyle") as Style;
             this.Style = style;
-            Foreground = AldaTraettings.Foreground;
+            Foreground = MibelixControlSettings.Foreground;
             this.Background = Brushes.Transparent;
 
         }
@@ -32,8 +32,8 @@ namespace Mibelix.Syleno.Controls
         public MibelixGridTextBlock()
             : base()
         {
-            FontSize = AldaTraettings.FONT_SIZE_GRID;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = MibelixControlSettings.FONT_SIZE_GRID;
+            FontFamily = MibelixControlSettings.FONT_FAMILY;
         }
     }
 
@@ -44,8 +44,8 @@ namespace Mibelix.Syleno.Controls
     {
         public MibelixAuswertungTextBlock() : base()
         {
-            FontSize = AldaTraettings.FONT_SIZE;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = MibelixControlSettings.FONT_SIZE;
+            FontFamily = MibelixControlSettings.FONT_FAMILY;
 
             Style style = new Style();
             style.TargetType = typeof(TextBlock);

@@ -8,8 +8,8 @@ namespace Mibelix.Syleno.Controls
         public MibelixTextBox()
             : base()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY ;
+            this.FontSize = MibelixControlSettings.FONT_SIZE;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY ;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             this.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
             this.IsTabStop = true;
@@ -31,8 +31,8 @@ namespace Mibelix.Syleno.Controls
         public MibelixGridTextBox()
             : base()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE_GRID;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.FontSize = MibelixControlSettings.FONT_SIZE_GRID;
+            this.FontFamily = MibelixControlSettings.FONT_FAMILY;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             this.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
             this.IsTabStop = true;

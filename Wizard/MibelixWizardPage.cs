@@ -24,8 +24,8 @@ namespace Mibelix.Syleno.Wizard
         public MibelixWizardPage()
             : base()
         {
-            FontSize = AldaTraettings.FONT_SIZE;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = MibelixControlSettings.FONT_SIZE;
+            FontFamily = MibelixControlSettings.FONT_FAMILY;
         }
 
         /// <summary>

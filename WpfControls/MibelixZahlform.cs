@@ -45,7 +45,7 @@ namespace Mibelix.Syleno.WpfControls
 
         private static TextBox Feld()
         {
-            return new TextBox { IsReadOnly = true, Margin = new Thickness(0, 2, 0, 2), FontFamily = AldaTraettings.FONT_FAMILY, FontSize = AldaTraettings.FONT_SIZE };
+            return new TextBox { IsReadOnly = true, Margin = new Thickness(0, 2, 0, 2), FontFamily = MibelixControlSettings.FONT_FAMILY, FontSize = MibelixControlSettings.FONT_SIZE };
         }
 
         private static void Zeile(Grid grd, int row, string sText, TextBox txt)

@@ -4,9 +4,10 @@ using System.Windows.Media;
 namespace Mibelix.Syleno.Controls
 {
     /// <summary>
-    /// The fonts and the text colour every Mibelix control takes in its constructor.
+    /// The fonts and the text colour every Mibelix control takes in its constructor; the program's
+    /// start and the analysis read and set them here.
     /// </summary>
-    public static class AldaTraettings
+    public static class MibelixControlSettings
     {
         public static FontFamily FONT_FAMILY = new FontFamily("Segoe UI");
         public static double FONT_SIZE = 12;
@@ -15,18 +16,6 @@ namespace Mibelix.Syleno.Controls
         /// </summary>
         public static double FONT_SIZE_GRID = 12;
         public static Brush Foreground = SystemColors.ControlTextBrush;
-    }
-
-    /// <summary>
-    /// What the program's start and the analysis read and set of the controls' look; the values
-    /// live in AldaTraettings.
-    /// </summary>
-    public static class MibelixControlSettings
-    {
-        public static Brush Foreground
-        {
-            get { return AldaTraettings.Foreground; }
-        }
 
         /// <summary>
         /// Grid controls made from now on use this size; 0 (no option stored) keeps the current
@@ -34,7 +23,7 @@ namespace Mibelix.Syleno.Controls
         /// </summary>
         public static void SetGridFontSize(int iSize)
         {
-            if (iSize > 0) AldaTraettings.FONT_SIZE_GRID = iSize;
+            if (iSize > 0) FONT_SIZE_GRID = iSize;
         }
     }
 }
