@@ -314,8 +314,8 @@ namespace Mibelix.Syleno.Hbci
         private void ParseUmsaetzeDIBUM(MibelixHbciAuftrag Auftr, MibelixSegment seg)
         {
             List<MibelixUmsatz> umsaetze = new List<MibelixUmsatz>();
-            string Sali = "";
-            string Alfsaldo = "";
+            string anfangsKennung = "";
+            string anfangsWert = "";
             for (int ii = 0; ii < seg.Elemente.Count; ii++)
             {
 
@@ -323,32 +323,32 @@ namespace Mibelix.Syleno.Hbci
                 {
                     case 5:
                         string[] Zerlegt = seg.Elemente[ii].Value.Split(new char[] { ':' });
-                        Sali = Zerlegt[0];
-                        Alfsaldo = Zerlegt[1];
+                        anfangsKennung = Zerlegt[0];
+                        anfangsWert = Zerlegt[1];
                         break;
                     default:
                         // Fields in a booking: 0 amount, 1 mark, 2 value date, 3 booking date, 4
                         // purpose text; fewer than five fields throws.
                         if (seg.Elemente[ii].Position > 5)
                         {
-                            string Strg1 = seg.Elemente[ii].Value;
-                            string[] ZR = Strg1.Split(new char[] { ':' });
+                            string buchung = seg.Elemente[ii].Value;
+                            string[] felder = buchung.Split(new char[] { ':' });
                             
 
-                            MibelixUmsatz UEberweisungN = new MibelixUmsatz();
+                            MibelixUmsatz umsatz = new MibelixUmsatz();
 
-                            UEberweisungN.AnfangsSaldo.Kennung = Sali;
-                            UEberweisungN.AnfangsSaldo.Wert = Alfsaldo;
+                            umsatz.AnfangsSaldo.Kennung = anfangsKennung;
+                            umsatz.AnfangsSaldo.Wert = anfangsWert;
 
-                            UEberweisungN.Betrag.Wert = ZR[0];
-                            UEberweisungN.Betrag.Kennung = ZR[1];
-                            UEberweisungN.Buchungsdatum = ZR[3];
-                            UEberweisungN.Wertstellungsdatum = ZR[2];
+                            umsatz.Betrag.Wert = felder[0];
+                            umsatz.Betrag.Kennung = felder[1];
+                            umsatz.Buchungsdatum = felder[3];
+                            umsatz.Wertstellungsdatum = felder[2];
 
-                            UEberweisungN.VWZ.Add(ZR[4]);
+                            umsatz.VWZ.Add(felder[4]);
 
 
-                            umsaetze.Add(UEberweisungN);
+                            umsaetze.Add(umsatz);
                         }
                         break;
                 }
@@ -364,8 +364,8 @@ namespace Mibelix.Syleno.Hbci
         private void ParseUmsaetzeDIKKU(MibelixHbciAuftrag Auftr, MibelixSegment seg)
         {
             List<MibelixUmsatz> umsaetze = new List<MibelixUmsatz>();
-            string Sali = "";
-            string Alfsaldo = "";
+            string anfangsKennung = "";
+            string anfangsWert = "";
             for (int ii = 0; ii < seg.Elemente.Count; ii++)
             {
 
@@ -373,30 +373,30 @@ namespace Mibelix.Syleno.Hbci
                 {
                     case 4:
                         string[] Zerlegt = seg.Elemente[ii].Value.Split(new char[] { ':' });
-                        Sali = Zerlegt[0];
-                        Alfsaldo = Zerlegt[1];
+                        anfangsKennung = Zerlegt[0];
+                        anfangsWert = Zerlegt[1];
                         break;
                     default:
                         if (seg.Elemente[ii].Position > 6)
                         {
-                            string Strg1 = seg.Elemente[ii].Value;
-                            string[] ZR = Strg1.Split(new char[] { ':' });
+                            string buchung = seg.Elemente[ii].Value;
+                            string[] felder = buchung.Split(new char[] { ':' });
 
 
-                            MibelixUmsatz UEberweisungN = new MibelixUmsatz();
+                            MibelixUmsatz umsatz = new MibelixUmsatz();
 
-                            UEberweisungN.AnfangsSaldo.Kennung = Sali;
-                            UEberweisungN.AnfangsSaldo.Wert = Alfsaldo;
+                            umsatz.AnfangsSaldo.Kennung = anfangsKennung;
+                            umsatz.AnfangsSaldo.Wert = anfangsWert;
 
-                            UEberweisungN.Betrag.Wert = ZR[8];
-                            UEberweisungN.Betrag.Kennung = ZR[10];
-                            UEberweisungN.Buchungsdatum = ZR[2];
-                            UEberweisungN.Wertstellungsdatum = ZR[1];
+                            umsatz.Betrag.Wert = felder[8];
+                            umsatz.Betrag.Kennung = felder[10];
+                            umsatz.Buchungsdatum = felder[2];
+                            umsatz.Wertstellungsdatum = felder[1];
 
-                            UEberweisungN.VWZ.Add(ZR[12]);
-                            UEberweisungN.Name.Add(ZR[11]);
+                            umsatz.VWZ.Add(felder[12]);
+                            umsatz.Name.Add(felder[11]);
 
-                            umsaetze.Add(UEberweisungN);
+                            umsaetze.Add(umsatz);
                         }
                         break;
                 }
