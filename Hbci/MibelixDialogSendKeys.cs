@@ -51,8 +51,8 @@ namespace Mibelix.Syleno.Hbci
         /// </summary>
         public override void ResponseReceived(byte[] data, string msg, MibelixHbciAuftrag Auftr)
         {
-            MibelixResponse Msg0 = new MibelixResponse();
-            Msg0.ParseResponse(data, Auftr, this);
+            MibelixResponse Resp = new MibelixResponse();
+            Resp.ParseResponse(data, Auftr, this);
             if (SendData.NachrichtenNr == 1)
             {
                 if (Zugang.BLZ == "70020270" && Auftr.Status == MibelixHbciStatus.Error)
