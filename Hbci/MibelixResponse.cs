@@ -580,8 +580,7 @@ namespace Mibelix.Syleno.Hbci
         private string GetUtf8String(string StringToConvert)
         {
             byte[] utf8Bytes = System.Text.Encoding.UTF8.GetBytes(StringToConvert);
-            string Neu = System.Text.Encoding.UTF8.GetString(utf8Bytes);
-            return Neu;
+            return System.Text.Encoding.UTF8.GetString(utf8Bytes);
         }
 
         
