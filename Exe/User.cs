@@ -480,7 +480,7 @@ namespace Mibelix.Syleno.Exe
 
         private static void MakeBackup()
         {
-            string souceFile = "", destFile = "";
+            string sourceFile = "", destFile = "";
             MibelixProgress prog = new MibelixProgress();
             try
             {
@@ -531,8 +531,8 @@ namespace Mibelix.Syleno.Exe
                     {
                         Log.Add("MakeBackup: Backup erstellen");
                         prog.Show("Backup", "Backup wird erstellt...", false);
-                        souceFile = clsDb.DatenbankName(UserId);
-                        string fn = Path.GetFileName(souceFile);
+                        sourceFile = clsDb.DatenbankName(UserId);
+                        string fn = Path.GetFileName(sourceFile);
                         // The backup file name is the database file name followed by ".BK" and the
                         // slot number. Any existing file with that name is deleted first, because
                         // File.Copy does not overwrite.
@@ -543,7 +543,7 @@ namespace Mibelix.Syleno.Exe
                             File.Delete(destFile);
                         }
                         Log.Add("MakeBackup: Backup-Datei: " + destFile);
-                        File.Copy(souceFile, destFile);
+                        File.Copy(sourceFile, destFile);
                         prog.Close();
                     }
                 }
