@@ -992,20 +992,20 @@ namespace Mibelix.Syleno.Exe
         private static void CheckManualBackup()
         {
             Log.Add("CheckManualBackup: Start");
-            string okay = MibelixOption.GetSetting(MibelixOption.mibelixSettings.gBackupLastMan);
-            Log.Add("CheckManualBackup: BackupWarn = " + okay);
-            int x = MibelixProcs.StringToInt(okay);
+            string setting = MibelixOption.GetSetting(MibelixOption.mibelixSettings.gBackupLastMan);
+            Log.Add("CheckManualBackup: BackupWarn = " + setting);
+            int x = MibelixProcs.StringToInt(setting);
             Log.Add("CheckManualBackup: x = " + x.ToString());
             // A warning interval of 0 or less turns the manual-backup reminder off.
             if (x > 0)
             {
-                okay = MibelixOption.GetSetting(MibelixOption.mibelixSettings.gBackupManLast);
-                Log.Add("CheckManualBackup: BackupManLast = " + okay);
+                setting = MibelixOption.GetSetting(MibelixOption.mibelixSettings.gBackupManLast);
+                Log.Add("CheckManualBackup: BackupManLast = " + setting);
                 // A valid last-backup date is 8 characters long. If the date is missing or
                 // malformed, today is stored instead, so the next warning comes x days from now.
-                if (okay.Length == 8)
+                if (setting.Length == 8)
                 {
-                    DateTime manLast = MibelixProcs.ConvHbci2Date(okay);
+                    DateTime manLast = MibelixProcs.ConvHbci2Date(setting);
                     if (!MibelixOption.Flag.BackupWarn)
                     {
                         MibelixOption.Flag.BackupWarn = true;
@@ -1040,9 +1040,9 @@ namespace Mibelix.Syleno.Exe
                 }
                 else
                 {
-                    okay = MibelixProcs.TodayHbci();
-                    Log.Add("CheckManualBackup: SetDate " + okay);
-                    MibelixOption.SetSetting(MibelixOption.mibelixSettings.gBackupManLast, okay);
+                    setting = MibelixProcs.TodayHbci();
+                    Log.Add("CheckManualBackup: SetDate " + setting);
+                    MibelixOption.SetSetting(MibelixOption.mibelixSettings.gBackupManLast, setting);
                 }
             }
         }
