@@ -952,12 +952,12 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
 
         if (width / Buttons < 160) {
 
-            var wi2 = width / Buttons;
+            var buttonWidth = width / Buttons;
 
             for (var i = 1; i < spTB.Children.Count - 1; i++) {
 
                 MibelixButton btn = (MibelixButton)spTB.Children[i];
-                btn.Width = wi2;
+                btn.Width = buttonWidth;
 
             }
 
