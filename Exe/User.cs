@@ -710,7 +710,7 @@ namespace Mibelix.Syleno.Exe
                     // 900 is the schema version this program expects. Lower versions are
                     // converted, and stopping the conversion aborts the login. Higher versions
                     // only warn, and the user may choose to continue.
-                    if (dbVersion < 900)
+                    if (dbVersion < clsDbConvert.DB_VERSION)
                     {
                         if (!clsDbConvert.Convert(dbVersion))
                         {
@@ -718,7 +718,7 @@ namespace Mibelix.Syleno.Exe
                             return false;
                         }
                     }
-                    else if (dbVersion > 900)
+                    else if (dbVersion > clsDbConvert.DB_VERSION)
                     {
                         Log.Add("DbVersoin aktueller als Programm");
 
