@@ -480,7 +480,7 @@ namespace Mibelix.Syleno.Exe
 
         private static void MakeBackup()
         {
-            string souceFile = "", destFile = "";
+            string sourceFile = "", destFile = "";
             MibelixProgress prog = new MibelixProgress();
             try
             {
@@ -531,8 +531,8 @@ namespace Mibelix.Syleno.Exe
                     {
                         Log.Add("MakeBackup: Backup erstellen");
                         prog.Show("Backup", "Backup wird erstellt...", false);
-                        souceFile = clsDb.DatenbankName(UserId);
-                        string fn = Path.GetFileName(souceFile);
+                        sourceFile = clsDb.DatenbankName(UserId);
+                        string fn = Path.GetFileName(sourceFile);
                         // The backup file name is the database file name followed by ".BK" and the
                         // slot number. Any existing file with that name is deleted first, because
                         // File.Copy does not overwrite.
@@ -543,7 +543,7 @@ namespace Mibelix.Syleno.Exe
                             File.Delete(destFile);
                         }
                         Log.Add("MakeBackup: Backup-Datei: " + destFile);
-                        File.Copy(souceFile, destFile);
+                        File.Copy(sourceFile, destFile);
                         prog.Close();
                     }
                 }
@@ -710,7 +710,7 @@ namespace Mibelix.Syleno.Exe
                     // 900 is the schema version this program expects. Lower versions are
                     // converted, and stopping the conversion aborts the login. Higher versions
                     // only warn, and the user may choose to continue.
-                    if (dbVersion < 900)
+                    if (dbVersion < clsDbConvert.DB_VERSION)
                     {
                         if (!clsDbConvert.Convert(dbVersion))
                         {
@@ -718,7 +718,7 @@ namespace Mibelix.Syleno.Exe
                             return false;
                         }
                     }
-                    else if (dbVersion > 900)
+                    else if (dbVersion > clsDbConvert.DB_VERSION)
                     {
                         Log.Add("DbVersoin aktueller als Programm");
 
@@ -992,20 +992,20 @@ namespace Mibelix.Syleno.Exe
         private static void CheckManualBackup()
         {
             Log.Add("CheckManualBackup: Start");
-            string okay = MibelixOption.GetSetting(MibelixOption.mibelixSettings.gBackupLastMan);
-            Log.Add("CheckManualBackup: BackupWarn = " + okay);
-            int x = MibelixProcs.StringToInt(okay);
+            string setting = MibelixOption.GetSetting(MibelixOption.mibelixSettings.gBackupLastMan);
+            Log.Add("CheckManualBackup: BackupWarn = " + setting);
+            int x = MibelixProcs.StringToInt(setting);
             Log.Add("CheckManualBackup: x = " + x.ToString());
             // A warning interval of 0 or less turns the manual-backup reminder off.
             if (x > 0)
             {
-                okay = MibelixOption.GetSetting(MibelixOption.mibelixSettings.gBackupManLast);
-                Log.Add("CheckManualBackup: BackupManLast = " + okay);
+                setting = MibelixOption.GetSetting(MibelixOption.mibelixSettings.gBackupManLast);
+                Log.Add("CheckManualBackup: BackupManLast = " + setting);
                 // A valid last-backup date is 8 characters long. If the date is missing or
                 // malformed, today is stored instead, so the next warning comes x days from now.
-                if (okay.Length == 8)
+                if (setting.Length == 8)
                 {
-                    DateTime manLast = MibelixProcs.ConvHbci2Date(okay);
+                    DateTime manLast = MibelixProcs.ConvHbci2Date(setting);
                     if (!MibelixOption.Flag.BackupWarn)
                     {
                         MibelixOption.Flag.BackupWarn = true;
@@ -1040,9 +1040,9 @@ namespace Mibelix.Syleno.Exe
                 }
                 else
                 {
-                    okay = MibelixProcs.TodayHbci();
-                    Log.Add("CheckManualBackup: SetDate " + okay);
-                    MibelixOption.SetSetting(MibelixOption.mibelixSettings.gBackupManLast, okay);
+                    setting = MibelixProcs.TodayHbci();
+                    Log.Add("CheckManualBackup: SetDate " + setting);
+                    MibelixOption.SetSetting(MibelixOption.mibelixSettings.gBackupManLast, setting);
                 }
             }
         }
