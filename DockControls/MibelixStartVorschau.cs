@@ -47,12 +47,12 @@ namespace Mibelix.Syleno.DockControls {
                 Clear();
                 // Items are rebuilt from the serializer for this page's key, so this must run
                 // before AddControlsToItems, which matches controls to items by list index.
-                List<DockBar> collectBaranMibelixDataGridrMibelixSerializer9 = MibelixOption.Serializer.DockBars(Key); // Collectionbarn aus der XML-Datei holen.
-                if (collectBaranMibelixDataGridrMibelixSerializer9 == null) {
+                List<DockBar> bars = MibelixOption.Serializer.DockBars(Key); // Collectionbarn aus der XML-Datei holen.
+                if (bars == null) {
                     System.Windows.MessageBox.Show("Serializer.Dockbars für " + Key + " gibt NULL zurück.", "Dockbar.LoadLayout");
                     return;
                 }
-                foreach (var db in collectBaranMibelixDataGridrMibelixSerializer9) {
+                foreach (var db in bars) {
                     MibelixVorschauItem item = new MibelixVorschauItem {
                         Key = db.Key,
                         Title = db.Titel,
@@ -82,13 +82,13 @@ namespace Mibelix.Syleno.DockControls {
 
         public bool EigeneVorlage() {
             try {
-                List<DockBar> collectBaranMibelixDataGridrMibelixSerializer9 = MibelixOption.Serializer.DockBars("UebersichtEigeneVorlage"); // Collectionbarn aus der XML-Datei holen.
+                List<DockBar> bars = MibelixOption.Serializer.DockBars("UebersichtEigeneVorlage"); // Collectionbarn aus der XML-Datei holen.
                 // Only the first entry's title is checked, so an empty list would throw here and
                 // end up in the catch, which returns false.
-                if (collectBaranMibelixDataGridrMibelixSerializer9 == null || string.IsNullOrEmpty(collectBaranMibelixDataGridrMibelixSerializer9[0].Titel)) {
+                if (bars == null || string.IsNullOrEmpty(bars[0].Titel)) {
                     return false;
                 }
-                foreach (var db in collectBaranMibelixDataGridrMibelixSerializer9) {
+                foreach (var db in bars) {
                     // Items are matched by key; a stored key without a matching item is skipped
                     // inside SetItemBySerializer.
                     MibelixVorschauItem item = this.ItemByKey(db.Key);
@@ -465,12 +465,12 @@ namespace Mibelix.Syleno.DockControls {
 
         public void ReLoadLayout() {
             try {
-                List<DockBar> collectBaranMibelixDataGridrMibelixSerializer9 = MibelixOption.Serializer.DockBars(Key); // Collectionbarn aus der XML-Datei holen.
-                if (collectBaranMibelixDataGridrMibelixSerializer9 == null) {
+                List<DockBar> bars = MibelixOption.Serializer.DockBars(Key); // Collectionbarn aus der XML-Datei holen.
+                if (bars == null) {
                     System.Windows.MessageBox.Show("Serializer.Dockbars für " + Key + " gibt NULL zurück.", "Dockbar.LoadLayout");
                     return;
                 }
-                foreach (var db in collectBaranMibelixDataGridrMibelixSerializer9) {
+                foreach (var db in bars) {
                     MibelixVorschauItem item = this.ItemByKey(db.Key);
                     this.SetItemBySerializer(item, db);
                     
