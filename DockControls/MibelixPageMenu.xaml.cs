@@ -152,13 +152,13 @@ namespace Mibelix.Syleno.DockControls {
             this.Resize(this.ActualHeight, this.ActualWidth);
         }
         private void AddItem(string text, string key) {
-            MibelixMenuItem nu = new MibelixMenuItem();
-            nu.Text = text;
-            nu.Key = key;
-            nu.Page = this.mPageColor;
-            nu.Click += new MibelixMenuItem.ClickDel(this.Menu_Click);
+            MibelixMenuItem item = new MibelixMenuItem();
+            item.Text = text;
+            item.Key = key;
+            item.Page = this.mPageColor;
+            item.Click += new MibelixMenuItem.ClickDel(this.Menu_Click);
             
-            this.spMenu.Children.Add(nu);
+            this.spMenu.Children.Add(item);
         }
         private void Resize(double newHeight, double newWidth) {
             bool size1 = false;
