@@ -25,7 +25,7 @@ namespace Mibelix.Syleno.Backup
 
 		public static bool BackupSingleDB()
 		{
-			bool bUnc = false;
+			bool bCmp = false;
 
 			// SQL Server databases in manual or backup mode are backed up on the server instead of
 			// copied as a file. Saving all data forces the file copy path.
@@ -59,24 +59,24 @@ namespace Mibelix.Syleno.Backup
 						// Compression is tried with Zip2 first and falls back to CompressFile on
 						// failure or exception. The uncompressed copy is deleted only after one
 						// method succeeds and option 2 is set.
-						bUnc = Zippen.Zip2( Global.gDateiname + ".zip", Global.gDateiname );
+						bCmp = Zippen.Zip2( Global.gDateiname + ".zip", Global.gDateiname );
 						if ( sw != null )
 							sw.WriteLine( Global.gsInfo );
 
-						if ( ! bUnc )
+						if ( ! bCmp )
 						{
 							WriteProgress( "Datenbank wird komprimiert (CompressFile)", false );
-							bUnc = Zippen.CompressFile( Global.gDateiname + ".zip", Global.gDateiname );
+							bCmp = Zippen.CompressFile( Global.gDateiname + ".zip", Global.gDateiname );
 						}
 					}
 					catch ( Exception ex )
 					{
 						WriteProgress( "Catch: Datenbank wird komprimiert (CompressFile)", false );
-						bUnc = Zippen.CompressFile( Global.gDateiname + ".zip", Global.gDateiname );
-						if ( ! bUnc )
+						bCmp = Zippen.CompressFile( Global.gDateiname + ".zip", Global.gDateiname );
+						if ( ! bCmp )
 							WriteProgress( "Ein Fehler ist aufgetreten" + Environment.NewLine + ex.ToString(), false );
 					}
-					if ( bUnc )
+					if ( bCmp )
 					{
 						WriteProgress( "Komprimieren erfolgreich", false, false );
 						if (Global.gOption2)
@@ -980,9 +980,9 @@ namespace Mibelix.Syleno.Backup
 		/// </summary>
 		/// <param name="sFrom">Verzeichnis (FileSystem) mit Quell-Dateien</param>
 		/// <param name="sTo">Verzeichnis (Filesystem) wohin die Dateien kopiert werden.</param>
-		/// <param name="sPatten">Typ der zu kopierenden Dateien.</param>
+		/// <param name="sPattern">Typ der zu kopierenden Dateien.</param>
 		/// <returns>Anzahl der kopierten Dateien.</returns>
-		private static int CopyDirectoryFiles( string sFrom, string sTo, string sPatten = "*.*", string sPatternIgnore = "" )
+		private static int CopyDirectoryFiles( string sFrom, string sTo, string sPattern = "*.*", string sPatternIgnore = "" )
 		{
 			if ( !Directory.Exists( sFrom ) )
 				return 0;
@@ -1006,7 +1006,7 @@ namespace Mibelix.Syleno.Backup
 				lIgnore = sPatternIgnore.Split( '|' ).ToList();
 
 			//Dateien im aktuellen Verzeichnis kopieren
-			foreach ( string s in Directory.GetFiles( sFrom, sPatten ) )
+			foreach ( string s in Directory.GetFiles( sFrom, sPattern ) )
 			{
 				try
 				{
@@ -1059,7 +1059,7 @@ namespace Mibelix.Syleno.Backup
 					// itself recursively. The Substring calls just drop the trailing backslash (14
 					// and 10 characters).
 					if (d.IndexOf( "SyleNoSicherung\\".Substring( 0, 14 ) ) < 0 && d.IndexOf( "SyleNoUmzug\\".Substring( 0, 10 ) ) < 0)
-						CopyDirectoryFiles( d, Datei, sPatten, sPatternIgnore );
+						CopyDirectoryFiles( d, Datei, sPattern, sPatternIgnore );
 				}
 			}
 			// This returns the shared counter mAnz, not a count for this call. Nested calls add
