@@ -163,7 +163,7 @@ namespace Mibelix.Syleno.Login
 
         private bool OpenDB(Db.Connection db, string path, string pwd1, string pwd2)
         {
-            bool bo = false;
+            bool bRet = false;
 
             if (db != null) db.Close();
 
@@ -177,7 +177,7 @@ namespace Mibelix.Syleno.Login
                 default: return false;
             }
 
-            return bo;
+            return bRet;
         }
 
         /// <summary>
