@@ -325,8 +325,8 @@ namespace Mibelix.Syleno.DockControls {
             }
             MibelixOption.Setting.StartGrid1 = this.AnzeigeGrid1.ToString();
             MibelixOption.Setting.StartGrid2 = this.AnzeigeGrid2.ToString();
-            MibelixOption.Setting.StartMonate1 = (int)this.Monate1;
-            MibelixOption.Setting.StartMonate2 = (int)this.Monate2;
+            MibelixOption.Setting.StartMonate1 = this.Monate1;
+            MibelixOption.Setting.StartMonate2 = this.Monate2;
             MibelixOption.Setting.StartBreiteLinks = this.BreiteColumn1;
             MibelixOption.Setting.StartBreiteColumn2 = this.BreiteColumn2;
         }

@@ -109,7 +109,7 @@ namespace Mibelix.Syleno.Login
             if (res == System.Windows.MessageBoxResult.Yes)
             {
                 // Only the user entry is removed; no database file is deleted here.
-                UserList.Delete((int)User.UserID);
+                UserList.Delete(User.UserID);
                 Deleted = true;
                 this.Result = false;
                 Close();
@@ -136,7 +136,7 @@ namespace Mibelix.Syleno.Login
                 Db.Connection conn = null;
                 // FindUser opens conn through the ref parameter; it is closed only when a record
                 // is found.
-                Db.RecordSet rs = Procs.FindUser(ref conn, (int)User.UserID);
+                Db.RecordSet rs = Procs.FindUser(ref conn, User.UserID);
 
                 string SylenoPath = Option.MibelixOption.GetSetting(Option.MibelixOption.mibelixSettings.Basispfad);
                 if (rs != null)

@@ -256,7 +256,7 @@ namespace Mibelix.Syleno.Login
 
                 // The user record is removed before any file question; declining the file deletion
                 // still leaves the user deleted.
-                UserList.Delete((int)User.UserID);
+                UserList.Delete(User.UserID);
 
                 // Datenbank löschen wenn nur ein Benutzer in dieser Datenbank ist
                 if (!User.Eingeschr && System.IO.File.Exists(User.DbPath))

@@ -812,7 +812,7 @@ namespace Mibelix.Syleno.Support
                         sUser = rs.GetValue("Name").Replace("\t","");
                         sPath = rs.GetValue("Pfad");
                         sOption = rs.GetValue("INIDatei");
-                        iUserID = (int)rs.GetLong("UserID");
+                        iUserID = rs.GetLong("UserID");
                         switch (rs.GetLong("BenutzerTyp"))
                         {
                             case BENUTZERTYP_ADMIN:
@@ -859,7 +859,7 @@ namespace Mibelix.Syleno.Support
         private void ReadUsersFromDB(RecordSet rs , string root)
         {
             Log("ReadUsersFromDB");
-            int iuid = (int)rs.GetLong("UserID");
+            int iuid = rs.GetLong("UserID");
             string sName = rs.GetValue("Name").Trim();
             string sPath = MibelixOption.GetFullPath(root, rs.GetValue("Pfad"));
             bool bAktiv = rs.GetBool("Aktiv");
