@@ -925,8 +925,7 @@ namespace ConvertTo8
 
       public DockBar DockByKey(List<DockBar> dbs, string key)
       {
-         DockBar db = dbs.Where(it => it.Key == key).FirstOrDefault();
-         return db;
+         return dbs.Where(it => it.Key == key).FirstOrDefault();
       }
 
       private bool GetFlag(string iniFile, string section, string key, bool standard = false)

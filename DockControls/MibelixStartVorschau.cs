@@ -296,8 +296,7 @@ namespace Mibelix.Syleno.DockControls {
             item.State = DockState.Open;
         }
         private MibelixVorschauItem ItemByKey(string key) {
-            var item = (from el in this.VorschauItems where el.Key == key select el).FirstOrDefault();
-            return item;
+            return (from el in this.VorschauItems where el.Key == key select el).FirstOrDefault();
         }
         /// <summary>
         /// Copies an item's position, alignment, height and state into the stored "Uebersicht" dock

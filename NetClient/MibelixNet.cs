@@ -868,9 +868,7 @@ namespace Mibelix.Syleno.NetClient
             bank.BankID = BankID;
             EbicsContact contact = clsEbics.EbicsLeseKontakt(bank);
 
-            bool Success = EbicsChangePasswordForm.ChangePassword(Global.frmConn, "PIN ändern", contact);
-
-            return Success;
+            return EbicsChangePasswordForm.ChangePassword(Global.frmConn, "PIN ändern", contact);
         }
 
         public void PrintIniBrief(int BankID)
