@@ -171,9 +171,9 @@ namespace Mibelix.Syleno.Login
 
             switch (db.State())
             {
-                case 0: return false;
-                case 1: return true;
-                case 2: break;
+                case Db.Connection.ConnectionStates.odbcNone: return false;
+                case Db.Connection.ConnectionStates.odbcOpen: return true;
+                case Db.Connection.ConnectionStates.odbcNeedLogon: break;
                 default: return false;
             }
 

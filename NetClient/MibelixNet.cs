@@ -207,7 +207,7 @@ namespace Mibelix.Syleno.NetClient
                         if (bank.BankID != 0)
                         {
                             RecordSet bankdaten = new RecordSet("SELECT * FROM BankDaten WHERE ID = " + kontodaten.BankID, Global.DbConn);
-                            if (bankdaten.State() == 1)
+                            if (bankdaten.State() == RecordSet.adStateOpen)
                             {
                                 bank.BankName = bankdaten.GetValue("BankName");
                                 bank.Modus = (HbSecModus)bankdaten.GetLong("Sicherheitsmodus");

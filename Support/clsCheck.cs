@@ -770,7 +770,7 @@ namespace Mibelix.Syleno.Support
                 if (OpenUserDB(ref conn, sFile + USERDB9))
                 {
                     RecordSet rs = new RecordSet("SELECT * FROM UserDaten ORDER BY UserId",conn);
-                    if (rs.State() != 1)
+                    if (rs.State() != RecordSet.adStateOpen)
                     {
                         WriteText("Konnte Benutzerdaten nicht öffnen: " + sFile + USERDB9);
                         return;
