@@ -163,7 +163,7 @@ namespace Mibelix.Syleno.Login
 
         private bool OpenDB(Db.Connection db, string path, string pwd1, string pwd2)
         {
-            bool bo = false;
+            bool bRet = false;
 
             if (db != null) db.Close();
 
@@ -171,13 +171,13 @@ namespace Mibelix.Syleno.Login
 
             switch (db.State())
             {
-                case 0: return false;
-                case 1: return true;
-                case 2: break;
+                case Db.Connection.ConnectionStates.odbcNone: return false;
+                case Db.Connection.ConnectionStates.odbcOpen: return true;
+                case Db.Connection.ConnectionStates.odbcNeedLogon: break;
                 default: return false;
             }
 
-            return bo;
+            return bRet;
         }
 
         /// <summary>
