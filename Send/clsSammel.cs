@@ -244,7 +244,7 @@ namespace Mibelix.Syleno.Send
 
 
 
-            // 03.03.2025 - #319 Multi-Xml-Sammelauftrag: senden
+            // 03.03.2025 - Multi-Xml-Sammelauftrag: senden
             string memo = rs.GetValue("Memo");
 
             // neu 03.03.2025 - wird von paindesc benötigt (für TAN)
