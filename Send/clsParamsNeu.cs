@@ -173,7 +173,7 @@ namespace Mibelix.Syleno.Send
                      rsKonten.SetLong("KontoTyp", 1);
                      // Every new account gets journal and transfer rights. Each business
                      // transaction code in GVs adds one right.
-                     int nAbruf = (int)(consts.USEQ_Journal | consts.USEQ_Transfer);
+                     int nAbruf = consts.USEQ_Journal | consts.USEQ_Transfer;
                      if(GVs.Contains("HKCDB")) nAbruf += (int)clsGVCode.darfSammler;
                      if(GVs.Contains("HKCSB")) nAbruf += (int)clsGVCode.darfDauerauftrag;
                      rsKonten.SetLong("Abruf", nAbruf);

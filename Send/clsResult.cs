@@ -633,7 +633,7 @@ namespace Mibelix.Syleno.Send
 				{
 					// Alte Buchungen bei Erfolg löschen:
 					Log.Add("  Alte Einträge löschen");
-					Global.Db.Execute("DELETE FROM OffeneUmsätze WHERE KontoID = " + KontoID.ToString() + " AND Typ = " + ((int)Global.TypeOpenUmsatz).ToString());
+					Global.Db.Execute("DELETE FROM OffeneUmsätze WHERE KontoID = " + KontoID.ToString() + " AND Typ = " + Global.TypeOpenUmsatz.ToString());
 				}
 
 				if (isCamt)
@@ -664,7 +664,7 @@ namespace Mibelix.Syleno.Send
 							rstOffen.AddNew();
 							offeneUmsätzeID++;
 							rstOffen.SetLong("ID", offeneUmsätzeID);
-							rstOffen.SetLong("Typ", ((int)Global.TypeOpenUmsatz));
+							rstOffen.SetLong("Typ", Global.TypeOpenUmsatz);
 							rstOffen.SetLong("Status", 0);
 							rstOffen.SetLong("KontoID", KontoID);
 							// CAMT provides IBAN and BIC, while MT942 provides account number and
@@ -1268,7 +1268,7 @@ namespace Mibelix.Syleno.Send
 			string ret = "";
 			// The statement root is read from the Daten table. If it is empty or equals "root",
 			// the configured root folder is used.
-			RecordSet rsBestand = new RecordSet("SELECT * FROM Daten WHERE Typ = " + ((int)Global.TypeDaten).ToString(), Global.Db);
+			RecordSet rsBestand = new RecordSet("SELECT * FROM Daten WHERE Typ = " + Global.TypeDaten.ToString(), Global.Db);
 			if (rsBestand.EOF == false)
 			{
 				ret = rsBestand.GetValue("Daten");
