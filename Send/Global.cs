@@ -132,8 +132,7 @@ namespace Mibelix.Syleno.Send
             // program.
             Assembly assembly = Assembly.GetExecutingAssembly();
             FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(assembly.Location);
-            string sVersion = fvi.ProductVersion;
-            return sVersion;
+            return fvi.ProductVersion;
         }
 
         public static void ShowNewConnWin(eSendModus modus, bool bNurAbruf = false)

@@ -156,8 +156,7 @@ namespace Mibelix.Syleno.Send.Classes
 
                 Sam.Close();
 
-                string sXml = sepa.GenerateXMLSammel(pain, false);
-                return sXml;
+                return sepa.GenerateXMLSammel(pain, false);
             }
             catch (Exception ex)
             {
