@@ -650,8 +650,8 @@ namespace Mibelix.Syleno.Send
                                 }
                                 // Init takes a ref flag, so a local is needed. It runs after any
                                 // successful fetch, even when no name was chosen.
-                                bool X = true;
-                                Global.Hb.Init(ref X);
+                                bool bDialog = true;
+                                Global.Hb.Init(ref bDialog);
                             }
                             else
                             {
@@ -722,8 +722,8 @@ namespace Mibelix.Syleno.Send
 
                                     }
                                 }
-                                bool X = true;
-                                Global.Hb.Init(ref X);
+                                bool bDialog = true;
+                                Global.Hb.Init(ref bDialog);
                             }
                             else
                             {
