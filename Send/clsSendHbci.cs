@@ -85,7 +85,7 @@ namespace Mibelix.Syleno.Send
                                 // Both codes mean the connection failed. The bank directory is
                                 // tried first, and the URL from the BPD is offered only when no
                                 // new address was accepted there.
-                                if (Global.LastErrorCode == 20912 || Global.LastErrorCode == 19999)
+                                if (Global.LastErrorCode == Global.ERR_NEW_URL || Global.LastErrorCode == Global.ERR_SOCKET)
                                 {
                                     if (!CheckNewUrl(Bank))
                                     {
@@ -99,7 +99,7 @@ namespace Mibelix.Syleno.Send
                                         // This code is cleared, so it no longer counts as a
                                         // failure. The only reaction to it is the offer of a URL
                                         // taken from the BPD.
-                                        case 19998:
+                                        case Global.ERR_NEW_BPD_URL:
                                             Global.LastErrorCode = 0;
                                             CheckNewBpdUrl(Bank);
                                             break;
@@ -146,7 +146,7 @@ namespace Mibelix.Syleno.Send
                         // Nothing was sent (e.g. 9942, wrong PIN): the run has failed, and the orders
                         // stay open.
                         bError = true;
-                        if (Global.LastErrorCode == 20912 || Global.LastErrorCode == 19999)
+                        if (Global.LastErrorCode == Global.ERR_NEW_URL || Global.LastErrorCode == Global.ERR_SOCKET)
                         {
                             CheckNewUrl(Bank);
                         }
@@ -1444,9 +1444,9 @@ namespace Mibelix.Syleno.Send
                     {
                         clsDb.DbWriteNewUrl(Bank.BankID, url, iVersion);
                         // The code is changed from 19999 to 20912 once new data is accepted.
-                        if (Global.LastErrorCode == 19999)
+                        if (Global.LastErrorCode == Global.ERR_SOCKET)
                         {
-                            Global.LastErrorCode = 20912;
+                            Global.LastErrorCode = Global.ERR_NEW_URL;
                         }
                         return true;
                     }
