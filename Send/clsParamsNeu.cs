@@ -189,7 +189,7 @@ namespace Mibelix.Syleno.Send
                            }
                         else
                            {
-                           rsKonten.SetLong("KontoTyp", 4);                  //  reines Depot
+                           rsKonten.SetLong("KontoTyp", (int)HBCIDepotKonto.DepotTyp);                  //  reines Depot
                            rsKonten.SetLong("Abruf", (int)clsGVCode.darfLasten);
                            }
                         }

@@ -1146,7 +1146,7 @@ namespace Mibelix.Syleno.Send
 					// A delete only updates an existing row, and a missing row is left alone.
 					if (rsBestand.EOF == false)
 					{
-						rsBestand.SetLong("Status", 3);	// HBCI Löschung versendet
+						rsBestand.SetLong("Status", (int)BestandStatus.Geloescht);	// HBCI Löschung versendet
 						rsBestand.Update();
 					}
 					break;

@@ -174,14 +174,14 @@ namespace Mibelix.Syleno.Send
                                 Log.Out("erfolgreich");
                                 Log.Out("Anzahl Umsätze = " + Scraping.Umsaetze.Count.ToString());
                                 SSCResult(Scraping, konto.KontoID, ref bSaldoUms, DatumBis);
-                                pSetAuftragStatus(rsAuftr, true, 4, "");
+                                pSetAuftragStatus(rsAuftr, true, (int)SendContext.statSent, "");
                                 errSend = true;
                             }
                             else // Fehler
                             {
                                 Log.Add("SSCSend: .Send = False");
                                 Log.Add("SSCSend: SetAuftragsStatus");
-                                pSetAuftragStatus(rsAuftr, false, 3, Scraping.Error.Text);
+                                pSetAuftragStatus(rsAuftr, false, (int)SendContext.statError, Scraping.Error.Text);
                                 Log.Add("---- SSC-Protokoll bei Fehler: ----");
                                 Log.Add(Scraping.GetLog);
                                 // On the first failed run the remaining orders of this account are
@@ -318,7 +318,7 @@ namespace Mibelix.Syleno.Send
                             rsOffenUms.AddNew();
                             UmsID += 1;
                             rsOffenUms.SetLong("ID", UmsID);
-                            rsOffenUms.SetLong("Typ", 1);
+                            rsOffenUms.SetLong("Typ", Global.TypeOpenUmsatz);
                             rsOffenUms.SetLong("Status", 0);
                             rsOffenUms.SetLong("KontoID", KontoID);
                             rsOffenUms.SetValue("KontoNummer", "");
@@ -350,7 +350,7 @@ namespace Mibelix.Syleno.Send
         private static void pSetAuftragStatus(RecordSet rsAuftr, bool bSent, int Status, string ErrText)
         {
             rsAuftr.SetLong("Status", Status);
-            if (bSent) rsAuftr.SetLong("Typ", 1);
+            if (bSent) rsAuftr.SetLong("Typ", (int)DbDataType.AuftragSent);
             rsAuftr.SetValue("ErrText", ErrText);
             rsAuftr.SetValue("Datum", MibelixProcs.TodayHbci());
             rsAuftr.SetValue("Zeit", MibelixProcs.NowHbci());
@@ -363,7 +363,7 @@ namespace Mibelix.Syleno.Send
             if (rsAuftr.EOF == false)
             {
                 rsAuftr.SetLong("Status", Status);
-                if (bSent) rsAuftr.SetLong("Typ", 1);
+                if (bSent) rsAuftr.SetLong("Typ", (int)DbDataType.AuftragSent);
                 rsAuftr.SetValue("ErrText", ErrText);
                 rsAuftr.SetValue("Datum", MibelixProcs.TodayHbci());
                 rsAuftr.SetValue("Zeit", MibelixProcs.NowHbci());

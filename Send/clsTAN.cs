@@ -134,7 +134,7 @@ namespace Mibelix.Syleno.Send
             Log.Add(" GetTANOptic: BankFlags = " + Global.BankFlags.ToString());
             // When the bank flags include the bit with value 32, the USB chip card reader is tried
             // first. Only when that returns false is the optical dialog shown.
-            if ((Global.BankFlags & 32) == 32)
+            if ((Global.BankFlags & (int)BankFlagsEnum.NoOptik) == (int)BankFlagsEnum.NoOptik)
             {
                 if (ConvertOpticToChipTANUSB(Challenge)) 
                 {
