@@ -163,8 +163,6 @@ namespace Mibelix.Syleno.Send
         {
             try
             {
-                MibelixHbParser9.clsAuftragsDaten nder = new MibelixHbParser9.clsAuftragsDaten();
-                nder.Kennung = "HKTAB";
                 MibelixHbciAdmin.bTABName = true;
                 // The window is moved off-screen while the connection dialog runs, and its saved
                 // Left is put back afterwards.
