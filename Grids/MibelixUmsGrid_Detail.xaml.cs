@@ -425,7 +425,7 @@ namespace Mibelix.Syleno.Grids
                 if (!opt.Einzeilig && opt.Bereich == DruckBereich.Markierung)
                 {
                     _druckumsaetze = new Umsaetze();
-                    int aanz = this._umsaetze.Count;
+                    int anzahl = this._umsaetze.Count;
                     List<MibelixUmsatz> tmpums = GetSortedUms();
                     foreach (MibelixUmsatz u in tmpums)
                     {
@@ -436,9 +436,9 @@ namespace Mibelix.Syleno.Grids
                     {
                         // A statement is printed in booking-ID order.
                         var query = from si in _druckumsaetze orderby si.BuchungsID select si;
-                        List<MibelixUmsatz> lol = query.ToList();
+                        List<MibelixUmsatz> sortiert = query.ToList();
                         _druckumsaetze = new Umsaetze();
-                        foreach (MibelixUmsatz u in lol)
+                        foreach (MibelixUmsatz u in sortiert)
                         {
                             _druckumsaetze.Add(u);
                         }
@@ -446,7 +446,7 @@ namespace Mibelix.Syleno.Grids
                     else
                     {
                         var query = from si in _druckumsaetze orderby si.BuchungsID select si;
-                        List<MibelixUmsatz> lol = query.ToList();
+                        List<MibelixUmsatz> sortiert = query.ToList();
                     }
                 }
                 else
@@ -454,9 +454,9 @@ namespace Mibelix.Syleno.Grids
                     if (opt.Darstellung == DruckDarstellung.Auszug)
                     {
                         var query = from si in this._umsaetze orderby si.BuchungsID select si;
-                        List<MibelixUmsatz> lol = query.ToList();
+                        List<MibelixUmsatz> sortiert = query.ToList();
                         _druckumsaetze = new Umsaetze();
-                        foreach (MibelixUmsatz u in lol)
+                        foreach (MibelixUmsatz u in sortiert)
                         {
                             _druckumsaetze.Add(u);
                         }
