@@ -596,7 +596,7 @@ namespace Mibelix.Syleno.Grids
 
 			double dBetrag = 0;
 			string sBetrag = "";
-			string[] sOrgName = new string[0];
+			string[] sVWZ = new string[0];
 
 			// In PayPal short mode fee rows are dropped. The null return comes before UmsCount is
 			// raised, so RowNumbers stay gapless, and callers skip null.
@@ -654,15 +654,15 @@ namespace Mibelix.Syleno.Grids
 				newUms.Name = string.Join(" ", sNames);
 			newUms.FullName = rs.GetValue("Name").Replace('\t', ' ');
 
-			sOrgName = rs.GetValue("VWZ").Split('\t');
+			sVWZ = rs.GetValue("VWZ").Split('\t');
 
 			if (this.mbUmsVWZKurz || bUmsShowDetailsExtended)
 			{
-				newUms.Verwendungszweck = sOrgName[0];
+				newUms.Verwendungszweck = sVWZ[0];
 			}
 			else
 			{
-				newUms.Verwendungszweck = string.Join(" ", sOrgName);
+				newUms.Verwendungszweck = string.Join(" ", sVWZ);
 			}
 			newUms.VWZToolTip = rs.GetValue("VWZ").Replace(((char)'\t').ToString(), "\r\n");
 			newUms.VWZToolTipNull = newUms.VWZToolTip;
@@ -738,7 +738,7 @@ namespace Mibelix.Syleno.Grids
 				this.mAnzDetailRows += newUms.SplitBuchungen.Count;
 			}
 
-			newUms.Details = this.AddDetails(newUms, sNames, sOrgName);
+			newUms.Details = this.AddDetails(newUms, sNames, sVWZ);
 			if (bUmsShowDetailsExtended)
 				newUms.CanExpand = newUms.Details.Count > 0 && this.mbCanExpand;
 			else
