@@ -664,7 +664,7 @@ namespace Mibelix.Syleno.Grids
 			{
 				newUms.Verwendungszweck = string.Join(" ", sVWZ);
 			}
-			newUms.VWZToolTip = rs.GetValue("VWZ").Replace(((char)'\t').ToString(), "\r\n");
+			newUms.VWZToolTip = rs.GetValue("VWZ").Replace('\t'.ToString(), "\r\n");
 			newUms.VWZToolTipNull = newUms.VWZToolTip;
 			newUms.Notiz = rs.GetValue("Notiz");
 
