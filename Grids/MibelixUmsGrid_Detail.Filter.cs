@@ -25,7 +25,7 @@ namespace Mibelix.Syleno.Grids
         {
             clsFarbe fB; string s = "";
 
-            fB = MibelixOption.Farben.Typ(1).FarbeByRef(Flags);
+            fB = MibelixOption.Farben.Typ(clsFarben.eFarbTyp.enMarkieren).FarbeByRef(Flags);
             if (fB != null)
             {
                 if (Flags == 1) s = fB.Name + Environment.NewLine + "rechte Maustaste: Lastschrift-Markierung entfernen / Lastschrift übernehmen";

@@ -496,9 +496,9 @@ namespace Mibelix.Syleno.Grids
             if (MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.expertsOnly1))
             {
                 int i = 0;
-                for (i = 0; i < Global.gFarben.Typ(1).Count; i++)
+                for (i = 0; i < Global.gFarben.Typ(clsFarben.eFarbTyp.enMarkieren).Count; i++)
                 {
-                    clsFarbe f = Global.gFarben.Typ(1).Farbe(i);
+                    clsFarbe f = Global.gFarben.Typ(clsFarben.eFarbTyp.enMarkieren).Farbe(i);
                     // The menu key uses the colour's Ref, but the shortcut label uses the list
                     // position: the first colour gets Strg+1.
                     cxm.AddMenu(mi, f.Name, "mark_" + f.Ref.ToString(), f.Color, "Strg+" + (i+1).ToString());

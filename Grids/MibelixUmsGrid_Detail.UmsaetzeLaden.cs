@@ -31,9 +31,9 @@ namespace Mibelix.Syleno.Grids
 				this.lMark.Add(0);
 				if (MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.Cross))
 				{
-					for (int x = 0; x < Global.gFarben.Typ(1).Count; x++)
+					for (int x = 0; x < Global.gFarben.Typ(clsFarben.eFarbTyp.enMarkieren).Count; x++)
 					{
-						Mibelix.Syleno.Option.clsFarbe f = Global.gFarben.Typ(1).Farbe(x);
+						Mibelix.Syleno.Option.clsFarbe f = Global.gFarben.Typ(clsFarben.eFarbTyp.enMarkieren).Farbe(x);
 						this.lMark.Add(f.Ref);
 					}
 				}
