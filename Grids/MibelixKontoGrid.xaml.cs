@@ -792,7 +792,7 @@ namespace Mibelix.Syleno.Grids
                 foreach (GridColumn gc in lColumns)
                 {
                     //Sichtbarkeit der Spalte
-                    show = ((gc.Flag & 1) == 1);
+                    show = ((gc.Flag & ColumnFlags.VISIBLE) == ColumnFlags.VISIBLE);
                     
                     // The helper DataTable gets one string column per configured column, in index
                     // order.

@@ -192,7 +192,7 @@ namespace Mibelix.Syleno.Grids
         // means printed; 0 means not printed. AddDruckColumns uses the same rule.
         if (sp.DruckWidth < 0)
         {
-          if ((sp.Flag & 1) == 1) chk.IsChecked = true;
+          if ((sp.Flag & ColumnFlags.VISIBLE) == ColumnFlags.VISIBLE) chk.IsChecked = true;
         }
         else
         if (sp.DruckWidth > 0)
@@ -358,7 +358,7 @@ namespace Mibelix.Syleno.Grids
          }
 
         if (sp.DruckWidth < 0)
-          bChecked = (sp.Flag & 1) == 1;
+          bChecked = (sp.Flag & ColumnFlags.VISIBLE) == ColumnFlags.VISIBLE;
         else if (sp.DruckWidth > 0)
           bChecked = true;
         else
