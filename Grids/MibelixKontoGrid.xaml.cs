@@ -467,7 +467,7 @@ namespace Mibelix.Syleno.Grids
                     // Accounts with flag bit 1 set are skipped entirely and get no row, but
                     // isKonto still advances so cls.Index keeps pointing at the account's position
                     // in mKontoliste.
-                    if ((ks.KontoFlags & 1) == 0)
+                    if ((ks.KontoFlags & frmKontoSichtbar.FLAG_UNSICHTBAR) == 0)
                     {
                         
                         if (bGruppeAllowed)
