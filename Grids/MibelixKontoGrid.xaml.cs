@@ -344,7 +344,7 @@ namespace Mibelix.Syleno.Grids
             return false;
         }
 
-        public override void ZeigeOptions(bool MREF = true, double dHeight = 0)
+        public override void ZeigeOptions(bool bNeu = true, double dHeight = 0)
         {
             // Snapshots the options before the dialog opens so OnKontoOKClick can tell whether a
             // refill is needed.
