@@ -844,7 +844,7 @@ namespace Mibelix.Syleno.Grids
                     aGrid.Items.SortDescriptions.Clear();
                     if (MibelixOption.Flag.UmsSortKonto)
                         aGrid.Items.SortDescriptions.Add(new SortDescription("KontoID", d));
-                    aGrid.Items.SortDescriptions.Add(new SortDescription((mCol as DataGridColumn).SortMemberPath, d));
+                    aGrid.Items.SortDescriptions.Add(new SortDescription(mCol.SortMemberPath, d));
                     aGrid.Items.SortDescriptions.Add(new SortDescription("BuchungsID", d));
                     foreach (DataGridColumn dgc in mGrid.Columns)
                     {
