@@ -817,11 +817,11 @@ namespace Mibelix.Syleno.Grids
         }
         private void MarkUmsAsRead(MibelixUmsatz ums)
         {
-            mDB.Execute("Update Umsätze set LeseStatus = " + 0.ToString() + " where ID = " + ums.ID.ToString());
+            mDB.Execute("Update Umsätze set LeseStatus = " + ((int)LeseStatus.Nichts).ToString() + " where ID = " + ums.ID.ToString());
             ums.IsRead = 0;
             if (mbPayPalKonto && mPayPalShort)
             {
-                mDB.Execute("Update Umsätze set LeseStatus = " + 0.ToString() + " where KontoID = " + ums.KontoID.ToString() + " AND AuftID = -" + ums.ID.ToString());
+                mDB.Execute("Update Umsätze set LeseStatus = " + ((int)LeseStatus.Nichts).ToString() + " where KontoID = " + ums.KontoID.ToString() + " AND AuftID = -" + ums.ID.ToString());
             }
         }
 
@@ -841,10 +841,10 @@ namespace Mibelix.Syleno.Grids
                 if (ums.IsRead == 1)
                 {
                     bMarked = true;
-                    mDB.Execute("Update Umsätze set LeseStatus = " + 0.ToString() + " where ID = " + ums.ID.ToString());
+                    mDB.Execute("Update Umsätze set LeseStatus = " + ((int)LeseStatus.Nichts).ToString() + " where ID = " + ums.ID.ToString());
                     if (mbPayPalKonto && mPayPalShort)
                     {
-                        mDB.Execute("Update Umsätze set LeseStatus = " + 0.ToString() + " where AuftID = -" + ums.ID.ToString());
+                        mDB.Execute("Update Umsätze set LeseStatus = " + ((int)LeseStatus.Nichts).ToString() + " where AuftID = -" + ums.ID.ToString());
                     }
                 }
             }
