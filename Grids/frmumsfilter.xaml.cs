@@ -496,7 +496,7 @@ namespace Mibelix.Syleno.Grids
             cbItem.TabIndex = 0;
             cboKontoGruppe.Items.Add(cbItem);
 
-            RecordSet rstDaten = new RecordSet("Select * from Gruppen where typ = " + 1.ToString(), mDB);
+            RecordSet rstDaten = new RecordSet("Select * from Gruppen where typ = " + KontoGruppen.TYP_KONTO.ToString(), mDB);
             string Name = "";
             int iID = 0;
             int Nr = 0;
