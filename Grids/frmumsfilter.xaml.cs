@@ -106,7 +106,7 @@ namespace Mibelix.Syleno.Grids
             kat.ParentID = 0;
             // The "(alle)" entry uses ID -10 so it cannot collide with real category IDs or the 0
             // and -2 entries.
-            kat.ID = -10;
+            kat.ID = MibelixUmsSuche.KATEGORIE_ALLE;
             kat.Aktiv = true;
             MibelixKategorien katlist = new MibelixKategorien();
             katlist.Add(kat);
@@ -585,7 +585,7 @@ namespace Mibelix.Syleno.Grids
                 txtKategorie.Text = "(keine)";
             else if (ID == -2)
                 txtKategorie.Text = "(Umbuchung)";
-            else if (ID == -10)
+            else if (ID == MibelixUmsSuche.KATEGORIE_ALLE)
                 txtKategorie.Text = "(alle)";
             else
                 txtKategorie.Text = Global.gKat.NameByID(ID);
@@ -1072,7 +1072,7 @@ namespace Mibelix.Syleno.Grids
                 txtKategorie.Text = "(keine)";
             else if (mSuche.Kategorie == -2)
                 txtKategorie.Text = "(Umbuchung)";
-            else if (mSuche.Kategorie == -10)
+            else if (mSuche.Kategorie == MibelixUmsSuche.KATEGORIE_ALLE)
                 txtKategorie.Text = "(alle)";
             else
                 txtKategorie.Text = Global.gKat.NameByID(mSuche.Kategorie);
