@@ -201,7 +201,7 @@ namespace Mibelix.Syleno.Grids
                         {
                             // The last item must be the grand total row; this reads it before the
                             // loop so its fetch texts can be copied to the subtotal rows.
-                            clsKonto ctv = (clsKonto)_konten[_konten.Count - 1];
+                            clsKonto ctv = _konten[_konten.Count - 1];
                             // The fetch column is split into 40% text and 30% each for the
                             // "chosen" link and image; below 150 the image gets nothing and text
                             // and link share 50/50, e.g. w = 120 gives 60 and 60.
