@@ -660,7 +660,7 @@ namespace Mibelix.Syleno.Grids
                     else
                     {
                         if (ums.KatName.ToUpper().Contains(Text)) bRet = true;
-                        if ((ums.EditStatus & 2) == 2)
+                        if ((ums.EditStatus & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split)
                         {
                             if ("(SPLITBUCHUNG)".Contains(Text)) bRet = true;
                         }
@@ -709,7 +709,7 @@ namespace Mibelix.Syleno.Grids
                     {
                         if (Global.gKat.ItemById(rs.GetLong("Kategorie")) != null)
                             if (Global.gKat.ItemById(rs.GetLong("Kategorie")).Name.ToUpper().Contains(Text)) bRet = true;
-                        if ((rs.GetLong("EditStatus") & 2) == 2)
+                        if ((rs.GetLong("EditStatus") & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split)
                         {
                             if ("(SPLITBUCHUNG)".Contains(Text)) bRet = true;
                         }

@@ -341,7 +341,7 @@ namespace Mibelix.Syleno.Grids
                 }
 
                 bBPD = MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.bank_splitt);
-                if ((ums.EditStatus & 2) == 2)
+                if ((ums.EditStatus & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split)
                 {
                     cxm.AddMenu("Splitbuchung bearbeiten", "split", bBPD);
                     cxm.AddMenu("Splitbuchung als Vorlage für Regel verwenden", "splitVorlage", bBPD);

@@ -624,7 +624,7 @@ namespace Mibelix.Syleno.Grids
 			newUms.EditStatus = rs.GetLong("EditStatus");
 			// Bit value 2 of EditStatus marks a split booking. Split rows show their parts instead
 			// of details.
-			newUms.IsSplit = (newUms.EditStatus & 2) == 2 ? true : false;
+			newUms.IsSplit = (newUms.EditStatus & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split ? true : false;
 			newUms.VisIsSplit = newUms.IsSplit ? Visibility.Visible : Visibility.Collapsed;
 			newUms.ShowDetails = !newUms.IsSplit;
 			newUms.VisShowDetails = newUms.ShowDetails ? Visibility.Visible : Visibility.Collapsed;
@@ -914,7 +914,7 @@ namespace Mibelix.Syleno.Grids
 			if (!bZusatz)
 			{
 				newUms.EditStatus = rs.GetLong("EditStatus");
-				newUms.IsSplit = (newUms.EditStatus & 2) == 2 ? true : false;
+				newUms.IsSplit = (newUms.EditStatus & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split ? true : false;
 			}
 
 			if (newUms.IsSplit && !bZusatz)
