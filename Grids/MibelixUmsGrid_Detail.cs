@@ -730,10 +730,10 @@ namespace Mibelix.Syleno.Grids
       {
 				if (k.KontoID == KontoID) { 
 					// Offline/Paypal-Rechtezuordnung
-					string PSD = MibelixOption.GetSetting(MibelixOption.mibelixSettings.HBCIPath);
+					string sHbciPfad = MibelixOption.GetSetting(MibelixOption.mibelixSettings.HBCIPath);
 					// Loads bank parameter data for the account as a side effect before the type
 					// is checked.
-					Global.BPD.Load(k.BLZ_Bank, k.HBCIVersion, PSD);
+					Global.BPD.Load(k.BLZ_Bank, k.HBCIVersion, sHbciPfad);
 					return k.KontoTyp == mibelixKontoTyp.Offline || k.KontoTyp == mibelixKontoTyp.Segment; 
 				}
       }
