@@ -656,17 +656,17 @@ namespace Mibelix.Syleno.Grids
         if (i == 1 && !b) return false;  
 
         i++;
-        double l = rs.GetValue("Betrag").BetragWert();
+        double dBetrag = rs.GetValue("Betrag").BetragWert();
 
         // Betrag selects the mode: 1 outflows, 2 inflows incl. zero, 3 inclusive range
         // Betrag1..Betrag2, 4 above Betrag1, 5 below Betrag2.
         switch (mSuche.Betrag)
         {
-          case 1: b = l < 0; break;
-          case 2: b = l >= 0; break;
-          case 3: b = l >= mSuche.Betrag1 && l <= mSuche.Betrag2; break;
-          case 4: b = l > mSuche.Betrag1; break;
-          case 5: b = l < mSuche.Betrag2; break;
+          case 1: b = dBetrag < 0; break;
+          case 2: b = dBetrag >= 0; break;
+          case 3: b = dBetrag >= mSuche.Betrag1 && dBetrag <= mSuche.Betrag2; break;
+          case 4: b = dBetrag > mSuche.Betrag1; break;
+          case 5: b = dBetrag < mSuche.Betrag2; break;
         }
       }
 
