@@ -433,7 +433,7 @@ namespace Mibelix.Syleno.Grids
                 int gruppe = -1;
                 int zeilen = 0;
                 int gruppeSort = 0;
-                int isKonto = 0;
+                int iKontoIndex = 0;
 
                 int iCntKonten = 0;
                 int iCntAutoAbruf = 0;
@@ -465,7 +465,7 @@ namespace Mibelix.Syleno.Grids
                 foreach (KontoDaten ks in mKontoliste)
                 {
                     // Accounts with flag bit 1 set are skipped entirely and get no row, but
-                    // isKonto still advances so cls.Index keeps pointing at the account's position
+                    // iKontoIndex still advances so cls.Index keeps pointing at the account's position
                     // in mKontoliste.
                     if ((ks.KontoFlags & frmKontoSichtbar.FLAG_UNSICHTBAR) == 0)
                     {
@@ -591,7 +591,7 @@ namespace Mibelix.Syleno.Grids
                         cls.Gruppe = gruppe; 
                         cls.GruppeSort = gruppeSort;
                         cls.Flag = ks.KontoFlags;
-                        cls.Index = isKonto;
+                        cls.Index = iKontoIndex;
                         cls.IBAN = ks.IBAN;
                         cls.BIC = ks.BIC;
 
@@ -609,7 +609,7 @@ namespace Mibelix.Syleno.Grids
 
                         zeilen++;
                     }
-                    isKonto++;
+                    iKontoIndex++;
                 }
 
                 // The header checkbox is only set when every account in mKontoliste is summed;
