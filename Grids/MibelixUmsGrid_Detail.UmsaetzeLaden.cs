@@ -22,7 +22,7 @@ namespace Mibelix.Syleno.Grids
 		private void Fill(string sKey, RecordSet rs)
 		{
 			// Holds the name of the current step so the error message shows where loading failed.
-			string SelectKat = "Start";
+			string sSchritt = "Start";
 
 			this.mAnzDetailRows = 0;
 			try
@@ -44,7 +44,7 @@ namespace Mibelix.Syleno.Grids
 					this.lMark.Add(6);
 				}
 
-				SelectKat = "Markierung gefüllt";
+				sSchritt = "Markierung gefüllt";
 				this.mbInit = true;
 				// Cleared before loading. The loops check it after each record and stop early when
 				// a cancel sets it.
@@ -64,16 +64,16 @@ namespace Mibelix.Syleno.Grids
 
 				if (bInitKatColumn)
 				{
-					SelectKat = "LoadColumns";
+					sSchritt = "LoadColumns";
 					Global.UmsGT = this.LoadColumns();
 					if (Global.UmsGT != null)
 					{
-						SelectKat = "CheckSteuerColumn";
+						sSchritt = "CheckSteuerColumn";
 						CheckSteuerColumn(Global.UmsGT);
-						SelectKat = "CheckKontoColumn";
+						sSchritt = "CheckKontoColumn";
 						CheckKontoColumn(Global.UmsGT);
 						
-						SelectKat = "SetColumns";
+						sSchritt = "SetColumns";
 						SetColumns(Global.UmsGT);
 					}
 					else
@@ -81,7 +81,7 @@ namespace Mibelix.Syleno.Grids
 				}
 				else if (this.mbPayPalKonto != this.mbPayPalKonto_old)
 				{
-					SelectKat = "Not LoadColumns";
+					sSchritt = "Not LoadColumns";
 
 					ColumnFlags dt = new ColumnFlags();
 					foreach (GridColumn gc in lColumns)
@@ -107,7 +107,7 @@ namespace Mibelix.Syleno.Grids
 				}
 				else
 				{
-					SelectKat = "CheckKontoColumnVisibility";
+					sSchritt = "CheckKontoColumnVisibility";
 					CheckKontoColumnVisibility(false);
 				}
 
@@ -149,7 +149,7 @@ namespace Mibelix.Syleno.Grids
 				}
 				else
 				{
-					SelectKat = "Fill Umsätze";
+					sSchritt = "Fill Umsätze";
 					this.mGrid.MinRowHeight = this.SetRowHeight();
 					this.mGrid.RowHeight = this.mGrid.MinRowHeight;
 
@@ -205,23 +205,23 @@ namespace Mibelix.Syleno.Grids
 					if (newUmsaetze.Count > 0)
 						mKontoWaehrung = " " + newUmsaetze[0].Währung;
 
-					SelectKat = "SetKontoColumnVisibility 2";
+					sSchritt = "SetKontoColumnVisibility 2";
 					this.SetKontoColumnVisibility();
 				}
 
-				SelectKat = "SetSortColumn";
+				sSchritt = "SetSortColumn";
 				try
 				{
 					this.SetSortColumn();
 				}
 				catch 
 				{ 
-					SelectKat = "SetSortColumn:Catch";
+					sSchritt = "SetSortColumn:Catch";
 				}
 
 				try
 				{
-					SelectKat = "Find Kategorie column";
+					sSchritt = "Find Kategorie column";
 					if (bInitKatColumn)
 					{
 						// Assumes the category column is at index 5. If that fails, mKatCol keeps
@@ -231,9 +231,9 @@ namespace Mibelix.Syleno.Grids
 				}
 				catch 
 				{
-					SelectKat = "Find Kategorie column: Catch";
+					sSchritt = "Find Kategorie column: Catch";
 				}
-				SelectKat = "Set Umsätze";
+				sSchritt = "Set Umsätze";
 				this._umsaetze = newUmsaetze;
 
 				this.mDoUmsSelChanged = false;
@@ -244,7 +244,7 @@ namespace Mibelix.Syleno.Grids
 					if (!mbUmsReadManual)
 					{
 						// Read immer setzen, wenn nicht durch Parameter abgestellt
-						SelectKat = "MarkAllAsRead";
+						sSchritt = "MarkAllAsRead";
 						this.MarkAllAsRead();
 					}
 
@@ -252,14 +252,14 @@ namespace Mibelix.Syleno.Grids
 					// Otherwise the first row is selected.
 					if (this.mbColSortAsc)	// aufsteigende Datumsanordnung
 					{
-						SelectKat = "Select last Ums";
+						sSchritt = "Select last Ums";
 						this.aGrid.SelectedItem = this._umsaetze[this._umsaetze.Count - 1];
 						this._umsaetze[this._umsaetze.Count - 1].IsSelected = true;
 						this.mRow = this._umsaetze.Count - 1;
 					}
 					else
 					{
-						SelectKat = "Select first Ums";
+						sSchritt = "Select first Ums";
 						this.aGrid.SelectedItem = this._umsaetze[0];
 						this._umsaetze[0].IsSelected = true;
 						this.mRow = 0;
@@ -269,7 +269,7 @@ namespace Mibelix.Syleno.Grids
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(FEHLER + SelectKat + "\r\n" + ex.ToString(), "MibelixUmsGrid_Detail:Fill", MessageBoxButton.OK, MessageBoxImage.Hand);
+				MessageBox.Show(FEHLER + sSchritt + "\r\n" + ex.ToString(), "MibelixUmsGrid_Detail:Fill", MessageBoxButton.OK, MessageBoxImage.Hand);
 			}
 		}
 
