@@ -589,13 +589,13 @@ namespace Mibelix.Syleno.Grids
                     Global.gAusgaben = 0;
                     Global.gEndSaldo = 0;
                     Mouse.OverrideCursor = Cursors.Wait;
-                    int s = 0;
+                    int newRowNumber = 0;
                     for (int i = 0; i < _umsaetzeKomplett.Count; i++)
                     {
                         MibelixUmsatz u = _umsaetzeKomplett[i];
                         // The second argument decides whether the hits are summed, as in the
                         // database path; it is not the split right.
-                        FilterInUms(u, true, ref s);
+                        FilterInUms(u, true, ref newRowNumber);
                     }
                     Mouse.OverrideCursor = null;
 
