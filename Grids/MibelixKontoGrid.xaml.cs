@@ -201,7 +201,7 @@ namespace Mibelix.Syleno.Grids
                         {
                             // The last item must be the grand total row; this reads it before the
                             // loop so its fetch texts can be copied to the subtotal rows.
-                            clsKonto ctv = (clsKonto)_konten[_konten.Count - 1];
+                            clsKonto ctv = _konten[_konten.Count - 1];
                             // The fetch column is split into 40% text and 30% each for the
                             // "chosen" link and image; below 150 the image gets nothing and text
                             // and link share 50/50, e.g. w = 120 gives 60 and 60.
@@ -344,7 +344,7 @@ namespace Mibelix.Syleno.Grids
             return false;
         }
 
-        public override void ZeigeOptions(bool MREF = true, double dHeight = 0)
+        public override void ZeigeOptions(bool bNeu = true, double dHeight = 0)
         {
             // Snapshots the options before the dialog opens so OnKontoOKClick can tell whether a
             // refill is needed.
@@ -433,7 +433,7 @@ namespace Mibelix.Syleno.Grids
                 int gruppe = -1;
                 int zeilen = 0;
                 int gruppeSort = 0;
-                int isKonto = 0;
+                int iKontoIndex = 0;
 
                 int iCntKonten = 0;
                 int iCntAutoAbruf = 0;
@@ -465,9 +465,9 @@ namespace Mibelix.Syleno.Grids
                 foreach (KontoDaten ks in mKontoliste)
                 {
                     // Accounts with flag bit 1 set are skipped entirely and get no row, but
-                    // isKonto still advances so cls.Index keeps pointing at the account's position
+                    // iKontoIndex still advances so cls.Index keeps pointing at the account's position
                     // in mKontoliste.
-                    if ((ks.KontoFlags & 1) == 0)
+                    if ((ks.KontoFlags & frmKontoSichtbar.FLAG_UNSICHTBAR) == 0)
                     {
                         
                         if (bGruppeAllowed)
@@ -591,7 +591,7 @@ namespace Mibelix.Syleno.Grids
                         cls.Gruppe = gruppe; 
                         cls.GruppeSort = gruppeSort;
                         cls.Flag = ks.KontoFlags;
-                        cls.Index = isKonto;
+                        cls.Index = iKontoIndex;
                         cls.IBAN = ks.IBAN;
                         cls.BIC = ks.BIC;
 
@@ -609,7 +609,7 @@ namespace Mibelix.Syleno.Grids
 
                         zeilen++;
                     }
-                    isKonto++;
+                    iKontoIndex++;
                 }
 
                 // The header checkbox is only set when every account in mKontoliste is summed;
@@ -792,7 +792,7 @@ namespace Mibelix.Syleno.Grids
                 foreach (GridColumn gc in lColumns)
                 {
                     //Sichtbarkeit der Spalte
-                    show = ((gc.Flag & 1) == 1);
+                    show = ((gc.Flag & ColumnFlags.VISIBLE) == ColumnFlags.VISIBLE);
                     
                     // The helper DataTable gets one string column per configured column, in index
                     // order.

@@ -25,7 +25,7 @@ namespace Mibelix.Syleno.Grids
         {
             clsFarbe fB; string s = "";
 
-            fB = MibelixOption.Farben.Typ(1).FarbeByRef(Flags);
+            fB = MibelixOption.Farben.Typ(clsFarben.eFarbTyp.enMarkieren).FarbeByRef(Flags);
             if (fB != null)
             {
                 if (Flags == 1) s = fB.Name + Environment.NewLine + "rechte Maustaste: Lastschrift-Markierung entfernen / Lastschrift übernehmen";
@@ -660,7 +660,7 @@ namespace Mibelix.Syleno.Grids
                     else
                     {
                         if (ums.KatName.ToUpper().Contains(Text)) bRet = true;
-                        if ((ums.EditStatus & 2) == 2)
+                        if ((ums.EditStatus & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split)
                         {
                             if ("(SPLITBUCHUNG)".Contains(Text)) bRet = true;
                         }
@@ -709,7 +709,7 @@ namespace Mibelix.Syleno.Grids
                     {
                         if (Global.gKat.ItemById(rs.GetLong("Kategorie")) != null)
                             if (Global.gKat.ItemById(rs.GetLong("Kategorie")).Name.ToUpper().Contains(Text)) bRet = true;
-                        if ((rs.GetLong("EditStatus") & 2) == 2)
+                        if ((rs.GetLong("EditStatus") & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split)
                         {
                             if ("(SPLITBUCHUNG)".Contains(Text)) bRet = true;
                         }
@@ -844,7 +844,7 @@ namespace Mibelix.Syleno.Grids
                     aGrid.Items.SortDescriptions.Clear();
                     if (MibelixOption.Flag.UmsSortKonto)
                         aGrid.Items.SortDescriptions.Add(new SortDescription("KontoID", d));
-                    aGrid.Items.SortDescriptions.Add(new SortDescription((mCol as DataGridColumn).SortMemberPath, d));
+                    aGrid.Items.SortDescriptions.Add(new SortDescription(mCol.SortMemberPath, d));
                     aGrid.Items.SortDescriptions.Add(new SortDescription("BuchungsID", d));
                     foreach (DataGridColumn dgc in mGrid.Columns)
                     {

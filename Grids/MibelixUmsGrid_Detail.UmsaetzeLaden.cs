@@ -22,7 +22,7 @@ namespace Mibelix.Syleno.Grids
 		private void Fill(string sKey, RecordSet rs)
 		{
 			// Holds the name of the current step so the error message shows where loading failed.
-			string SelectKat = "Start";
+			string sSchritt = "Start";
 
 			this.mAnzDetailRows = 0;
 			try
@@ -31,9 +31,9 @@ namespace Mibelix.Syleno.Grids
 				this.lMark.Add(0);
 				if (MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.Cross))
 				{
-					for (int x = 0; x < Global.gFarben.Typ(1).Count; x++)
+					for (int x = 0; x < Global.gFarben.Typ(clsFarben.eFarbTyp.enMarkieren).Count; x++)
 					{
-						Mibelix.Syleno.Option.clsFarbe f = Global.gFarben.Typ(1).Farbe(x);
+						Mibelix.Syleno.Option.clsFarbe f = Global.gFarben.Typ(clsFarben.eFarbTyp.enMarkieren).Farbe(x);
 						this.lMark.Add(f.Ref);
 					}
 				}
@@ -44,7 +44,7 @@ namespace Mibelix.Syleno.Grids
 					this.lMark.Add(6);
 				}
 
-				SelectKat = "Markierung gefüllt";
+				sSchritt = "Markierung gefüllt";
 				this.mbInit = true;
 				// Cleared before loading. The loops check it after each record and stop early when
 				// a cancel sets it.
@@ -64,16 +64,16 @@ namespace Mibelix.Syleno.Grids
 
 				if (bInitKatColumn)
 				{
-					SelectKat = "LoadColumns";
+					sSchritt = "LoadColumns";
 					Global.UmsGT = this.LoadColumns();
 					if (Global.UmsGT != null)
 					{
-						SelectKat = "CheckSteuerColumn";
+						sSchritt = "CheckSteuerColumn";
 						CheckSteuerColumn(Global.UmsGT);
-						SelectKat = "CheckKontoColumn";
+						sSchritt = "CheckKontoColumn";
 						CheckKontoColumn(Global.UmsGT);
 						
-						SelectKat = "SetColumns";
+						sSchritt = "SetColumns";
 						SetColumns(Global.UmsGT);
 					}
 					else
@@ -81,7 +81,7 @@ namespace Mibelix.Syleno.Grids
 				}
 				else if (this.mbPayPalKonto != this.mbPayPalKonto_old)
 				{
-					SelectKat = "Not LoadColumns";
+					sSchritt = "Not LoadColumns";
 
 					ColumnFlags dt = new ColumnFlags();
 					foreach (GridColumn gc in lColumns)
@@ -107,7 +107,7 @@ namespace Mibelix.Syleno.Grids
 				}
 				else
 				{
-					SelectKat = "CheckKontoColumnVisibility";
+					sSchritt = "CheckKontoColumnVisibility";
 					CheckKontoColumnVisibility(false);
 				}
 
@@ -149,7 +149,7 @@ namespace Mibelix.Syleno.Grids
 				}
 				else
 				{
-					SelectKat = "Fill Umsätze";
+					sSchritt = "Fill Umsätze";
 					this.mGrid.MinRowHeight = this.SetRowHeight();
 					this.mGrid.RowHeight = this.mGrid.MinRowHeight;
 
@@ -205,23 +205,23 @@ namespace Mibelix.Syleno.Grids
 					if (newUmsaetze.Count > 0)
 						mKontoWaehrung = " " + newUmsaetze[0].Währung;
 
-					SelectKat = "SetKontoColumnVisibility 2";
+					sSchritt = "SetKontoColumnVisibility 2";
 					this.SetKontoColumnVisibility();
 				}
 
-				SelectKat = "SetSortColumn";
+				sSchritt = "SetSortColumn";
 				try
 				{
 					this.SetSortColumn();
 				}
 				catch 
 				{ 
-					SelectKat = "SetSortColumn:Catch";
+					sSchritt = "SetSortColumn:Catch";
 				}
 
 				try
 				{
-					SelectKat = "Find Kategorie column";
+					sSchritt = "Find Kategorie column";
 					if (bInitKatColumn)
 					{
 						// Assumes the category column is at index 5. If that fails, mKatCol keeps
@@ -231,9 +231,9 @@ namespace Mibelix.Syleno.Grids
 				}
 				catch 
 				{
-					SelectKat = "Find Kategorie column: Catch";
+					sSchritt = "Find Kategorie column: Catch";
 				}
-				SelectKat = "Set Umsätze";
+				sSchritt = "Set Umsätze";
 				this._umsaetze = newUmsaetze;
 
 				this.mDoUmsSelChanged = false;
@@ -244,7 +244,7 @@ namespace Mibelix.Syleno.Grids
 					if (!mbUmsReadManual)
 					{
 						// Read immer setzen, wenn nicht durch Parameter abgestellt
-						SelectKat = "MarkAllAsRead";
+						sSchritt = "MarkAllAsRead";
 						this.MarkAllAsRead();
 					}
 
@@ -252,14 +252,14 @@ namespace Mibelix.Syleno.Grids
 					// Otherwise the first row is selected.
 					if (this.mbColSortAsc)	// aufsteigende Datumsanordnung
 					{
-						SelectKat = "Select last Ums";
+						sSchritt = "Select last Ums";
 						this.aGrid.SelectedItem = this._umsaetze[this._umsaetze.Count - 1];
 						this._umsaetze[this._umsaetze.Count - 1].IsSelected = true;
 						this.mRow = this._umsaetze.Count - 1;
 					}
 					else
 					{
-						SelectKat = "Select first Ums";
+						sSchritt = "Select first Ums";
 						this.aGrid.SelectedItem = this._umsaetze[0];
 						this._umsaetze[0].IsSelected = true;
 						this.mRow = 0;
@@ -269,7 +269,7 @@ namespace Mibelix.Syleno.Grids
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(FEHLER + SelectKat + "\r\n" + ex.ToString(), "MibelixUmsGrid_Detail:Fill", MessageBoxButton.OK, MessageBoxImage.Hand);
+				MessageBox.Show(FEHLER + sSchritt + "\r\n" + ex.ToString(), "MibelixUmsGrid_Detail:Fill", MessageBoxButton.OK, MessageBoxImage.Hand);
 			}
 		}
 
@@ -596,7 +596,7 @@ namespace Mibelix.Syleno.Grids
 
 			double dBetrag = 0;
 			string sBetrag = "";
-			string[] sOrgName = new string[0];
+			string[] sVWZ = new string[0];
 
 			// In PayPal short mode fee rows are dropped. The null return comes before UmsCount is
 			// raised, so RowNumbers stay gapless, and callers skip null.
@@ -624,7 +624,7 @@ namespace Mibelix.Syleno.Grids
 			newUms.EditStatus = rs.GetLong("EditStatus");
 			// Bit value 2 of EditStatus marks a split booking. Split rows show their parts instead
 			// of details.
-			newUms.IsSplit = (newUms.EditStatus & 2) == 2 ? true : false;
+			newUms.IsSplit = (newUms.EditStatus & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split ? true : false;
 			newUms.VisIsSplit = newUms.IsSplit ? Visibility.Visible : Visibility.Collapsed;
 			newUms.ShowDetails = !newUms.IsSplit;
 			newUms.VisShowDetails = newUms.ShowDetails ? Visibility.Visible : Visibility.Collapsed;
@@ -654,17 +654,17 @@ namespace Mibelix.Syleno.Grids
 				newUms.Name = string.Join(" ", sNames);
 			newUms.FullName = rs.GetValue("Name").Replace('\t', ' ');
 
-			sOrgName = rs.GetValue("VWZ").Split('\t');
+			sVWZ = rs.GetValue("VWZ").Split('\t');
 
 			if (this.mbUmsVWZKurz || bUmsShowDetailsExtended)
 			{
-				newUms.Verwendungszweck = sOrgName[0];
+				newUms.Verwendungszweck = sVWZ[0];
 			}
 			else
 			{
-				newUms.Verwendungszweck = string.Join(" ", sOrgName);
+				newUms.Verwendungszweck = string.Join(" ", sVWZ);
 			}
-			newUms.VWZToolTip = rs.GetValue("VWZ").Replace(((char)'\t').ToString(), "\r\n");
+			newUms.VWZToolTip = rs.GetValue("VWZ").Replace('\t'.ToString(), "\r\n");
 			newUms.VWZToolTipNull = newUms.VWZToolTip;
 			newUms.Notiz = rs.GetValue("Notiz");
 
@@ -738,7 +738,7 @@ namespace Mibelix.Syleno.Grids
 				this.mAnzDetailRows += newUms.SplitBuchungen.Count;
 			}
 
-			newUms.Details = this.AddDetails(newUms, sNames, sOrgName);
+			newUms.Details = this.AddDetails(newUms, sNames, sVWZ);
 			if (bUmsShowDetailsExtended)
 				newUms.CanExpand = newUms.Details.Count > 0 && this.mbCanExpand;
 			else
@@ -914,7 +914,7 @@ namespace Mibelix.Syleno.Grids
 			if (!bZusatz)
 			{
 				newUms.EditStatus = rs.GetLong("EditStatus");
-				newUms.IsSplit = (newUms.EditStatus & 2) == 2 ? true : false;
+				newUms.IsSplit = (newUms.EditStatus & (int)UmsEditStatus._Split) == (int)UmsEditStatus._Split ? true : false;
 			}
 
 			if (newUms.IsSplit && !bZusatz)
