@@ -96,6 +96,7 @@ namespace Mibelix.Syleno.Archiv
                 // Kopiere bestehende leere Datei in die neue DB-Datei
                 File.Copy(Global.gsPathFixData + "HbLeer9.new", Global.gDateiname, true);
                 db = clsSecure.OpenConnection(Global.gDateiname);
+                if (db == null) return false;
 
                 RecordSet rsOld     = new RecordSet("SELECT * FROM Optionen", Global.gDB);
                 RecordSet rsNew     = new RecordSet("SELECT * FROM Optionen", db);
@@ -199,9 +200,7 @@ namespace Mibelix.Syleno.Archiv
                     i = CopyData(db, "SELECT * FROM SammelEinzel", "SammelEinzel", " WHERE SammelID = " + rsOld.GetLong("ID").ToString(), true);
                     rsOld.MoveNext();
                 }
-                // This WHERE clause puts the date without quotes, unlike the clause above that
-                // chooses which batches' items to copy.
-                i = CopyData(db, "SELECT * FROM SammelAufträge", "SammelAufträge", " WHERE (Status = 1 OR Status = 4) AND Datum < " + sDatum, true);
+                i = CopyData(db, "SELECT * FROM SammelAufträge", "SammelAufträge", " WHERE (Status = 1 OR Status = 4) AND Datum < '" + sDatum + "'", true);
 
                 // Categories and payees are copied in full. Clearing gEntfern also keeps the Daten
                 // step below from deleting anything in the source.
@@ -211,7 +210,7 @@ namespace Mibelix.Syleno.Archiv
                 Global.SetProgress(95, "Empfänger kopieren");
                 i = CopyData(db, "SELECT * FROM Empfänger", "Empfänger", "", false);
 
-                i = CopyData(db, "SELECT * FROM Daten", "Daten", " WHERE Datum < " + sDatum, true);
+                i = CopyData(db, "SELECT * FROM Daten", "Daten", " WHERE Datum < '" + sDatum + "'", true);
                 // The info row for the archive takes the ID one above the source's highest Daten
                 // ID, so it does not collide with the Daten rows just copied.
                 int iDataMax = Global.GetMax("ID", "Daten", true);
@@ -466,17 +465,16 @@ namespace Mibelix.Syleno.Archiv
                     i++;
                 }
                 rsn.Update();
+                db.CommitTrans();
                 if (Global.gEntfern & bClean)
                 {
                     // The delete reuses the same WHERE text, so it removes exactly the selection
                     // that was copied. For that to work, sql must start with "SELECT * FROM".
                     string sql2 = (sql + where).Replace("SELECT * FROM", "Delete From");
-                    // The delete runs on the source connection, outside the archive transaction,
-                    // before the archive commit.
+                    // The delete runs on the source connection, after the archive commit.
                     Global.gDB.Execute(sql2);
                     Global.gEntfernt = true;
                 }
-                db.CommitTrans();
                 Global.gfrm.v.ShowProgress("Es wurden " + i.ToString() + " " + sTable + " archiviert");
             }
             catch (Exception ex)
