@@ -76,10 +76,10 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
 
     public pageAuswertung() {
 
-        // The controls are only built while no evaluation is open; otherwise only the stored tab
-        // index is selected.
+        // The controls are always built; they are only initialised while no evaluation is open,
+        // otherwise only the stored tab index is selected.
+        InitializeComponent();
         if (clsAuswertung.gListAusw.Count == 0) {
-            InitializeComponent();
             Init();
             Global.pageAusw = this;
         }
@@ -251,8 +251,8 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
         // graphische Oberfläche behalten  aber neue Datenbank reinreichen
         for (int i = 0; i < clsAuswertung.gListAusw.Count; i++) {
 
-            // Always reads tab 1, once per open evaluation, as the inline comment states.
-            var ti   = (TabItem)tcAusw.Items[1];  // ist immer nur ein Reiter
+            // Tab 0 holds the saved-evaluations grid, so gListAusw[i] sits in tab i + 1.
+            var ti   = (TabItem)tcAusw.Items[i + 1];
             var page = (MibelixAuswPage)ti.Content;
             if (page != null) {
 
@@ -1050,14 +1050,12 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
         if (rows.Count < 1) return;
 
         int row       = grdGespAusw.Row;
-        string sName  = grdGespAusw.GetText(row, 0);
+        string sName  = rows.Count > 1 ? rows.Count + " markierten Auswertungen" : "Auswertung mit Name '" + grdGespAusw.GetText(row, 0) + "'";
 
-        if (MessageBox.Show("Möchten Sie die Auswertung mit Name '" + sName + "' wirklich löschen?",
+        if (MessageBox.Show("Möchten Sie die " + sName + " wirklich löschen?",
                 "Gespeicherte Auswertung löschen", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes) {
 
-            int id = Math.Abs(rows[0]);
-
-            User.Db.Execute("Delete from Daten where ID = " + id);
+            foreach (int id in rows) User.Db.Execute("Delete from Daten where ID = " + Math.Abs(id));
             ZeigeGespAuswertungen();
 
         }
@@ -1111,6 +1109,7 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
                 // so their Tags match tab indices again.
                 clsAuswertung.gAktAusw = 1;
                 tcAusw.SelectedIndex = 1;
+                mAktAuswData = clsAuswertung.gListAusw[0];
                 RetagButtons();
             }
             else {
@@ -1201,9 +1200,9 @@ namespace Mibelix.Syleno.Exe.Pages { public partial class pageAuswertung : Mibel
             return SaveLoadedAuswertung(!bStandard);
         }
         else { 
-            // Returns true even when the new evaluation was not saved.
-            if( SaveNewAuswertung (!bStandard)) mAktAuswData.IsDirty = false;
-            return true;
+            bool bSaved = SaveNewAuswertung (!bStandard);
+            if (bSaved) mAktAuswData.IsDirty = false;
+            return bSaved;
         }
 
     }
