@@ -604,6 +604,9 @@ namespace Mibelix.Syleno.Grids
                     {
                         case 1: bret = dB < 0; break;
                         case 2: bret = dB >= 0; break;
+                        case 3: bret = dB >= mSuche.Betrag1 && dB <= mSuche.Betrag2; break;
+                        case 4: bret = dB > mSuche.Betrag1; break;
+                        case 5: bret = dB < mSuche.Betrag2; break;
                     }
                 }
                 bret1 |= bret;
@@ -895,7 +898,7 @@ namespace Mibelix.Syleno.Grids
 
         private void Image_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            MibelixUmsatz ums = (MibelixUmsatz)aGrid.SelectedItem;
+            MibelixUmsatz ums = (MibelixUmsatz)((FrameworkElement)sender).DataContext;
             ums.IsExpanded = !ums.IsExpanded;
             ums.VisIsExpanded = ums.IsExpanded ? Visibility.Visible : Visibility.Collapsed;
             ums.WasExpanded = true;
