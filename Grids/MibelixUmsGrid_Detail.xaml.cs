@@ -130,6 +130,22 @@ namespace Mibelix.Syleno.Grids
         #endregion
 
         #region Public Methods & Properties
+        static MibelixUmsGrid_Detail()
+        {
+            // Registered once for the class; each click goes to the grid that holds the details
+            // control. The final true also delivers events already marked as handled, so clicks
+            // inside the details control still reach the grid.
+            EventManager.RegisterClassHandler(typeof(MibelixUmsDetails), Control.PreviewMouseDownEvent, new MouseButtonEventHandler((s, e) => DetailsGrid(s)?.DetailsMouseKlick(s, e)), true);
+            EventManager.RegisterClassHandler(typeof(MibelixUmsDetails), Control.PreviewMouseDoubleClickEvent, new MouseButtonEventHandler((s, e) => DetailsGrid(s)?.DetailsMouseDoubleKlick(s, e)), true);
+        }
+
+        private static MibelixUmsGrid_Detail DetailsGrid(object details)
+        {
+            DependencyObject dep = details as DependencyObject;
+            while (dep != null && !(dep is MibelixUmsGrid_Detail)) dep = VisualTreeHelper.GetParent(dep);
+            return dep as MibelixUmsGrid_Detail;
+        }
+
         public MibelixUmsGrid_Detail()
         {
             Init();
@@ -738,10 +754,6 @@ namespace Mibelix.Syleno.Grids
             // Uses the list instance declared as a resource, so the grid bound to it sees every
             // change.
             _umsaetze = (Umsaetze)this.FindResource("umsaetze");
-            // The final true also delivers events already marked as handled, so clicks inside the
-            // details control still reach the grid.
-            EventManager.RegisterClassHandler(typeof(MibelixUmsDetails), Control.PreviewMouseDownEvent, new MouseButtonEventHandler(DetailsMouseKlick), true);
-            EventManager.RegisterClassHandler(typeof(MibelixUmsDetails), Control.PreviewMouseDoubleClickEvent, new MouseButtonEventHandler(DetailsMouseDoubleKlick), true);
             Serialiser = Option.MibelixOption.Serializer;
             mbUmsReadManual = Serialiser.CurUser.Option.Flag.UmsReadManual;
             mbMehrzeilig = Serialiser.CurUser.Option.Flag.UmsMehrzeilig && (Option.MibelixOption.Flag.UmsShowDetailsInGrid || Option.MibelixOption.Flag.UmsShowDetailsExtended);
