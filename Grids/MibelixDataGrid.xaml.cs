@@ -1798,8 +1798,8 @@ namespace Mibelix.Syleno.Grids
         private void DoCheckBoxEvent()
         {
 
-            // Check box handling is skipped in grids with at most one item.
-            if (aGrid.Items.Count > 1)
+            // Check box handling is skipped in an empty grid.
+            if (aGrid.Items.Count > 0)
             {
                 bool b = true;
 
